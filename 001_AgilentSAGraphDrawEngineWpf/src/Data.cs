@@ -1,0 +1,639 @@
+namespace Agilent.SA.Graph.DrawEngine.Wpf
+{
+    using System;
+    using System.Collections;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+
+    public partial class Data
+    {
+        /// <summary>
+        /// Data exposes the control's data traces; most members forward to the first trace or read
+        /// header fields of the shared native trace structure.
+        /// </summary>
+        private DrawEngineCtl m_trcCtl;
+        private unsafe TraceStruct* m_trc;
+        /// <summary>
+        /// Holds one Trace wrapper per native data trace, with the index equal to the native slot.
+        /// Count keeps it the same length as nNumDataTraces.
+        /// </summary>
+        private ArrayList m_dataTraces;
+        protected internal unsafe Data(DrawEngineCtl trcCtl)
+        {
+            this.m_trcCtl = trcCtl;
+            TraceStruct* voidOfTrc = (TraceStruct*) trcCtl.Trace.ToPointer();
+            this.m_trc = voidOfTrc;
+            this.m_dataTraces = new ArrayList();
+            int cnt = 0;
+            // Takes its size from the native count at construction. If that count is 0, the list
+            // starts empty and every member that uses element 0 throws.
+            if (0 < this.m_trc[0].nNumDataTraces)
+            {
+                do
+                {
+                    this.m_dataTraces.Add(new Trace(trcCtl, cnt));
+                    cnt++;
+                }
+                while (cnt < this.m_trc[0].nNumDataTraces);
+            }
+        }
+
+        public void DataSet(float[] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
+        {
+            // The single-array loaders always fill data trace 0; other traces are loaded through
+            // the indexer.
+            Trace trace1 = (Trace) this.m_dataTraces[0];
+            trace1.DataSet(arrData, bComplex, bX, nCnt, nOffset);
+        }
+
+        public void DataSet(double[] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
+        {
+            Trace trace1 = (Trace) this.m_dataTraces[0];
+            trace1.DataSet(arrData, bComplex, bX, nCnt, nOffset);
+        }
+
+        public void DataXYSet(double[] arrX, float[] arrYReal, float[] arrYImag, int nCnt, int nOffset)
+        {
+            Trace trace1 = (Trace) this.m_dataTraces[0];
+            trace1.DataXYSet(arrX, arrYReal, arrYImag, nCnt, nOffset);
+        }
+
+        public void DataXYSet(double[] arrX, double[] arrYReal, double[] arrYImag, int nCnt, int nOffset)
+        {
+            Trace trace1 = (Trace) this.m_dataTraces[0];
+            trace1.DataXYSet(arrX, arrYReal, arrYImag, nCnt, nOffset);
+        }
+
+        /// <summary>
+        /// Returns the list itself rather than an enumerator, so callers can enumerate it but also
+        /// cast it back and change it.
+        /// </summary>
+        public IEnumerable GetEnumerator()
+        {
+            return this.m_dataTraces;
+        }
+
+        public unsafe int Count
+        {
+            get
+            {
+                return this.m_dataTraces.Count;
+            }
+            set
+            {
+                // The count is raised to at least 1, so there is always a trace 0 for the
+                // forwarding members. For example, setting 0 or -3 keeps one trace.
+                int clamped;
+                if (value >= 1)
+                {
+                    clamped = value;
+                }
+                else
+                {
+                    clamped = 1;
+                }
+                value = clamped;
+                int traceIdx;
+                if (this.m_dataTraces.Count > value)
+                {
+                    traceIdx = this.m_dataTraces.Count - 1;
+                    // Traces at index value and above are cleared before the native storage
+                    // shrinks, and the display is refreshed once while their slots still exist.
+                    if (traceIdx >= value)
+                    {
+                        do
+                        {
+                            if (((Trace) this.m_dataTraces[traceIdx]).Count > 0)
+                            {
+                                ((Trace) this.m_dataTraces[traceIdx]).Clear();
+                            }
+                            traceIdx--;
+                        }
+                        while (traceIdx >= value);
+                    }
+                    this.m_trcCtl.RefreshIfChanged();
+                }
+                // The native allocator decides the final count; the wrapper list is then trimmed
+                // or grown to match nNumDataTraces, not the requested value.
+                Module1.DataTraceAlloc(this.m_trc, value);
+                int addIdx;
+                if (this.m_dataTraces.Count > this.m_trc[0].nNumDataTraces)
+                {
+                    int removeIdx = this.m_dataTraces.Count - 1;
+                    int numTraces = this.m_trc[0].nNumDataTraces;
+                    if (removeIdx >= numTraces)
+                    {
+                        do
+                        {
+                            // Removing from the end keeps the remaining indices equal to their
+                            // native slots.
+                            this.m_dataTraces.RemoveAt(removeIdx);
+                            removeIdx--;
+                        }
+                        while (removeIdx >= this.m_trc[0].nNumDataTraces);
+                    }
+                }
+                else
+                {
+                    addIdx = this.m_dataTraces.Count;
+                    if (addIdx < this.m_trc[0].nNumDataTraces)
+                    {
+                        do
+                        {
+                            // New wrappers take the next slot number, so list index and native
+                            // index stay the same.
+                            this.m_dataTraces.Add(new Trace(this.m_trcCtl, addIdx));
+                            addIdx++;
+                        }
+                        while (addIdx < this.m_trc[0].nNumDataTraces);
+                    }
+                }
+            }
+        }
+
+        public Trace this[int inx]
+        {
+            get
+            {
+                // There is no range check here; an index outside 0..Count-1 throws from ArrayList.
+                return (Trace) this.m_dataTraces[inx];
+            }
+        }
+
+        public int SegCount
+        {
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.SegCount;
+            }
+            set
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                trace1.SegCount = value;
+            }
+        }
+
+        public int NumTimeSegs
+        {
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.NumTimeSegs;
+            }
+            set
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                trace1.NumTimeSegs = value;
+            }
+        }
+
+        public double TimeSegXDelta
+        {
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.TimeSegXDelta;
+            }
+            set
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                trace1.TimeSegXDelta = value;
+            }
+        }
+
+        public double XFirst
+        {
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.XFirst;
+            }
+            set
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                trace1.XFirst = value;
+            }
+        }
+
+        public double XDelta
+        {
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.XDelta;
+            }
+            set
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                trace1.XDelta = value;
+            }
+        }
+
+        public bool IsMinMax
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.IsMinMax;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                trace1.IsMinMax = value;
+            }
+        }
+
+        public int DataCount
+        {
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.Count;
+            }
+        }
+
+        public bool IsComplex
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.IsComplex;
+            }
+        }
+
+        public bool IsX
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                Trace trace1 = (Trace) this.m_dataTraces[0];
+                return trace1.IsX;
+            }
+        }
+
+        /// <summary>
+        /// This is a plain flag in the native header; unlike most setters below it does not
+        /// invalidate the control.
+        /// </summary>
+        public unsafe bool IsNewScan
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return (this.m_trc[0].bNewScan != 0);
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this.m_trc[0].bNewScan = (byte) (value ? 1 : 0);
+            }
+        }
+
+        public unsafe double XGapStart
+        {
+            get
+            {
+                return this.m_trc[0].xGapStart;
+            }
+        }
+
+        public unsafe double XGapWidth
+        {
+            get
+            {
+                return this.m_trc[0].xGapWidth;
+            }
+        }
+
+        public unsafe double XOffset
+        {
+            get
+            {
+                return this.m_trc[0].xOffset;
+            }
+        }
+
+        public unsafe int BarCount
+        {
+            get
+            {
+                return this.m_trc[0].nBarCount;
+            }
+        }
+
+        public unsafe short BarAt(int inx)
+        {
+            return Module1.TraceBarPnt(this.m_trc, inx);
+        }
+
+        public unsafe short BarBase
+        {
+            get
+            {
+                return this.m_trc[0].barBase;
+            }
+        }
+
+        public unsafe short XPointsPerSymbol
+        {
+            get
+            {
+                return this.m_trc[0].xPtsPerSym;
+            }
+            set
+            {
+                // Display setters write and invalidate only when the value actually changes, so
+                // assigning the same value repeatedly causes no redraw.
+                short current = this.m_trc[0].xPtsPerSym;
+                if (current != value)
+                {
+                    this.m_trc[0].xPtsPerSym = value;
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe short PointsPerSymbol
+        {
+            get
+            {
+                return this.m_trc[0].ptsPerSym;
+            }
+            set
+            {
+                short current = this.m_trc[0].ptsPerSym;
+                if (current != value)
+                {
+                    this.m_trc[0].ptsPerSym = value;
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe CodeOrderType CodeOrder
+        {
+            get
+            {
+                return (CodeOrderType) this.m_trc[0].llOrder;
+            }
+        }
+
+        public unsafe short SegAt(int inx)
+        {
+            return Module1.TraceSegPnt(this.m_trc, inx);
+        }
+
+        public void SegsSet(int arrData)
+        {
+            // The int is taken as a native address and passed on as a pointer.
+            IntPtr handle = new IntPtr(arrData);
+            SegsSet(handle);
+        }
+
+        public unsafe string SegUnit
+        {
+            get
+            {
+                // Unit strings are _bstr_t fields at fixed byte offsets in the native structure:
+                // 1720 is X, 1724 is Y (also the real Y), 1728 is imaginary Y and 1748 is the
+                // segment unit. These offsets are tied to that layout.
+                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1748);
+                return new string(*(char**) Module1.afn(rPtr));
+            }
+        }
+
+        public unsafe double SegFirst
+        {
+            get
+            {
+                return this.m_trc[0].segFirst;
+            }
+            set
+            {
+                double current = this.m_trc[0].segFirst;
+                if (current != value)
+                {
+                    this.m_trc[0].segFirst = value;
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe double SegDelta
+        {
+            get
+            {
+                return this.m_trc[0].segDelta;
+            }
+            set
+            {
+                double current = this.m_trc[0].segDelta;
+                if (current != value)
+                {
+                    this.m_trc[0].segDelta = value;
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe double XBlankMax
+        {
+            get
+            {
+                return this.m_trc[0].xBlankMax;
+            }
+        }
+
+        public unsafe double XBlankMin
+        {
+            get
+            {
+                return this.m_trc[0].xBlankMin;
+            }
+        }
+
+        public unsafe bool IsXBlank
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return (this.m_trc[0].bXBlank != 0);
+            }
+        }
+
+        public unsafe bool IsPower
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return (this.m_trc[0].bPower != 0);
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                byte current = this.m_trc[0].bPower;
+                // The stored byte is compared as 0 or 1, so any other nonzero value counts as a
+                // change and is rewritten as 1.
+                if (current != (value ? 1 : 0))
+                {
+                    this.m_trc[0].bPower = (byte) (value ? 1 : 0);
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe bool IsZoom
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return (this.m_trc[0].bZoom != 0);
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                byte current = this.m_trc[0].bZoom;
+                if (current != (value ? 1 : 0))
+                {
+                    this.m_trc[0].bZoom = (byte) (value ? 1 : 0);
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe bool YUnitAutoOff
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return (this.m_trc[0].bYUnitAutoOff != 0);
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                byte current = this.m_trc[0].bYUnitAutoOff;
+                if (current != (value ? 1 : 0))
+                {
+                    this.m_trc[0].bYUnitAutoOff = (byte) (value ? 1 : 0);
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe bool IsDrawOnDataSet
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return (this.m_trc[0].bDrawOnDataSet != 0);
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                byte current = this.m_trc[0].bDrawOnDataSet;
+                // The drawing mode flag only changes behavior on later data sets, so it does not
+                // trigger a redraw itself.
+                if (current != (value ? 1 : 0))
+                {
+                    this.m_trc[0].bDrawOnDataSet = (byte) (value ? 1 : 0);
+                }
+            }
+        }
+
+        public unsafe string XUnit
+        {
+            get
+            {
+                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1720);
+                return new string(*(char**) Module1.afn(rPtr));
+            }
+        }
+
+        public unsafe string YUnit
+        {
+            get
+            {
+                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1724);
+                return new string(*(char**) Module1.afn(rPtr));
+            }
+        }
+
+        public unsafe int XScrollPoints
+        {
+            get
+            {
+                return this.m_trc[0].xScrollPoints;
+            }
+            set
+            {
+                int current = this.m_trc[0].xScrollPoints;
+                if (current != value)
+                {
+                    this.m_trc[0].xScrollPoints = value;
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe double XScrollWidth
+        {
+            get
+            {
+                return (double) this.m_trc[0].xScrollWidth;
+            }
+            set
+            {
+                float current = this.m_trc[0].xScrollWidth;
+                // The width is stored as a float. A double that does not round-trip, such as 0.1,
+                // always compares unequal and so rewrites and redraws on every assignment.
+                if (current != value)
+                {
+                    this.m_trc[0].xScrollWidth = (float) value;
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe bool IsXScrollWidth
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return (this.m_trc[0].bXWidth != 0);
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                byte current = this.m_trc[0].bXWidth;
+                if (current != (value ? 1 : 0))
+                {
+                    this.m_trc[0].bXWidth = (byte) (value ? 1 : 0);
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe string YRealUnit
+        {
+            get
+            {
+                // Reads the same field as YUnit.
+                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1724);
+                return new string(*(char**) Module1.afn(rPtr));
+            }
+        }
+
+        public unsafe string YImagUnit
+        {
+            get
+            {
+                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1728);
+                return new string(*(char**) Module1.afn(rPtr));
+            }
+        }        
+    }
+}

@@ -1,0 +1,3766 @@
+namespace Agilent.SA.Graph.DrawEngine.Wpf
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.ExceptionServices;
+    using System.Runtime.InteropServices;
+    using System.Threading;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using System.Windows.Interop;
+    using System.Windows.Media;
+    using System.Windows.Threading;
+
+    public partial class DrawEngineCtl : HwndHost, IBufferDeviceContext, IKeyboardInputSink, IMarkerLink, ITraceAbove, ITraceBelow
+    {
+        private static ArrayList s_myTraceCtls;
+        internal static DrawEngineCtl s_focusCtl;
+        internal static DrawEngineCtl s_focusTranslateCtl;
+        internal static uint s_iOnKey;
+        internal static IntPtr s_oldKeyboard;
+        internal static IntPtr s_oldMsgFilter;
+        internal static int s_keyModifier;
+        private Annotation m_ann;
+        private Brush _background;
+        private static string PERF_CATEGORY;
+        private static string PERF_DRAWRATE;
+        private static string PERF_DRAWTIME;
+        internal DrawTraceEventArgs _eventArgs;
+        internal List<GraphicsInfo> _eventArgsGraphics;
+        private FontFamily _fontFamily;
+        private double _fontSize;
+        private FontStyle _fontStyle;
+        private FontWeight _fontWeight;
+        private Brush _foreground;
+        private IntPtr _hCustomDrawMutex;
+        private IntPtr _hwnd;
+        private IntPtr _hwndHidden;
+        private bool _isForceTopWindowVisible;
+        private bool _isWindowEnabled;
+        private PerformanceCounter _pcDrawRate;
+        private PerformanceCounter _pcDrawTime;
+        private long _drawTimeStart;
+        private double _scaleFactor;
+        private int _tabIndex;
+        private Data m_data;
+        private bool m_bDisposed;
+        private bool m_bFirstDraw;
+        private Hashtable m_bMapRefreshLock;
+        private bool m_bMouseCapture;
+        private bool m_bMouseDown;
+        private bool m_bInMoveMarker;
+        internal int m_cntInTrcDraw;
+        internal Color m_annXColor;
+        internal Color m_annYColor;
+        internal Color m_drawAvgColor;
+        internal Color m_gridColor;
+        internal Color m_gridBoxColor;
+        internal Color m_gridBackColor;
+        internal bool m_isFontDirty;
+        internal Color m_mapMkrColor;
+        internal Color m_mapScanColor;
+        internal Color[] m_markerColors;
+        internal Color[] m_markerCrossHairColors;
+        private Markers m_markers;
+        private Draw m_draw;
+        internal Color[] m_drawAltColor;
+        internal Color[] m_drawColor;
+        internal Color[] m_drawMgnColor;
+        internal Color[] m_drawSymColors;
+        private Grid m_grid;
+        private Map m_map;
+        private IDataScan m_oDataScan;
+        private IUnitConvert m_oUnitConvert;
+        private bool m_isKeyTranslateEnable;
+        private IntPtr m_hFont;
+        private Scale m_scale;
+        internal int m_scrollCountX;
+        internal int m_scrollCountY;
+        internal int m_scrollPageX;
+        internal int m_scrollPageY;
+        internal int m_scrollPosX;
+        internal int m_scrollPosY;
+        internal ScrollRepaintState m_scrollRepaintState;
+        internal ScrollState m_scrollState;
+        private string m_title;
+        private DispatcherTimer tmrRefresh;
+        private unsafe TraceStruct* m_trc;
+        private ITraceAbove m_oTrcAbove;
+        private ITraceBelow m_oTrcBelow;
+        private TraceMouseEventArgs _mouseEventArgs;
+        internal bool m_isScrollX;
+        internal bool m_isScrollY;
+        internal bool m_isShownScrollX;
+        internal bool m_isShownScrollY;
+        private IMarkerLink m_oMkrLink;
+        private ReflectToObjectsType m_reflectToObj;
+        private DrawBeforeBackgroundEventHandler m_drawBeforeBackground;
+        private DrawAfterBackgroundEventHandler m_drawAfterBackground;
+        private DrawBeforeDataEventHandler m_drawBeforeData;
+        private DrawAfterDataEventHandler m_drawAfterData;
+        private DrawBeforeDataTraceEventHandler m_drawBeforeDataTrace;
+        private DrawAfterDataTraceEventHandler m_drawAfterDataTrace;
+        private DrawMoveMarkerInxEventHandler m_drawMoveMarkerInx;
+        private DrawBeforeMarkerInxEventHandler m_drawBeforeMarkerInx;
+        private DrawBeforeMarkerEventHandler m_drawBeforeMarker;
+        private DrawAfterMarkerInxEventHandler m_drawAfterMarkerInx;
+        private DrawAfterMarkerEventHandler m_drawAfterMarker;
+        private DrawCustomMarkerEventHandler m_drawCustomMarker;
+        private TraceMouseEventHandler m_traceMouseDown;
+        private TraceMouseEventHandler m_traceMouseUp;
+        private TraceMouseEventHandler m_traceMouseDoubleClick;
+        private TraceMouseEventHandler m_traceMouseMove;
+        private TraceMouseEventHandler m_traceMouseWheel;
+
+        /// <summary>
+        /// Font and background changes on the control are routed to the module handlers. Each must
+        /// be matched by RemoveEvents, which uses the same static handlers so the removal finds
+        /// them.
+        /// </summary>
+        private void AddEvents()
+        {
+            DependencyPropertyDescriptor.FromProperty(Control.FontFamilyProperty, typeof(Control)).AddValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.FontSizeProperty, typeof(Control)).AddValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.FontWeightProperty, typeof(Control)).AddValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.FontStyleProperty, typeof(Control)).AddValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.BackgroundProperty, typeof(Control)).AddValueChanged(this, new EventHandler(Module1.OnBackgroundChanged));
+            this.tmrRefresh.Tick += new EventHandler(this.tmrRefresh_Tick);
+        }
+
+        /// <summary>
+        /// Forwards a marker move to the linked control. The m_bInMoveMarker flag stops re-entry:
+        /// if the linked control moves this one's marker back, the chain ends here instead of
+        /// recursing.
+        /// </summary>
+        private void ChainMoveMarker(short iMkr, double zPos, string zUnit, double segPos, string segUnit)
+        {
+            if(this.m_bInMoveMarker)
+            {
+                return;
+            }
+            this.m_bInMoveMarker = true;
+            if(this.m_oMkrLink != null)
+            {
+                // The z position is converted from relative to absolute before forwarding. The
+                // segment position is passed unchanged.
+                this.m_oMkrLink.MoveMarker(iMkr, this.MkrRelToAbs(zPos), zUnit, segPos, segUnit);
+            }
+            this.m_bInMoveMarker = false;
+        }
+
+        /// <summary>
+        /// Registers this control in the shared static table and returns its slot index. The index
+        /// is what native callbacks pass back, and CtlFromThis resolves it to this control.
+        /// </summary>
+        private int CtlAdd()
+        {
+            int index = 0;
+            // The first empty slot is reused before the table is grown, so indexes of live
+            // controls never shift.
+            while(index < s_myTraceCtls.Count)
+            {
+                if(s_myTraceCtls[index] == null)
+                {
+                    s_myTraceCtls[index] = this;
+                    return index;
+                }
+                index++;
+            }
+            s_myTraceCtls.Add(this);
+            return (s_myTraceCtls.Count - 1);
+        }
+
+        /// <summary>
+        /// Number of occupied slots. Released controls leave null entries, so this can be smaller
+        /// than the table's Count.
+        /// </summary>
+        private int CtlCount
+        {
+            get
+            {
+                int num = 0;
+                int index = 0;
+                while(index < s_myTraceCtls.Count)
+                {
+                    if(s_myTraceCtls[index] != null)
+                    {
+                        num++;
+                    }
+                    index++;
+                }
+                return num;
+            }
+        }
+
+        /// <summary>
+        /// Only buffer-based output types (bitmap, image, EMF, SVG) are flagged for resizing. Other
+        /// types ignore size messages.
+        /// </summary>
+        private unsafe void DoSize()
+        {
+            switch(this.m_trc->Type)
+            {
+                case CORD_TYPE.BITMAP:
+                case CORD_TYPE.IMAGE:
+                case CORD_TYPE.EMF:
+                case CORD_TYPE.SVG:
+                    this.m_trc->IsSizeChanged = true;
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// Sets or releases mouse capture on the host window only when the requested state differs,
+        /// so capture calls are never repeated.
+        /// </summary>
+        private void MouseCapture(bool isCapture)
+        {
+            if(isCapture != this.m_bMouseCapture)
+            {
+                if(isCapture)
+                {
+                    Module1.SetCapture(this._hwnd);
+                }
+                else
+                {
+                    Module1.ReleaseCapture();
+                }
+                this.m_bMouseCapture = isCapture;
+            }
+        }
+
+        protected override void DestroyWindowCore(HandleRef hwnd)
+        {
+            this.CloseHwnd();
+        }
+
+        /// <summary>
+        /// Managed cleanup runs only when disposing. The base Dispose runs in a finally block so
+        /// the host window is torn down even if releasing the trace throws. The attribute lets
+        /// corrupted-state exceptions from native code reach that finally block.
+        /// </summary>
+        [HandleProcessCorruptedStateExceptions]
+        protected override void Dispose(bool disposing)
+        {
+            if(disposing)
+            {
+                try
+                {
+                    this.ReleaseTrace();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                base.Dispose(false);
+            }
+        }
+
+        /// <summary>
+        /// Frees the native trace and its associated resources once. The steps run only while m_trc
+        /// is non-null, and m_trc is cleared right after the memory is freed.
+        /// </summary>
+        private unsafe void ReleaseTrace()
+        {
+            TraceStruct* trc = this.m_trc;
+            if(trc != null)
+            {
+                // The slot index is read before the trace memory is freed, because it lives inside
+                // that memory.
+                int index = trc->TrcCtlWndFirstCtlInx;
+                // Trace data is released and the destruct notification is sent before the struct
+                // itself is freed.
+                Module1.DataTraceAlloc(trc, 0);
+                Module1.OnTraceDestruct(this.m_trc);
+                Module1.memfree((void*) this.m_trc);
+                this.m_trc = null;
+                IntPtr hFont = this.m_hFont;
+                if(hFont != IntPtr.Zero)
+                {
+                    Module1.DeleteObject(hFont.ToPointer());
+                }
+                // The font handle is always cleared, so GetStockProp or IsOnDrawEnable would
+                // create a new font rather than use a deleted handle.
+                this.m_hFont = IntPtr.Zero;
+                this.RemoveEvents();
+                DispatcherTimer timer1 = this.tmrRefresh;
+                if(timer1 != null)
+                {
+                    IDisposable disposable = timer1 as IDisposable;
+                    if(disposable != null)
+                    {
+                        disposable.Dispose();
+                    }
+                }
+                this.tmrRefresh = null;
+                // Frees this control's slot for reuse. After the last live control is removed, the
+                // shared module-level cleanup runs.
+                s_myTraceCtls[index] = null;
+                if(this.CtlCount == 0)
+                {
+                    Module1.OnLastCtlRemoved();
+                }
+            }
+            // The static focus references are cleared so keyboard routing never targets a released
+            // control.
+            if(s_focusCtl == this)
+            {
+                s_focusCtl = null;
+            }
+            if(s_focusTranslateCtl == this)
+            {
+                s_focusTranslateCtl = null;
+            }
+            List<GraphicsInfo> list1 = this._eventArgsGraphics;
+            if(list1 != null)
+            {
+                GraphicsInfo.Clear(list1);
+            }
+            this._eventArgsGraphics = null;
+            this.CloseHwnd();
+            // Disposed is set last. IsOnDrawEnable checks it first and returns false, so draw
+            // callbacks stop raising events.
+            this.m_bDisposed = true;
+        }
+
+        /// <summary>
+        /// The ReflectToObjects flags choose which property groups let setters change their
+        /// objects. The bits are: 1 annotation, 2 data, 4 draw, 8 grid, 0x10 single marker, 0x20
+        /// markers, 0x40 scale. With a bit clear, the matching setters do nothing while getters
+        /// still read.
+        /// </summary>
+        private bool DoAnn
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return ((((int) this.m_reflectToObj) & 1) != 0);
+            }
+        }
+
+        private bool DoData
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return ((((int) this.m_reflectToObj) & 2) != 0);
+            }
+        }
+
+        private bool DoDraw
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return ((((int) this.m_reflectToObj) & 4) != 0);
+            }
+        }
+
+        private bool DoGrid
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return ((((int) this.m_reflectToObj) & 8) != 0);
+            }
+        }
+
+        private bool DoMkr
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return ((((int) this.m_reflectToObj) & 0x10) != 0);
+            }
+        }
+
+        private bool DoMkrs
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return ((((int) this.m_reflectToObj) & 0x20) != 0);
+            }
+        }
+
+        private bool DoScl
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return ((((int) this.m_reflectToObj) & 0x40) != 0);
+            }
+        }
+
+        /// <summary>
+        /// Balances the draw-depth count that the args factory raised.
+        /// </summary>
+        internal void FreeDrawTraceEventArgs(DrawTraceEventArgs e)
+        {
+            --this.m_cntInTrcDraw;
+            if(this.m_cntInTrcDraw > 0)
+            {
+                IDisposable font = e.Font as IDisposable;
+                if(font != null)
+                {
+                    font.Dispose();
+                }
+                if(e != null)
+                {
+                    (e as IDisposable).Dispose();
+                }
+            }
+            else
+            {
+                this._eventArgs = e;
+            }
+            DrawTraceEventArgs args1 = this._eventArgs;
+            if(args1 != null)
+            {
+                this._eventArgs.Set(null, this._eventArgs.Font, this._eventArgs.ScaleFont, this._eventArgs.Printing, this._eventArgs.Index, args1.Hfont);
+            }
+        }
+
+        /// <summary>
+        /// Copies the background, foreground and font into the native trace, and returns true if
+        /// any of them changed. It only works on the thread that owns the trace. On any other
+        /// thread it returns false and changes nothing.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool GetStockProp()
+        {
+            unsafe
+            {
+                if(this.m_trc->Tid != Module1.GetCurrentThreadId())
+                {
+                    return false;
+                }
+                // Brushes are reduced to a single colour and then to a packed RGB integer for
+                // comparison with the stored values.
+                int num1 = (int) Module1.ColorToRgb(Module1.BrushToColor(this.Background));
+                bool flag1 = false;
+                if(this.m_trc->BkClr != num1)
+                {
+                    this.m_trc->BkClr = num1;
+                    flag1 = true;
+                }
+                num1 = (int) Module1.ColorToRgb(Module1.BrushToColor(this.Foreground));
+                if(this.m_trc->FgClr != num1)
+                {
+                    this.m_trc->FgClr = num1;
+                    flag1 = true;
+                }
+                // A dirty font is rebuilt before its handle is compared. A changed font or scale
+                // therefore counts as a change here.
+                if(this.m_isFontDirty)
+                {
+                    this.NewFont();
+                }
+                IntPtr ptr1 = this.m_hFont;
+                if(this.m_trc->Hfont != ptr1)
+                {
+                    this.m_trc->Hfont = ptr1;
+                    flag1 = true;
+                }
+                return flag1;
+            }
+        }
+
+        /// <summary>
+        /// Returns the visible host window, or the hidden window when no visible one exists.
+        /// Callers that need a window for measuring get one either way.
+        /// </summary>
+        internal IntPtr GetHwnd()
+        {
+            IntPtr ptr = this._hwnd;
+            IntPtr ptr2 = ptr;
+            if(ptr == IntPtr.Zero)
+            {
+                ptr2 = this._hwndHidden;
+            }
+            return ptr2;
+        }
+
+        /// <summary>
+        /// The hidden window is destroyed before the visible one, and each handle is zeroed so a
+        /// repeated call does nothing.
+        /// </summary>
+        internal void CloseHwnd()
+        {
+            IntPtr hwndHidden = this._hwndHidden;
+            if(hwndHidden != IntPtr.Zero)
+            {
+                Module1.DestroyWindow(hwndHidden);
+                this._hwndHidden = IntPtr.Zero;
+            }
+            IntPtr hwnd = this._hwnd;
+            if(hwnd != IntPtr.Zero)
+            {
+                Module1.DestroyWindow(hwnd);
+                this._hwnd = IntPtr.Zero;
+            }
+        }
+
+        public virtual void ITraceAbove_InvalidateControl()
+        {
+            this.InvalidateControl();
+        }
+
+        void ITraceAbove.InvalidateControl()
+        {
+            this.ITraceAbove_InvalidateControl();
+        }
+
+        public virtual void ITraceAbove_Refresh(RefreshType eRefresh)
+        {
+            this.Refresh(eRefresh);
+        }
+
+        void ITraceAbove.Refresh(RefreshType eRefresh)
+        {
+            this.ITraceAbove_Refresh(eRefresh);
+        }
+
+        bool ITraceAbove.IsTopWindowVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.IsTopWindowVisible;
+            }
+        }
+
+        unsafe void* ITraceAbove.TopWindowDrawMutex
+        {
+            get
+            {
+                return this.TopWindowDrawMutex;
+            }
+        }
+
+        ITraceAbove ITraceBelow.TraceAbove
+        {
+            set
+            {
+                this.TraceAbove = value;
+            }
+        }
+
+        /// <summary>
+        /// The control below is refreshed first, then this one. RefreshMoveMarker walks upward
+        /// instead, so each direction of the chain reaches every control once.
+        /// </summary>
+        public virtual void ITraceBelow_RefreshMoveMarker()
+        {
+            if(this.m_oTrcBelow != null)
+            {
+                this.m_oTrcBelow.RefreshMoveMarker();
+            }
+            this.RefreshTrcMoveMarker(false);
+        }
+
+        void ITraceBelow.RefreshMoveMarker()
+        {
+            this.ITraceBelow_RefreshMoveMarker();
+        }
+
+        /// <summary>
+        /// Only a changed trace is refreshed. A dirty layout needs a full map refresh, while other
+        /// changes only need an annotation refresh.
+        /// </summary>
+        public void RefreshIfChanged()
+        {
+            unsafe
+            {
+                TraceStruct* trc = this.m_trc;
+                if(trc->IsChanged)
+                {
+                    if(trc->LayoutDirty)
+                    {
+                        this.Refresh(RefreshType.Map);
+                    }
+                    else
+                    {
+                        this.Refresh(RefreshType.Annot);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Refreshes the marker chain upward through the control above, then this control.
+        /// </summary>
+        public virtual void RefreshMoveMarker()
+        {
+            if(this.m_oTrcAbove != null)
+            {
+                this.m_oTrcAbove.RefreshMoveMarker();
+            }
+            this.RefreshTrcMoveMarker(false);
+        }
+
+        /// <summary>
+        /// Scroll refreshes are skipped while the scroll repaint state is Locked.
+        /// </summary>
+        public void ScrollRefresh()
+        {
+            if(!this.IsScrollLocked())
+            {
+                this.MyScrollRefresh();
+            }
+        }
+
+        public virtual void BufferDeviceContextRefresh()
+        {
+            this.Refresh(RefreshType.Annot);
+        }
+
+        /// <summary>
+        /// These setters ignore null, so each object reference, once set, always stays non-null.
+        /// </summary>
+        protected void SetCAnnotation(Annotation value)
+        {
+            if(value != null)
+            {
+                this.m_ann = value;
+            }
+        }
+
+        protected void SetCData(Data value)
+        {
+            if(value != null)
+            {
+                this.m_data = value;
+            }
+        }
+
+        protected void SetCDraw(Draw value)
+        {
+            if(value != null)
+            {
+                this.m_draw = value;
+            }
+        }
+
+        protected void SetCGrid(Grid value)
+        {
+            if(value != null)
+            {
+                this.m_grid = value;
+            }
+        }
+
+        protected void SetCMap(Map value)
+        {
+            if(value != null)
+            {
+                this.m_map = value;
+            }
+        }
+
+        protected void SetCMarkers(Markers value)
+        {
+            if(value != null)
+            {
+                this.m_markers = value;
+            }
+        }
+
+        protected void SetCScale(Scale value)
+        {
+            if(value != null)
+            {
+                this.m_scale = value;
+            }
+        }
+
+        /// <summary>
+        /// The timer is single-shot. It stops on each tick and refreshes data only if the trace
+        /// still requests it.
+        /// </summary>
+        private void tmrRefresh_Tick(object sender, EventArgs e)
+        {
+            this.tmrRefresh.Stop();
+            unsafe
+            {
+                if(this.m_trc->IsUpdateDataTimerReq)
+                {
+                    this.Refresh(RefreshType.Data);
+                }
+            }
+        }
+
+        internal void CtlOnDrawBeforeBackground(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawBeforeBackground(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawBackground(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawAfterBackground(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawBeforeData(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawBeforeData(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawData(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawAfterData(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        /// <summary>
+        /// The per-trace stages pass the index of the trace being drawn. The marker stages below
+        /// pass the marker index instead.
+        /// </summary>
+        internal void CtlOnDrawBeforeDataTrace(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            unsafe
+            {
+                if(this.IsOnDrawEnable)
+                {
+                    DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, this.m_trc->ThisTrcInx);
+                    this.OnDrawBeforeDataTrace(e1);
+                    this.FreeDrawTraceEventArgs(e1);
+                }
+            }
+        }
+
+        internal void CtlOnDrawDataTrace(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            unsafe
+            {
+                if(this.IsOnDrawEnable)
+                {
+                    DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, this.m_trc->ThisTrcInx);
+                    this.OnDrawAfterDataTrace(e1);
+                    this.FreeDrawTraceEventArgs(e1);
+                }
+            }
+        }
+
+        internal void CtlOnDrawCustomMarker(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawCustomMarker(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawMarker(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawAfterMarker(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawBeforeMarker(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawBeforeMarker(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawMarkerInx(IntPtr trc, IntPtr hdc, IntPtr hdcQuery, short iMkr)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
+                this.OnDrawAfterMarkerInx(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawBeforeMarkerInx(IntPtr trc, IntPtr hdc, IntPtr hdcQuery, short iMkr)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
+                this.OnDrawBeforeMarkerInx(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        internal void CtlOnDrawMoveMarkerInx(IntPtr trc, IntPtr hdc, IntPtr hdcQuery, short iMkr)
+        {
+            if(this.IsOnDrawEnable)
+            {
+                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
+                this.OnDrawMoveMarkerInx(e1);
+                this.FreeDrawTraceEventArgs(e1);
+            }
+        }
+
+        /// <summary>
+        /// Lets the control below draw its data into this control's device context. It uses this
+        /// control's client rectangle and scale, and takes the data-changed flag from the trace
+        /// passed in.
+        /// </summary>
+        internal unsafe void CtlChainDrawData(IntPtr trc, IntPtr hdc, IntPtr hdcQuery)
+        {
+            if(this.m_oTrcBelow != null)
+            {
+                TraceStruct* trc1 = (TraceStruct*) trc.ToPointer();
+                Rect rect1 = Module1.RectFromTagRect(this.m_trc->ClientRect);
+                this.m_oTrcBelow.DrawData(hdc, hdcQuery, trc1->IsDataChanged, rect1, this.m_trc->Scale);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawAfterBackgroundEventHandler DrawAfterBackground
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawAfterBackground = (DrawAfterBackgroundEventHandler) Delegate.Combine(this.m_drawAfterBackground, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawAfterBackground = (DrawAfterBackgroundEventHandler) Delegate.Remove(this.m_drawAfterBackground, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawAfterDataEventHandler DrawAfterData
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawAfterData = (DrawAfterDataEventHandler) Delegate.Combine(this.m_drawAfterData, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawAfterData = (DrawAfterDataEventHandler) Delegate.Remove(this.m_drawAfterData, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawAfterDataTraceEventHandler DrawAfterDataTrace
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawAfterDataTrace = (DrawAfterDataTraceEventHandler) Delegate.Combine(this.m_drawAfterDataTrace, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawAfterDataTrace = (DrawAfterDataTraceEventHandler) Delegate.Remove(this.m_drawAfterDataTrace, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawAfterMarkerEventHandler DrawAfterMarker
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawAfterMarker = (DrawAfterMarkerEventHandler) Delegate.Combine(this.m_drawAfterMarker, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawAfterMarker = (DrawAfterMarkerEventHandler) Delegate.Remove(this.m_drawAfterMarker, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawAfterMarkerInxEventHandler DrawAfterMarkerInx
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawAfterMarkerInx = (DrawAfterMarkerInxEventHandler) Delegate.Combine(this.m_drawAfterMarkerInx, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawAfterMarkerInx = (DrawAfterMarkerInxEventHandler) Delegate.Remove(this.m_drawAfterMarkerInx, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawBeforeBackgroundEventHandler DrawBeforeBackground
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawBeforeBackground = (DrawBeforeBackgroundEventHandler) Delegate.Combine(this.m_drawBeforeBackground, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawBeforeBackground = (DrawBeforeBackgroundEventHandler) Delegate.Remove(this.m_drawBeforeBackground, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawBeforeDataEventHandler DrawBeforeData
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawBeforeData = (DrawBeforeDataEventHandler) Delegate.Combine(this.m_drawBeforeData, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawBeforeData = (DrawBeforeDataEventHandler) Delegate.Remove(this.m_drawBeforeData, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawBeforeDataTraceEventHandler DrawBeforeDataTrace
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawBeforeDataTrace = (DrawBeforeDataTraceEventHandler) Delegate.Combine(this.m_drawBeforeDataTrace, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawBeforeDataTrace = (DrawBeforeDataTraceEventHandler) Delegate.Remove(this.m_drawBeforeDataTrace, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawBeforeMarkerEventHandler DrawBeforeMarker
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawBeforeMarker = (DrawBeforeMarkerEventHandler) Delegate.Combine(this.m_drawBeforeMarker, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawBeforeMarker = (DrawBeforeMarkerEventHandler) Delegate.Remove(this.m_drawBeforeMarker, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawBeforeMarkerInxEventHandler DrawBeforeMarkerInx
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawBeforeMarkerInx = (DrawBeforeMarkerInxEventHandler) Delegate.Combine(this.m_drawBeforeMarkerInx, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawBeforeMarkerInx = (DrawBeforeMarkerInxEventHandler) Delegate.Remove(this.m_drawBeforeMarkerInx, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawCustomMarkerEventHandler DrawCustomMarker
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawCustomMarker = (DrawCustomMarkerEventHandler) Delegate.Combine(this.m_drawCustomMarker, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawCustomMarker = (DrawCustomMarkerEventHandler) Delegate.Remove(this.m_drawCustomMarker, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event DrawMoveMarkerInxEventHandler DrawMoveMarkerInx
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_drawMoveMarkerInx = (DrawMoveMarkerInxEventHandler) Delegate.Combine(this.m_drawMoveMarkerInx, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_drawMoveMarkerInx = (DrawMoveMarkerInxEventHandler) Delegate.Remove(this.m_drawMoveMarkerInx, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event TraceMouseEventHandler TraceMouseDown
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_traceMouseDown = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseDown, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_traceMouseDown = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseDown, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event TraceMouseEventHandler TraceMouseUp
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_traceMouseUp = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseUp, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_traceMouseUp = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseUp, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event TraceMouseEventHandler TraceMouseDoubleClick
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_traceMouseDoubleClick = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseDoubleClick, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_traceMouseDoubleClick = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseDoubleClick, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event TraceMouseEventHandler TraceMouseMove
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_traceMouseMove = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseMove, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_traceMouseMove = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseMove, value);
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public event TraceMouseEventHandler TraceMouseWheel
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add
+            {
+                this.m_traceMouseWheel = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseWheel, value);
+            }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                this.m_traceMouseWheel = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseWheel, value);
+            }
+        }
+
+        public Brush Background
+        {
+            get
+            {
+                return this._background;
+            }
+            set
+            {
+                this._background = value;
+            }
+        }
+
+        public Brush Foreground
+        {
+            get
+            {
+                return this._foreground;
+            }
+            set
+            {
+                this._foreground = value;
+            }
+        }
+
+        /// <summary>
+        /// Font-related setters only flag the font as dirty. The native font is rebuilt at the next
+        /// GetStockProp or draw.
+        /// </summary>
+        public double FontSize
+        {
+            get
+            {
+                return this._fontSize;
+            }
+            set
+            {
+                this._fontSize = value;
+                this.m_isFontDirty = true;
+            }
+        }
+
+        public FontWeight FontWeight
+        {
+            get
+            {
+                return this._fontWeight;
+            }
+            set
+            {
+                this._fontWeight = value;
+                this.m_isFontDirty = true;
+            }
+        }
+
+        public FontStyle FontStyle
+        {
+            get
+            {
+                return this._fontStyle;
+            }
+            set
+            {
+                this._fontStyle = value;
+                this.m_isFontDirty = true;
+            }
+        }
+
+        public FontFamily FontFamily
+        {
+            get
+            {
+                return this._fontFamily;
+            }
+            set
+            {
+                this._fontFamily = value;
+                this.m_isFontDirty = true;
+            }
+        }
+
+        public int TabIndex
+        {
+            get
+            {
+                return this._tabIndex;
+            }
+            set
+            {
+                this._tabIndex = value;
+            }
+        }
+
+        /// <summary>
+        /// The scale factor also marks the font dirty, since the font size depends on it.
+        /// </summary>
+        public double ScaleFactor
+        {
+            get
+            {
+                return this._scaleFactor;
+            }
+            set
+            {
+                this._scaleFactor = value;
+                this.m_isFontDirty = true;
+            }
+        }
+
+        [Category("Debug")]
+        [Description("")]
+        public string DebugName
+        {
+            get
+            {
+                unsafe
+                {
+                    return new string(Module1.BstrToChars(&this.m_trc->DebugCtlName));
+                }
+            }
+        }
+
+        [Category("Debug")]
+        [Description("")]
+        public int DebugMask
+        {
+            get
+            {
+                unsafe
+                {
+                    return (int) this.m_trc->Debug;
+                }
+            }
+            // Bit 0 of the mask also switches the module-wide debug flag. The stored mask keeps
+            // only the low 16 bits, so a value of 0x10003 is stored as 3.
+            set
+            {
+                Module1.debugFlag = (value & 1) != 0;
+                unsafe
+                {
+                    TraceStruct* trc1 = this.m_trc;
+                    short num1 = unchecked((short) value);
+                    if(trc1->Debug != num1)
+                    {
+                        trc1->Debug = num1;
+                        this.InvalidateControl();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Overload for stages that have no trace or marker index. It passes index 0.
+        /// </summary>
+        internal DrawTraceEventArgs NewDrawTraceEventArgs(IntPtr pTrc, IntPtr hdc)
+        {
+            return this.NewDrawTraceEventArgs(pTrc, hdc, 0);
+        }
+
+        /// <summary>
+        /// Resolves a control from the slot index that native code passes as its context pointer.
+        /// An empty slot yields null.
+        /// </summary>
+        internal static DrawEngineCtl CtlFromThis(IntPtr pThis)
+        {
+            int index = pThis.ToInt32();
+            return (s_myTraceCtls[index] as DrawEngineCtl);
+        }
+
+        /// <summary>
+        /// One mouse args object is reused for every mouse event. Handlers must not keep it after
+        /// the event returns.
+        /// </summary>
+        internal TraceMouseEventArgs NewTraceMouseEventArgs(TraceMouseButtons button, int clicks, int delta, int x, int y)
+        {
+            if(this._mouseEventArgs == null)
+            {
+                this._mouseEventArgs = new TraceMouseEventArgs(button, clicks, delta, x, y);
+            }
+            else
+            {
+                this._mouseEventArgs.Set(button, clicks, delta, x, y);
+            }
+            return this._mouseEventArgs;
+        }
+
+        internal void OnHScroll(int nScrollCode, short nPos)
+        {
+            this.OnScroll(0, nScrollCode, nPos, this.m_isScrollX, this.m_scrollCountX, this.m_scrollPageX, ref this.m_scrollPosX);
+        }
+
+        /// <summary>
+        /// Reconciles a bar's scroll state with its count and page. Scrolling is needed only when
+        /// count exceeds page.
+        /// </summary>
+        internal void LimitScroll(int nBar, ref bool isScroll, ref int scrollCount, ref int scrollPage, ref int scrollPos)
+        {
+            int num = scrollCount;
+            bool flag = num > scrollPage;
+            int max = (num - scrollPage);
+            // If the need to scroll has not changed and the bar is not scrolling, the position is
+            // pinned at 0.
+            if(!isScroll && !flag)
+            {
+                scrollPos = 0;
+            }
+            else if(isScroll != flag)
+            {
+                scrollPos = 0;
+                isScroll = flag;
+            }
+            else
+            {
+                if(scrollPos > max)
+                {
+                    scrollPos = max;
+                }
+                if(scrollPos < 0)
+                {
+                    scrollPos = 0;
+                }
+            }
+        }
+
+        private void MsgMouseDoubleClick(uint wParam, int lParam)
+        {
+            // Client coordinates come from the low and high words of lParam, each read as signed
+            // 16-bit so positions left of or above the window stay negative.
+            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 2, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
+            this.OnTraceMouseDoubleClick(e1);
+        }
+
+        /// <summary>
+        /// The mouse-down flag is cleared and capture released before the event is raised, so a
+        /// handler sees the button already up.
+        /// </summary>
+        private void MsgMouseUp(uint wParam, int lParam)
+        {
+            this.m_bMouseDown = false;
+            this.MouseCapture(false);
+            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 1, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
+            this.OnTraceMouseUp(e1);
+        }
+
+        /// <summary>
+        /// Maps raw window messages to handlers. A true result means the message was consumed and
+        /// WndProc returns zero without calling the base HwndHost procedure. A false result lets
+        /// the base procedure see the message too.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal bool MyWndProc(uint msg, uint wParam, int lParam)
+        {
+            switch(msg)
+            {
+                // WM_SIZE and WM_SIZING only mark the buffer for resizing, and then return false
+                // so the default sizing behaviour still runs.
+                case 0x0005:
+                case 0x0214:
+                    this.DoSize();
+                    return false;
+
+                case 0x000F:
+                    this.DoPaint();
+                    return true;
+
+                // WM_ERASEBKGND is reported as handled so the system never erases the background.
+                // The paint handler draws the whole client area, and erasing first would cause
+                // flicker.
+                case 0x0014:
+                    return true;
+
+                // For WM_HSCROLL and WM_VSCROLL the low word of wParam holds the scroll code and
+                // the high word holds the thumb position. The position is signed 16-bit, so a
+                // wParam of 0x00640004 gives code 4 and position 100.
+                case 0x0114:
+                    this.OnHScroll((ushort) wParam, (short) (wParam >> 0x10));
+                    return true;
+
+                case 0x0115:
+                    this.OnVScroll((ushort) wParam, (short) (wParam >> 0x10));
+                    return true;
+
+                case 0x0200:
+                    this.MsgMouseMove(wParam, lParam);
+                    return true;
+
+                // The left and right button-down messages share one handler, and so do the
+                // matching button-up messages below. The wParam key-state flags are passed on
+                // unchanged as the button value.
+                case 0x0201:
+                case 0x0204:
+                    this.MsgMouseDown(wParam, lParam);
+                    return true;
+
+                case 0x0202:
+                case 0x0205:
+                    this.MsgMouseUp(wParam, lParam);
+                    return true;
+
+                // Only the left-button double-click message is routed here. A right-button
+                // double-click falls through to the default case.
+                case 0x0203:
+                    this.MsgMouseDoubleClick(wParam, lParam);
+                    return true;
+
+                default:
+                    return false;
+            }
+        }
+
+        protected override IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            // Only the visible host window and the hidden window are dispatched to MyWndProc.
+            // Messages for any other handle go straight to the base procedure.
+            if(hwnd == this._hwnd || hwnd == this._hwndHidden)
+            {
+                // wParam and lParam are truncated to 32 bits with unchecked casts, so a 64-bit
+                // process keeps only the low halves. The message decoders only read 16-bit fields
+                // from them.
+                if(this.MyWndProc((uint) msg, unchecked((uint) wParam.ToInt64()), unchecked((int) lParam.ToInt64())))
+                {
+                    return IntPtr.Zero;
+                }
+            }
+            return base.WndProc(hwnd, msg, wParam, lParam, ref handled);
+        }
+
+        /// <summary>
+        /// Wheel rotation is first turned into marker steps, and then the wheel event is raised
+        /// with the raw delta.
+        /// </summary>
+        internal void MsgMouseWheel(uint wParam, int lParam)
+        {
+            unsafe
+            {
+                if(this.m_trc->IsUseMouseWheel)
+                {
+                    // The signed delta in the high word of wParam is divided by 120, one notch.
+                    // Integer division truncates toward zero, so a delta of 240 gives 2 right
+                    // steps, and any partial notch under 120 moves nothing.
+                    int num = ((short) (wParam >> 0x10)) / 120;
+                    if(num > 0)
+                    {
+                        do
+                        {
+                            this.m_markers.KeyDown(Key.Right, false);
+                            num--;
+                        }
+                        while(num > 0);
+                    }
+                    // A negative notch count moves the marker left once per notch. For example, a
+                    // delta of -360 gives 3 left steps.
+                    if(num < 0)
+                    {
+                        uint num3 = (uint) -num;
+                        do
+                        {
+                            this.m_markers.KeyDown(Key.Left, false);
+                            num3--;
+                        }
+                        while(num3 > 0);
+                    }
+                }
+            }
+            // The wheel event reports 0 clicks and the unscaled delta. x and y are the signed low
+            // and high words of lParam.
+            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 0, (int) ((short) (wParam >> 0x10)), (short) lParam, (short) unchecked((lParam >> 0x10)));
+            this.OnTraceMouseWheel(e1);
+        }
+
+        /// <summary>
+        /// Only key-down moves markers. Key-up is ignored here, as is the shift state.
+        /// </summary>
+        internal void OnKey(Key key, bool isControl, bool isShift, bool isDown)
+        {
+            if(isDown)
+            {
+                this.m_markers.KeyDown(key, isControl);
+            }
+        }
+
+        /// <summary>
+        /// Shared handler for both scrollbars. nBar is 0 for horizontal and 1 for vertical. Codes 0
+        /// to 7 are the standard SB_ codes: line up/down, page up/down, thumb position or track,
+        /// top, and bottom. Any other code returns without moving or repainting.
+        /// </summary>
+        internal void OnScroll(int nBar, int nScrollCode, short nPos, bool isScroll, int scrollCount, int scrollPage, ref int scrollPos)
+        {
+            // A bar that is not currently scrolling ignores all scroll input.
+            if(!isScroll)
+            {
+                return;
+            }
+            // Largest valid position is count minus page. With count 100 and page 20 the position
+            // is kept within 0 to 80.
+            int num5 = scrollCount - scrollPage;
+            switch(nScrollCode)
+            {
+                case 0:
+                    scrollPos += -1;
+                    break;
+
+                case 1:
+                    scrollPos++;
+                    break;
+
+                case 2:
+                    scrollPos -= scrollPage;
+                    break;
+
+                case 3:
+                    scrollPos += scrollPage;
+                    break;
+
+                case 4:
+                case 5:
+                    scrollPos = nPos;
+                    break;
+
+                case 6:
+                    scrollPos = 0;
+                    break;
+
+                case 7:
+                    scrollPos = num5;
+                    break;
+
+                default:
+                    return;
+            }
+            // The upper clamp comes before the lower one. If page exceeds count, the maximum is
+            // negative and the position ends at 0.
+            if(scrollPos > num5)
+            {
+                scrollPos = num5;
+            }
+            if(scrollPos < 0)
+            {
+                scrollPos = 0;
+            }
+            // The clamped position is pushed back to the native scrollbar with redraw enabled. The
+            // plot is then repainted for the new offset.
+            Module1.SetScrollPos(this._hwnd, nBar, scrollPos, 1);
+            this.ScrollRepaint();
+        }
+
+        internal void OnVScroll(int nScrollCode, short nPos)
+        {
+            this.OnScroll(1, nScrollCode, nPos, this.m_isScrollY, this.m_scrollCountY, this.m_scrollPageY, ref this.m_scrollPosY);
+        }
+
+        protected virtual void OnDrawAfterBackground(DrawTraceEventArgs e)
+        {
+            this.raise_DrawAfterBackground(this, e);
+        }
+
+        protected virtual void OnDrawAfterData(DrawTraceEventArgs e)
+        {
+            this.raise_DrawAfterData(this, e);
+        }
+
+        protected virtual void OnDrawAfterDataTrace(DrawTraceEventArgs e)
+        {
+            this.raise_DrawAfterDataTrace(this, e);
+        }
+
+        protected virtual void OnDrawAfterMarker(DrawTraceEventArgs e)
+        {
+            this.raise_DrawAfterMarker(this, e);
+        }
+
+        protected virtual void OnDrawAfterMarkerInx(DrawTraceEventArgs e)
+        {
+            this.raise_DrawAfterMarkerInx(this, e);
+        }
+
+        protected virtual void OnDrawBeforeBackground(DrawTraceEventArgs e)
+        {
+            this.raise_DrawBeforeBackground(this, e);
+        }
+
+        protected virtual void OnDrawBeforeData(DrawTraceEventArgs e)
+        {
+            this.raise_DrawBeforeData(this, e);
+        }
+
+        protected virtual void OnDrawBeforeDataTrace(DrawTraceEventArgs e)
+        {
+            this.raise_DrawBeforeDataTrace(this, e);
+        }
+
+        protected virtual void OnDrawBeforeMarker(DrawTraceEventArgs e)
+        {
+            this.raise_DrawBeforeMarker(this, e);
+        }
+
+        protected virtual void OnDrawBeforeMarkerInx(DrawTraceEventArgs e)
+        {
+            this.raise_DrawBeforeMarkerInx(this, e);
+        }
+
+        protected virtual void OnDrawCustomMarker(DrawTraceEventArgs e)
+        {
+            this.raise_DrawCustomMarker(this, e);
+        }
+
+        protected virtual void OnDrawMoveMarkerInx(DrawTraceEventArgs e)
+        {
+            this.raise_DrawMoveMarkerInx(this, e);
+        }
+
+        /// <summary>
+        /// Every control with focus becomes the focus control. It also becomes the key-translation
+        /// target only when translation is enabled; otherwise that target is cleared.
+        /// </summary>
+        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            DrawEngineCtl ctl2;
+            if(this.m_isKeyTranslateEnable)
+            {
+                ctl2 = this;
+            }
+            else
+            {
+                ctl2 = null;
+            }
+            s_focusTranslateCtl = ctl2;
+            s_focusCtl = this;
+            base.OnGotKeyboardFocus(e);
+        }
+
+        /// <summary>
+        /// When key events are enabled and the markers consume the key, the base handler is
+        /// skipped. Control counts only when it is the sole modifier, so Ctrl+Shift is treated as
+        /// no Control.
+        /// </summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            unsafe
+            {
+                if(this.m_trc->IsUseKeyEvents)
+                {
+                    if(this.m_markers.KeyDown(e.Key, e.KeyboardDevice.Modifiers == ModifierKeys.Control))
+                    {
+                        return;
+                    }
+                }
+                base.OnKeyDown(e);
+            }
+        }
+
+        protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        {
+            if(s_focusTranslateCtl == this)
+            {
+                s_focusTranslateCtl = null;
+            }
+            if(s_focusCtl == this)
+            {
+                s_focusCtl = null;
+            }
+            base.OnLostKeyboardFocus(e);
+        }
+
+        protected virtual void OnTraceMouseDoubleClick(TraceMouseEventArgs e)
+        {
+            this.raise_TraceMouseDoubleClick(this, e);
+        }
+
+        protected virtual void OnTraceMouseDown(TraceMouseEventArgs e)
+        {
+            this.raise_TraceMouseDown(this, e);
+        }
+
+        protected virtual void OnTraceMouseMove(TraceMouseEventArgs e)
+        {
+            this.raise_TraceMouseMove(this, e);
+        }
+
+        protected virtual void OnTraceMouseUp(TraceMouseEventArgs e)
+        {
+            this.raise_TraceMouseUp(this, e);
+        }
+
+        protected virtual void OnTraceMouseWheel(TraceMouseEventArgs e)
+        {
+            this.raise_TraceMouseWheel(this, e);
+        }
+
+        protected void raise_DrawAfterBackground(object value0, DrawTraceEventArgs value1)
+        {
+            DrawAfterBackgroundEventHandler handler1 = this.m_drawAfterBackground;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawAfterData(object value0, DrawTraceEventArgs value1)
+        {
+            DrawAfterDataEventHandler handler1 = this.m_drawAfterData;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawAfterDataTrace(object value0, DrawTraceEventArgs value1)
+        {
+            DrawAfterDataTraceEventHandler handler1 = this.m_drawAfterDataTrace;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawAfterMarker(object value0, DrawTraceEventArgs value1)
+        {
+            DrawAfterMarkerEventHandler handler1 = this.m_drawAfterMarker;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawAfterMarkerInx(object value0, DrawTraceEventArgs value1)
+        {
+            DrawAfterMarkerInxEventHandler handler1 = this.m_drawAfterMarkerInx;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawBeforeBackground(object value0, DrawTraceEventArgs value1)
+        {
+            DrawBeforeBackgroundEventHandler handler1 = this.m_drawBeforeBackground;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawBeforeData(object value0, DrawTraceEventArgs value1)
+        {
+            DrawBeforeDataEventHandler handler1 = this.m_drawBeforeData;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawBeforeDataTrace(object value0, DrawTraceEventArgs value1)
+        {
+            DrawBeforeDataTraceEventHandler handler1 = this.m_drawBeforeDataTrace;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawBeforeMarker(object value0, DrawTraceEventArgs value1)
+        {
+            DrawBeforeMarkerEventHandler handler1 = this.m_drawBeforeMarker;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawBeforeMarkerInx(object value0, DrawTraceEventArgs value1)
+        {
+            DrawBeforeMarkerInxEventHandler handler1 = this.m_drawBeforeMarkerInx;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawCustomMarker(object value0, DrawTraceEventArgs value1)
+        {
+            DrawCustomMarkerEventHandler handler1 = this.m_drawCustomMarker;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_DrawMoveMarkerInx(object value0, DrawTraceEventArgs value1)
+        {
+            DrawMoveMarkerInxEventHandler handler1 = this.m_drawMoveMarkerInx;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_TraceMouseDoubleClick(object value0, TraceMouseEventArgs value1)
+        {
+            TraceMouseEventHandler handler1 = this.m_traceMouseDoubleClick;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_TraceMouseDown(object value0, TraceMouseEventArgs value1)
+        {
+            TraceMouseEventHandler handler1 = this.m_traceMouseDown;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_TraceMouseMove(object value0, TraceMouseEventArgs value1)
+        {
+            TraceMouseEventHandler handler1 = this.m_traceMouseMove;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_TraceMouseUp(object value0, TraceMouseEventArgs value1)
+        {
+            TraceMouseEventHandler handler1 = this.m_traceMouseUp;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        protected void raise_TraceMouseWheel(object value0, TraceMouseEventArgs value1)
+        {
+            TraceMouseEventHandler handler1 = this.m_traceMouseWheel;
+            if(handler1 != null)
+            {
+                handler1(value0, value1);
+            }
+        }
+
+        /// <summary>
+        /// Must run while the refresh timer still exists, because its Tick handler is removed here.
+        /// </summary>
+        private void RemoveEvents()
+        {
+            DependencyPropertyDescriptor.FromProperty(Control.FontFamilyProperty, typeof(Control)).RemoveValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.FontSizeProperty, typeof(Control)).RemoveValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.FontWeightProperty, typeof(Control)).RemoveValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.FontStyleProperty, typeof(Control)).RemoveValueChanged(this, new EventHandler(Module1.OnFontChanged));
+            DependencyPropertyDescriptor.FromProperty(Control.BackgroundProperty, typeof(Control)).RemoveValueChanged(this, new EventHandler(Module1.OnBackgroundChanged));
+            this.tmrRefresh.Tick -= new EventHandler(this.tmrRefresh_Tick);
+        }
+
+        /// <summary>
+        /// Invalidates the window without erasing, then posts WM_PAINT (15). This only happens when
+        /// the repaint state is 0 and a window exists. The state becomes PostPaint, so further
+        /// scrolls before that paint post nothing more.
+        /// </summary>
+        internal void ScrollRepaint()
+        {
+            unsafe
+            {
+                if((this._hwnd != IntPtr.Zero) && 0 == this.m_scrollRepaintState)
+                {
+                    Module1.InvalidateRect(this._hwnd, 0, 0);
+                    Module1.PostMessageA(this._hwnd, 15, 0, (void*) 0);
+                    this.m_scrollRepaintState = ScrollRepaintState.PostPaint;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Marks the scrollbar settings as needing to be applied again. The scroll property setters
+        /// call this after any accepted change.
+        /// </summary>
+        internal void SetScrollDirty()
+        {
+            this.m_scrollState = ScrollState.Invalid;
+        }
+
+        /// <summary>
+        /// Stopping before starting restarts the interval, so repeated requests within one interval
+        /// produce a single tick.
+        /// </summary>
+        internal void TimerRefreshStart()
+        {
+            this.tmrRefresh.Stop();
+            this.tmrRefresh.Start();
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        internal bool IsDisposed()
+        {
+            return this.m_bDisposed;
+        }
+
+        /// <summary>
+        /// True only when the handle is a live window whose GWL_STYLE has WS_VISIBLE (0x10000000)
+        /// set.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        private bool IsMyWindowVisible()
+        {
+            bool flag;
+            if((Module1.IsWindow(this._hwnd) != 0) && (0 != (Module1.GetWindowLongA(this._hwnd, -16) & 0x10000000)))
+            {
+                flag = true;
+            }
+            else
+            {
+                flag = false;
+            }
+            return flag;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private bool IsScrollLocked()
+        {
+            return (this.m_scrollRepaintState == ScrollRepaintState.Locked);
+        }
+
+        /// <summary>
+        /// Gate checked by every draw callback before raising an event. It returns false after
+        /// dispose.
+        /// </summary>
+        internal bool IsOnDrawEnable
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if(this.m_bDisposed)
+                {
+                    return false;
+                }
+                unsafe
+                {
+                    // Until the first draw has happened, a call from a thread that is not STA
+                    // returns false and raises nothing. Once an STA call succeeds, the check is
+                    // skipped from then on.
+                    if(!this.m_bFirstDraw)
+                    {
+                        if(Thread.CurrentThread.ApartmentState != ApartmentState.STA)
+                        {
+                            return false;
+                        }
+                        this.m_bFirstDraw = true;
+                    }
+                    // A font is created on demand and handed to the trace, so event handlers
+                    // always get a valid font handle.
+                    if(this.m_hFont == IntPtr.Zero)
+                    {
+                        this.NewFont();
+                        this.m_trc->Hfont = this.m_hFont;
+                    }
+                }
+                return true;
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public bool AnnIsLinesTopAuto
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_ann.IsLinesTopAuto;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.IsLinesTopAuto = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public Color AnnXColor
+        {
+            get
+            {
+                return this.m_ann.XColor;
+            }
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.XColor = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public NumberType AnnXNumberType
+        {
+            get
+            {
+                return this.m_ann.XNumberType;
+            }
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.XNumberType = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public string AnnXTitle
+        {
+            get
+            {
+                return this.m_ann.XTitle;
+            }
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.XTitle = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public bool AnnXVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_ann.XVisible;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.XVisible = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public bool AnnXYIsForeColor
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_ann.XYIsForeColor;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.XYIsForeColor = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public Color AnnYColor
+        {
+            get
+            {
+                return this.m_ann.YColor;
+            }
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.YColor = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public NumberType AnnYNumberType
+        {
+            get
+            {
+                return this.m_ann.YNumberType;
+            }
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.YNumberType = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public string AnnYTitle
+        {
+            get
+            {
+                return this.m_ann.YTitle;
+            }
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.YTitle = value;
+                }
+            }
+        }
+
+        [Category("Annotation")]
+        [Description("")]
+        public bool AnnYVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_ann.YVisible;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoAnn)
+                {
+                    this.m_ann.YVisible = value;
+                }
+            }
+        }
+
+        [Category("Appearance")]
+        [Description("")]
+        public BorderType BorderStyle
+        {
+            get
+            {
+                unsafe
+                {
+                    return this.m_trc->BorderStyle;
+                }
+            }
+            set
+            {
+                unsafe
+                {
+                    TraceStruct* trc1 = this.m_trc;
+                    if(trc1->BorderStyle != value)
+                    {
+                        trc1->BorderStyle = value;
+                        this.InvalidateControl();
+                    }
+                }
+            }
+        }
+
+        [Category("Objects")]
+        [Description("")]
+        public Data CData
+        {
+            get
+            {
+                return this.m_data;
+            }
+        }
+
+        [Category("Objects")]
+        [Description("")]
+        public Draw CDraw
+        {
+            get
+            {
+                return this.m_draw;
+            }
+        }
+
+        [Category("Objects")]
+        [Description("")]
+        public Annotation CAnnotation
+        {
+            get
+            {
+                return this.m_ann;
+            }
+        }
+
+        [Category("Objects")]
+        [Description("")]
+        public Grid CGrid
+        {
+            get
+            {
+                return this.m_grid;
+            }
+        }
+
+        [Category("Objects")]
+        [Description("")]
+        public Map CMap
+        {
+            get
+            {
+                return this.m_map;
+            }
+        }
+
+        [Category("Objects")]
+        [Description("")]
+        public Markers CMarkers
+        {
+            get
+            {
+                return this.m_markers;
+            }
+        }
+
+        [Category("Objects")]
+        [Description("")]
+        public Scale CScale
+        {
+            get
+            {
+                return this.m_scale;
+            }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public DrawEngineCtl CtlBelow
+        {
+            get
+            {
+                ITraceBelow ctl1 = this.m_oTrcBelow;
+                if(ctl1 != null)
+                {
+                    return (ctl1 as DrawEngineCtl);
+                }
+                return null;
+            }
+        }
+
+        public virtual IntPtr BufferDeviceContext
+        {
+            get
+            {
+                unsafe
+                {
+                    return new IntPtr(this.m_trc->MemDcDraw);
+                }
+            }
+        }
+
+        public virtual Size BufferDeviceContextSize
+        {
+            get
+            {
+                unsafe
+                {
+                    Size size1 = new Size();
+                    size1.Width = this.m_trc->ClientWidth;
+                    size1.Height = this.m_trc->ClientHeight;
+                    return size1;
+                }
+            }
+            // Setting a size of zero or less for both width and height takes the real client
+            // rectangle from the window. Otherwise the rectangle is resized from its current
+            // top-left corner.
+            set
+            {
+                unsafe
+                {
+                    TraceStruct* trc1;
+                    int num1;
+                    // An unchanged size does nothing, so the buffer is not resized again.
+                    if(this.m_trc->ClientWidth != value.Width || this.m_trc->ClientHeight != value.Height)
+                    {
+                        this.m_trc->ClientWidth = (int) value.Width;
+                        this.m_trc->ClientHeight = (int) value.Height;
+                        num1 = ((trc1 = this.m_trc)->ClientWidth);
+                        if(num1 <= 0 && trc1->ClientHeight <= 0)
+                        {
+                            Module1.GetClientRect(this.GetHwnd(), &this.m_trc->ClientRect);
+                        }
+                        else
+                        {
+                            trc1->ClientRect.right = trc1->ClientRect.left + num1;
+                            trc1 = this.m_trc;
+                            trc1->ClientRect.bottom = (trc1->ClientHeight + trc1->ClientRect.top);
+                        }
+                        this.DoSize();
+                    }
+                }
+            }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public ITraceAbove TraceAbove
+        {
+            get
+            {
+                return this.m_oTrcAbove;
+            }
+            set
+            {
+                this.m_oTrcAbove = value;
+            }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public IMarkerLink MarkerLink
+        {
+            get
+            {
+                return this.m_oMkrLink;
+            }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public IDataScan DataScan
+        {
+            get
+            {
+                return this.m_oDataScan;
+            }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public IUnitConvert UnitConvert
+        {
+            get
+            {
+                return this.m_oUnitConvert;
+            }
+        }
+
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public ReflectToObjectsType ReflectToObjects
+        {
+            get
+            {
+                return this.m_reflectToObj;
+            }
+            set
+            {
+                if(this.m_reflectToObj != value)
+                {
+                    this.m_reflectToObj = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The refresh lock is stored per thread, keyed by thread id under a lock on this object. A
+        /// thread that never set it reads as true, meaning refresh is enabled.
+        /// </summary>
+        [Category("Behavior")]
+        [Description("")]
+        public bool IsRefreshOnChanged
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                bool flag = false;
+                uint currentThreadId = Module1.GetCurrentThreadId();
+                Monitor.Enter(this);
+                if(this.m_bMapRefreshLock.ContainsKey(currentThreadId))
+                {
+                    flag = Convert.ToBoolean(this.m_bMapRefreshLock[currentThreadId]);
+                }
+                Monitor.Exit(this);
+                return !flag;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                uint currentThreadId = Module1.GetCurrentThreadId();
+                Monitor.Enter(this);
+                // The table stores the inverse, so true in the table means refresh is locked for
+                // that thread.
+                bool isLocked = !value;
+                this.m_bMapRefreshLock[currentThreadId] = isLocked;
+                Monitor.Exit(this);
+            }
+        }
+
+        public bool IsRefreshInProgress
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                unsafe
+                {
+                    return this.m_trc->IsUpdateDataTimerReq;
+                }
+            }
+        }
+
+        [Category("Behavior")]
+        [Description("")]
+        public bool IsChanged
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                unsafe
+                {
+                    return this.m_trc->IsChanged;
+                }
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                unsafe
+                {
+                    TraceStruct* trc1 = this.m_trc;
+                    if(trc1->IsChanged != value)
+                    {
+                        trc1->IsChanged = value;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A control stacked under another reports the top control's visibility. The topmost
+        /// control is visible if it is shown or forced visible.
+        /// </summary>
+        [Category("Linkages")]
+        [Description("")]
+        public bool IsTopWindowVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                int num;
+                if(this.m_oTrcAbove != null)
+                {
+                    return this.m_oTrcAbove.IsTopWindowVisible;
+                }
+                if(this.IsVisible || this._isForceTopWindowVisible)
+                {
+                    num = 1;
+                }
+                else
+                {
+                    num = 0;
+                }
+                return (0 != ((short) (((int) ((short) num)) & 1)));
+            }
+        }
+
+        /// <summary>
+        /// The mutex serialising drawing comes from the top of the stack. If this control is the
+        /// top, a custom mutex is used when set, and otherwise the trace's own mutex.
+        /// </summary>
+        [Category("Linkages")]
+        [Description("")]
+        public unsafe void* TopWindowDrawMutex
+        {
+            get
+            {
+                ITraceAbove above = this.m_oTrcAbove;
+                if(above != null)
+                {
+                    return above.TopWindowDrawMutex;
+                }
+                if(this._hCustomDrawMutex != IntPtr.Zero)
+                {
+                    return this._hCustomDrawMutex.ToPointer();
+                }
+                return (void*) this.m_trc->DrawMutex;
+            }
+        }
+
+        public bool IsWindowEnabled
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this._isWindowEnabled;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this._isWindowEnabled = value;
+            }
+        }
+
+        [Category("Behavior")]
+        [Description("Whether some special keys are translated for internal use.")]
+        public bool IsKeyTranslateEnable
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_isKeyTranslateEnable;
+            }
+            // Turning translation off while this control is the translation target clears the
+            // target at once, rather than waiting for focus to move.
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.m_isKeyTranslateEnable != value)
+                {
+                    this.m_isKeyTranslateEnable = value;
+                    if(!value && (s_focusTranslateCtl == this))
+                    {
+                        s_focusTranslateCtl = null;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Each line holds one value, or a real and imaginary pair separated by a tab.
+        /// </summary>
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
+        [Category("Data")]
+        [Description("")]
+        public string[] DataAsStrings
+        {
+            get
+            {
+                Trace trace1 = this.m_data[0];
+                double[] DataAsSet = trace1.DataAsSet;
+                // With no data set, a single empty line is returned rather than an empty array.
+                if(DataAsSet == null)
+                {
+                    return new string[] { "" };
+                }
+                bool isComplex = trace1.IsComplex;
+                // Complex data is stored interleaved, so the line count is half the array length.
+                // For example, 6 doubles become 3 lines.
+                int num2 = isComplex ? (DataAsSet.Length / 2) : DataAsSet.Length;
+                string[] textArray1 = new string[num2];
+                int index = 0;
+                int num4 = 0;
+                if(0 < num2)
+                {
+                    do
+                    {
+                        string text1;
+                        double num5 = DataAsSet[index];
+                        textArray1[num4] = Module1.FormatDouble(num5);
+                        index++;
+                        if(isComplex)
+                        {
+                            double num6 = DataAsSet[index];
+                            text1 = Module1.FormatDouble(num6);
+                            textArray1[num4] = string.Concat(textArray1[num4], "\t", text1);
+                            index++;
+                        }
+                        num4++;
+                    } while(num4 < num2);
+                }
+                return textArray1;
+            }
+            // Text parsing: lines are trimmed, and blank lines are skipped without producing
+            // values. The caller's array is trimmed in place.
+            set
+            {
+                if(this.DoData)
+                {
+                    Trace trace1 = this.m_data[0];
+                    bool flag1 = false;
+                    int num2 = 0;
+                    if(value != null)
+                    {
+                        int index = 0;
+                        while(index < value.Length)
+                        {
+                            value[index] = value[index].Trim();
+                            if(value[index].Length > 0)
+                            {
+                                num2++;
+                                // If any line holds a space or tab, the whole set is parsed as
+                                // complex pairs.
+                                flag1 |= value[index].IndexOfAny(" \t".ToCharArray()) >= 0;
+                            }
+                            index++;
+                        }
+                    }
+                    // With no non-blank lines, the trace is cleared instead of being given an
+                    // empty set.
+                    if(num2 <= 0)
+                    {
+                        trace1.Clear();
+                        return;
+                    }
+                    // Complex data takes two doubles per non-blank line. For example, 4 lines
+                    // become 8 values.
+                    double[] numArray1 = new double[((!flag1) ? 1 : 2) * num2];
+                    int index2 = 0;
+                    int index3 = 0;
+                    while(index3 < value.Length)
+                    {
+                        if(value[index3].Length > 0)
+                        {
+                            int num4 = value[index3].IndexOfAny(" \t".ToCharArray());
+                            string str = value[index3];
+                            if(num4 >= 0)
+                            {
+                                str = str.Substring(0, num4);
+                            }
+                            try
+                            {
+                                // Values are parsed with the module's number format. A bad value
+                                // throws ArgumentException naming the text and its 1-based line
+                                // number.
+                                numArray1[index2] = Convert.ToDouble(str, Module1.GetNumberFormat());
+                                index2++;
+                            }
+                            catch(Exception exception1)
+                            {
+                                throw new ArgumentException(string.Format("Invalid double '{0}' on line {1}", str, (index3 + 1)), exception1);
+                            }
+                            if(flag1)
+                            {
+                                double num5 = 0;
+                                // In complex mode, a line with only one value gets 0 for its
+                                // second value.
+                                if(num4 >= 0)
+                                {
+                                    str = value[index3].Substring(num4 + 1).Trim();
+                                    try
+                                    {
+                                        num5 = Convert.ToDouble(str, Module1.GetNumberFormat());
+                                    }
+                                    catch(Exception exception3)
+                                    {
+                                        throw new ArgumentException(string.Format("Invalid double '{0}' on line {1}", str, (index3 + 1)), exception3);
+                                    }
+                                }
+                                numArray1[index2] = num5;
+                                index2++;
+                            }
+                        }
+                        index3++;
+                    }
+                    trace1.DataSet(numArray1, flag1, false, numArray1.Length, 0);
+                }
+            }
+        }
+
+        [DefaultValue(1)]
+        [Category("Data")]
+        [Description("")]
+        public int DataCount
+        {
+            get
+            {
+                return this.m_data.Count;
+            }
+            set
+            {
+                if(this.DoData)
+                {
+                    this.m_data.Count = value;
+                }
+            }
+        }
+
+        [Category("Data")]
+        [Description("")]
+        public string DataXUnit
+        {
+            get
+            {
+                return this.m_data.XUnit;
+            }
+            set
+            {
+                if(this.DoData)
+                {
+                    this.m_data.XUnit = value;
+                }
+            }
+        }
+
+        [Category("Data")]
+        [Description("")]
+        public string DataYUnit
+        {
+            get
+            {
+                return this.m_data.YUnit;
+            }
+            set
+            {
+                if(this.DoData)
+                {
+                    this.m_data.YUnit = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// These single-value draw properties act on entry 0. A setter replaces the whole per-trace
+        /// array with a one-element array.
+        /// </summary>
+        [Category("Draw")]
+        [Description("")]
+        public System.Windows.Media.Color DrawAltColor
+        {
+            get
+            {
+                return this.m_draw.AltColor[0];
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    System.Windows.Media.Color[] colorArray1 = new System.Windows.Media.Color[] { value };
+                    this.m_draw.AltColor = colorArray1;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public System.Windows.Media.Color DrawColor
+        {
+            get
+            {
+                return this.m_draw.Color[0];
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    System.Windows.Media.Color[] colorArray1 = new System.Windows.Media.Color[] { value };
+                    this.m_draw.Color = colorArray1;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public GraphDrawType DrawGraphType
+        {
+            get
+            {
+                return this.m_draw.GraphType[0];
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    GraphDrawType[] typeArray1 = new GraphDrawType[] { value };
+                    this.m_draw.GraphType = typeArray1;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public BarDrawType DrawBarType
+        {
+            get
+            {
+                return this.m_draw.BarType;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.BarType = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public float DrawLineWidth
+        {
+            get
+            {
+                return this.m_draw.LineWidth[0];
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    float[] numArray1 = new float[] { value };
+                    this.m_draw.LineWidth = numArray1;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public PointDrawType DrawPointType
+        {
+            get
+            {
+                return this.m_draw.PointType;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.PointType = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public int DrawShapeSize
+        {
+            get
+            {
+                return this.m_draw.ShapeSize;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.ShapeSize = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public ShapeDrawType DrawShapeType
+        {
+            get
+            {
+                return this.m_draw.ShapeType;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.ShapeType = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public System.Windows.Media.Color DrawSymColor
+        {
+            get
+            {
+                return this.m_draw.SymColor;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.SymColor = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public StateType DrawSymPilotShape
+        {
+            get
+            {
+                return this.m_draw.SymPilotShape;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.SymPilotShape = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public float DrawSymPilotSize
+        {
+            get
+            {
+                return this.m_draw.SymPilotSize;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.SymPilotSize = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public StateType DrawSymStateShape
+        {
+            get
+            {
+                return this.m_draw.SymStateShape;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.SymStateShape = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public float DrawSymStateSize
+        {
+            get
+            {
+                return this.m_draw.SymStateSize;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.SymStateSize = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public SymbolDrawType DrawSymType
+        {
+            get
+            {
+                return this.m_draw.SymType;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.SymType = value;
+                }
+            }
+        }
+
+        [Category("Draw")]
+        [Description("")]
+        public DrawLimitType DrawLimit
+        {
+            get
+            {
+                return this.m_draw.DrawLimit;
+            }
+            set
+            {
+                if(this.DoDraw)
+                {
+                    this.m_draw.DrawLimit = value;
+                }
+            }
+        }
+
+        internal IntPtr Trace
+        {
+            get
+            {
+                unsafe
+                {
+                    return new IntPtr((void*) this.m_trc);
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public System.Windows.Media.Color GridBackColor
+        {
+            get
+            {
+                return this.m_grid.BackColor;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.BackColor = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public BorderType GridBorderStyle
+        {
+            get
+            {
+                return this.m_grid.BorderStyle;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.BorderStyle = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public System.Windows.Media.Color GridColor
+        {
+            get
+            {
+                return this.m_grid.Color;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.Color = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public System.Windows.Media.Color GridBorderColor
+        {
+            get
+            {
+                return this.m_grid.BorderColor;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.BorderColor = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public float GridLineWidth
+        {
+            get
+            {
+                return this.m_grid.LineWidth;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.LineWidth = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public float GridBorderLineWidth
+        {
+            get
+            {
+                return this.m_grid.BorderLineWidth;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.BorderLineWidth = value;
+                }
+            }
+        }
+
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
+        [Category("Grid")]
+        [Description("")]
+        public string[] GridText
+        {
+            get
+            {
+                return this.m_grid.Text;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.Text = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public bool GridVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_grid.IsVisible;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.IsVisible = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public GridDrawType GridXLineType
+        {
+            get
+            {
+                return this.m_grid.XLineType;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.XLineType = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public short GridXTicks
+        {
+            get
+            {
+                return this.m_grid.XTicks;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.XTicks = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public double GridXMaxDecades
+        {
+            get
+            {
+                return this.m_grid.XMaxDecades;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.XMaxDecades = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public GridDrawType GridYLineType
+        {
+            get
+            {
+                return this.m_grid.YLineType;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.YLineType = value;
+                }
+            }
+        }
+
+        [Category("Grid")]
+        [Description("")]
+        public short GridYTicks
+        {
+            get
+            {
+                return this.m_grid.YTicks;
+            }
+            set
+            {
+                if(this.DoGrid)
+                {
+                    this.m_grid.YTicks = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Single-marker properties act on marker 0. When there are no markers, getters return
+        /// fixed defaults, and setters create one marker first.
+        /// </summary>
+        [Category("Marker")]
+        [Description("")]
+        public System.Windows.Media.Color MkrColor
+        {
+            get
+            {
+                if(this.m_markers.Count < 1)
+                {
+                    return System.Windows.Media.Colors.Red;
+                }
+                return this.m_markers[0].Color;
+            }
+            set
+            {
+                if(this.DoMkr)
+                {
+                    if(this.m_markers.Count < 1)
+                    {
+                        this.m_markers.Count = 1;
+                    }
+                    // The colour is set on the whole marker collection, not only on marker 0.
+                    this.m_markers.Color = value;
+                }
+            }
+        }
+
+        [Category("Marker")]
+        [Description("")]
+        public bool MkrIsOnDataPoint
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if(this.m_markers.Count < 1)
+                {
+                    return true;
+                }
+                return this.m_markers[0].IsOnDataPoint;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoMkr)
+                {
+                    if(this.m_markers.Count < 1)
+                    {
+                        this.m_markers.Count = 1;
+                    }
+                    this.m_markers[0].IsOnDataPoint = value;
+                }
+            }
+        }
+
+        [Category("Marker")]
+        [Description("")]
+        public MkrShapeType MkrShape
+        {
+            get
+            {
+                if(this.m_markers.Count < 1)
+                {
+                    return MkrShapeType.Auto;
+                }
+                return this.m_markers[0].Shape;
+            }
+            set
+            {
+                if(this.DoMkr)
+                {
+                    if(this.m_markers.Count < 1)
+                    {
+                        this.m_markers.Count = 1;
+                    }
+                    this.m_markers[0].Shape = value;
+                }
+            }
+        }
+
+        [Category("Marker")]
+        [Description("")]
+        public bool MkrVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if(this.m_markers.Count < 1)
+                {
+                    return false;
+                }
+                return this.m_markers[0].IsVisible;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoMkr)
+                {
+                    if(this.m_markers.Count < 1)
+                    {
+                        this.m_markers.Count = 1;
+                    }
+                    this.m_markers[0].IsVisible = value;
+                }
+            }
+        }
+
+        [Category("Markers")]
+        [DefaultValue(1)]
+        [Description("")]
+        public int MkrsCount
+        {
+            get
+            {
+                return this.m_markers.Count;
+            }
+            set
+            {
+                if(this.DoMkrs)
+                {
+                    this.m_markers.Count = value;
+                }
+            }
+        }
+
+        [DefaultValue(true)]
+        [Description("")]
+        [Category("Markers")]
+        public bool MkrsIsAnnotVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_markers.IsAnnotVisible;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoMkrs)
+                {
+                    this.m_markers.IsAnnotVisible = value;
+                }
+            }
+        }
+
+        [Description("")]
+        [DefaultValue(true)]
+        [Category("Markers")]
+        public bool MkrsIsKeyEnable
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_markers.IsKeyEnable;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoMkrs)
+                {
+                    this.m_markers.IsKeyEnable = value;
+                }
+            }
+        }
+
+        [Description("")]
+        [DefaultValue(true)]
+        [Category("Markers")]
+        public bool MkrsIsMouseEnable
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_markers.IsMouseEnable;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoMkrs)
+                {
+                    this.m_markers.IsMouseEnable = value;
+                }
+            }
+        }
+
+        [Category("Markers")]
+        [Description("")]
+        [DefaultValue(0f)]
+        public float MkrsLineWidth
+        {
+            get
+            {
+                return this.m_markers.LineWidth;
+            }
+            set
+            {
+                if(this.DoMkrs)
+                {
+                    this.m_markers.LineWidth = value;
+                }
+            }
+        }
+
+        [Description("")]
+        [Category("Markers")]
+        [DefaultValue(false)]
+        public bool MkrsIsCustom
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.m_markers.IsCustom;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                if(this.DoMkrs)
+                {
+                    this.m_markers.IsCustom = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public XCoordType SclXCoordinate
+        {
+            get
+            {
+                return this.m_scale.XCoordinate;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.XCoordinate = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public double SclXDataMax
+        {
+            get
+            {
+                return this.m_scale.XDataMax;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.XDataMax = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public double SclXDataMin
+        {
+            get
+            {
+                return this.m_scale.XDataMin;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.XDataMin = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public XAxisType SclXStyle
+        {
+            get
+            {
+                return this.m_scale.XStyle;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.XStyle = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public YCoordType SclYCoordinate
+        {
+            get
+            {
+                return this.m_scale.YCoordinate;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.YCoordinate = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public double SclYMax
+        {
+            get
+            {
+                return this.m_scale.YMax;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.YMax = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public double SclYMin
+        {
+            get
+            {
+                return this.m_scale.YMin;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.YMin = value;
+                }
+            }
+        }
+
+        [Category("Scale")]
+        [Description("")]
+        public YAxisType SclYStyle
+        {
+            get
+            {
+                return this.m_scale.YStyle;
+            }
+            set
+            {
+                if(this.DoScl)
+                {
+                    this.m_scale.YStyle = value;
+                }
+            }
+        }
+
+        [Category("Linkages")]
+        [Description("")]
+        public bool IsForceTopWindowVisible
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this._isForceTopWindowVisible;
+            }
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this._isForceTopWindowVisible = value;
+            }
+        }
+
+        [Category("Text")]
+        [Description("Sets the Text above the grid")]
+        public string Title
+        {
+            get
+            {
+                unsafe
+                {
+                    return new string(Module1.BstrToChars(&this.m_trc->Title));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stores a raw handle value as a 32-bit integer. Values beyond 32 bits cannot be
+        /// represented through this property.
+        /// </summary>
+        [Category("Linkages")]
+        [Description("")]
+        public int CustomDrawMutex
+        {
+            get
+            {
+                return this._hCustomDrawMutex.ToInt32();
+            }
+            set
+            {
+                this._hCustomDrawMutex = new IntPtr(value);
+            }
+        }
+
+        [Category("Scroll")]
+        [Description("")]
+        public int ScrollCountX
+        {
+            get
+            {
+                return this.m_scrollCountX;
+            }
+            // Scroll properties clamp negative values to 0. Changes are dropped entirely while
+            // scrolling is locked, and an accepted change marks the scroll settings dirty.
+            set
+            {
+                if(value < 0)
+                {
+                    value = 0;
+                }
+                if((this.m_scrollCountX != value) && !this.IsScrollLocked())
+                {
+                    this.m_scrollCountX = value;
+                    this.SetScrollDirty();
+                }
+            }
+        }
+
+        [Category("Scroll")]
+        [Description("")]
+        public int ScrollPageX
+        {
+            get
+            {
+                return this.m_scrollPageX;
+            }
+            set
+            {
+                if(value < 0)
+                {
+                    value = 0;
+                }
+                if((this.m_scrollPageX != value) && !this.IsScrollLocked())
+                {
+                    this.m_scrollPageX = value;
+                    this.SetScrollDirty();
+                }
+            }
+        }
+
+        [Category("Scroll")]
+        [Description("")]
+        public int ScrollPosX
+        {
+            get
+            {
+                return this.m_scrollPosX;
+            }
+            set
+            {
+                if(value < 0)
+                {
+                    value = 0;
+                }
+                if((this.m_scrollPosX != value) && !this.IsScrollLocked())
+                {
+                    this.m_scrollPosX = value;
+                    this.SetScrollDirty();
+                }
+            }
+        }
+
+        [Category("Scroll")]
+        [Description("")]
+        public int ScrollCountY
+        {
+            get
+            {
+                return this.m_scrollCountY;
+            }
+            set
+            {
+                if(value < 0)
+                {
+                    value = 0;
+                }
+                if((this.m_scrollCountY != value) && !this.IsScrollLocked())
+                {
+                    this.m_scrollCountY = value;
+                    this.SetScrollDirty();
+                }
+            }
+        }
+
+        [Category("Scroll")]
+        [Description("")]
+        public int ScrollPageY
+        {
+            get
+            {
+                return this.m_scrollPageY;
+            }
+            set
+            {
+                if(value < 0)
+                {
+                    value = 0;
+                }
+                if((this.m_scrollPageY != value) && !this.IsScrollLocked())
+                {
+                    this.m_scrollPageY = value;
+                    this.SetScrollDirty();
+                }
+            }
+        }
+
+        [Category("Scroll")]
+        [Description("")]
+        public int ScrollPosY
+        {
+            get
+            {
+                return this.m_scrollPosY;
+            }
+            set
+            {
+                if(value < 0)
+                {
+                    value = 0;
+                }
+                if((this.m_scrollPosY != value) && !this.IsScrollLocked())
+                {
+                    this.m_scrollPosY = value;
+                    this.SetScrollDirty();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,162 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
+using Agilent.SA.TekInstr.Wpf;
+
+
+namespace Agilent.SA.Graph.DrawEngine.Wpf {
+    /// <summary>
+    /// Grid settings for one trace. Geometry comes straight from the native record, while colour
+    /// getters return the control's cached values.
+    /// </summary>
+    public unsafe class Grid {
+        TraceStruct* m_trc;
+        DrawEngineCtl m_trcCtl;
+
+        protected internal Grid(DrawEngineCtl trcCtl) {
+            m_trcCtl = trcCtl;
+            m_trc = (TraceStruct*)m_trcCtl.Trace.ToPointer();
+        }
+
+        public String[] Text {
+            get { return TrcWrapper.CArr2StringArr((_bstr_t*)&m_trc->g_Text); }
+        }
+
+        /// <summary>
+        /// Coordinates are truncated to int before the native test, so 10.9 tests as 10.
+        /// </summary>
+        public bool IsInGrid(Point pnt) {
+            return TrcWrapper.TraceInGrid(m_trc, (int)pnt.X, (int)pnt.Y);
+        }
+
+        public Rect ClientRectangle {
+            get {
+                Point pt1, pt2;
+                pt1 = new Point(m_trc->clientRect.left, m_trc->clientRect.top);
+                pt2 = new Point(m_trc->clientRect.right, m_trc->clientRect.bottom);
+                // Rect built from two corners normalises the order, so the result is the same
+                // whichever corner is passed first.
+                return new Rect(pt2, pt1);
+            }
+        }
+        /// <summary>
+        /// This reads and writes the same record field as Draw.IsVisible, so hiding the grid here
+        /// also hides it there.
+        /// </summary>
+        public bool IsVisible {
+            get { return m_trc->isVisible != 0; }
+            set {
+                if ((m_trc->isVisible != 0) != value) {
+                    m_trc->isVisible = (byte)(value ? 1 : 0);
+                    m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+        public Color BackColor {
+            get { return m_trcCtl.m_gridBackColor; }
+            set {
+                m_trcCtl.m_gridBackColor = value;
+                // Only the native form is compared; the cached colour is stored even when no
+                // redraw follows. The same holds for Color and BorderColor.
+                if (m_trc->rgbBackGridLine != (int)TraceHelper.DrawFgndColor(value)) {
+                    m_trc->rgbBackGridLine = (int)TraceHelper.DrawFgndColor(value);
+                    m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+        public Color Color {
+            get { return m_trcCtl.m_gridColor; }
+            set {
+                m_trcCtl.m_gridColor = value;
+                if (m_trc->rgbGridLine != (int)TraceHelper.DrawFgndColor(value)) {
+                    m_trc->rgbGridLine = (int)TraceHelper.DrawFgndColor(value);
+                    m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+        public Color BorderColor {
+            get { return m_trcCtl.m_gridBoxColor; }
+            set {
+                m_trcCtl.m_gridBoxColor = value;
+                if (m_trc->rgbBoxGridLine != (int)TraceHelper.DrawFgndColor(value)) {
+                    m_trc->rgbBoxGridLine = (int)TraceHelper.DrawFgndColor(value);
+                    m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+        /// <summary>
+        /// Stored in tenths, so a stored 5 reads as 0.5. The same scale applies to BorderLineWidth.
+        /// </summary>
+        public float LineWidth {
+            get { return (float)((double)m_trc->lineWidth_Grid / 10.0); }
+        }
+        public float BorderLineWidth {
+            get { return (float)((double)m_trc->lineWidthBox_Grid / 10.0); }
+        }
+        public GridDrawType YLineType {
+            get { return (GridDrawType)m_trc->yGridLineType; }
+        }
+        public GridDrawType XLineType {
+            get { return (GridDrawType)m_trc->xGridLineType; }
+        }
+        /// <summary>
+        /// The grid line count is narrowed to short; the same holds for XTicks.
+        /// </summary>
+        public short YTicks {
+            get { return (short)(m_trc->yGridLines); }
+        }
+        public short XTicks {
+            get { return (short)m_trc->xGridLines; }
+        }
+        public double XMaxDecades {
+            get { return m_trc->xGridMaxDecadesLog; }
+        }
+        public BorderType BorderStyle {
+            get { return (BorderType)m_trc->boxType; }
+            set {
+                if (m_trc->boxType != (int)value) {
+                    m_trc->boxType = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+        public Perimeter DataPerimeter {
+            get {
+                return DrawEngineCtl.PerimeterFromPerim(m_trc->dataPerim);  
+            }
+        }
+        /// <summary>
+        /// Tests against the data area rather than the whole grid, which is what IsInGrid checks;
+        /// coordinates are truncated to int.
+        /// </summary>
+        public bool IsInClient(Point pnt) {
+            return TrcWrapper.TraceInData(m_trc, (int)pnt.X, (int)pnt.Y);
+        }
+        public Rect GridRectangle {
+            get {
+                double dLeft = m_trc->graphRect.left;
+                double dBottom = m_trc->graphRect.bottom;
+                double dRight = m_trc->graphRect.right;
+                double dTop = m_trc->graphRect.top;
+                Point pt1, pt2;
+                pt1 = new Point(dLeft, dTop);
+                pt2 = new Point(dRight, dBottom);
+                // Corners are normalised by Rect, so the width and height come out positive even
+                // though bottom and top are passed in swapped roles.
+                return new Rect(pt2, pt1);
+            }
+        }
+        public XGridDivType XTickType {
+            get { return (XGridDivType)m_trc->xGridDivType; }
+        }
+        public YGridDivType YTickType {
+            get { return (YGridDivType)m_trc->yGridDivType; }
+        }
+        public double XPerTick {
+            get { return m_trc->xIncrPerDiv; }
+        }
+        public double YPerTick {
+            get { return m_trc->yIncrPerDiv; }
+        }
+    }
+}

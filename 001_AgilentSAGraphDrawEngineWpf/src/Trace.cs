@@ -1,0 +1,157 @@
+namespace Agilent.SA.Graph.DrawEngine.Wpf
+{
+    using System;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+
+    public partial class Trace
+    {
+        /// <summary>
+        /// Trace wraps one data trace slot m_inx of the control's native trace structure.
+        /// </summary>
+        private DrawEngineCtl m_trcCtl;
+        private unsafe TraceStruct* m_trc;
+        private int m_inx;
+
+        public void DataXYSet(double[][] arrX, float[][] arrYReal, float[][] arrYImag, int nCnt, int nOffset)
+        {
+            // A null real Y array clears this trace before throwing, so a failed load leaves it
+            // empty rather than holding stale data. The other loaders behave the same way.
+            if (arrYReal == null)
+            {
+                this.Clear();
+                string message = "Trace::DataXYSet";
+                throw new Exception(message);
+            }
+            // The shorts are element type codes passed to the native loader: X is always coded 5,
+            // and the code for Y is 4 for float input and 5 for double.
+            short arrayElementType = 5;
+            short yElementType = 4;
+            this.DataXYSet((Array[]) arrX, arrayElementType, (Array[]) arrYReal, yElementType, (Array[]) arrYImag, yElementType, nCnt, nOffset);
+        }
+
+        public void DataXYSet(double[][] arrX, double[][] arrYReal, double[][] arrYImag, int nCnt, int nOffset)
+        {
+            if (arrYReal == null)
+            {
+                this.Clear();
+                string message = "Trace::DataXYSet";
+                throw new Exception(message);
+            }
+            short arrayElementType = 5;
+            short yElementType = 5;
+            this.DataXYSet((Array[]) arrX, arrayElementType, (Array[]) arrYReal, yElementType, (Array[]) arrYImag, yElementType, nCnt, nOffset);
+        }
+
+        public unsafe void DataSet(IntPtr arrData, int nFloats, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
+        {
+            // Raw memory is always loaded as element type 4 (float); nFloats gives its length to
+            // the native side.
+            void* voidOfData = arrData.ToPointer();
+            if (voidOfData == null)
+            {
+                this.Clear();
+                string message = "TraceSetData";
+                throw new Exception(message);
+            }
+            else
+            {
+                this.DataSet(voidOfData, nFloats, (short) 4, bComplex, bX, nCnt, nOffset);
+            }
+        }
+
+        public void DataSet(float[][] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
+        {
+            if (arrData == null)
+            {
+                this.Clear();
+                string message = "Trace::DataSet";
+                throw new Exception(message);
+            }
+            else
+            {
+                this.DataSet((Array[]) arrData, (short) 4, bComplex, bX, nCnt, nOffset);
+            }
+        }
+
+        public void DataSet(double[][] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
+        {
+            if (arrData == null)
+            {
+                this.Clear();
+                string message = "Trace::DataSet";
+                throw new Exception(message);
+            }
+            else
+            {
+                this.DataSet((Array[]) arrData, (short) 5, bComplex, bX, nCnt, nOffset);
+            }
+        }
+
+        protected internal unsafe Trace(DrawEngineCtl trcCtl, int inx)
+        {
+            this.m_trcCtl = trcCtl;
+            TraceStruct* voidOfTrc = (TraceStruct*) trcCtl.Trace.ToPointer();
+            this.m_trc = voidOfTrc;
+            this.m_inx = inx;
+        }
+
+        /// <summary>
+        /// Returns a managed copy of this trace's values. It returns null when the slot is past
+        /// nNumDataTraces, when the native buffer is null, or when there are no points.
+        /// </summary>
+        public unsafe double[] DataAsSet
+        {
+            get
+            {
+                int inx = this.m_inx;
+                if (inx >= this.m_trc[0].nNumDataTraces)
+                {
+                    return null;
+                }
+                DataTrace* dataTrace = this.m_trc[0].rDataTrace + inx;
+                // The value buffer pointer is at byte offset 52 of the native data trace record,
+                // and the per-point flag at offset 17; both are tied to that layout.
+                double* dataPtr = *(double**) (((byte*) dataTrace) + 52);
+                int pointCount = Module1.tracePoints(this.m_trc, inx);
+                int valuesPerPoint = 1;
+                bool bComplex = Module1.isComplexData(this.m_trc, this.m_inx);
+                if ((dataPtr != null) && (pointCount > 0))
+                {
+                    int perPoint;
+                    if (*(((byte*) dataTrace) + 17) == 0)
+                    {
+                        perPoint = valuesPerPoint;
+                    }
+                    else
+                    {
+                        // A nonzero flag at offset 17 means two values per point; complex data
+                        // adds one more. For example, 100 points with the flag set and complex
+                        // data give 300 doubles.
+                        perPoint = 2;
+                    }
+                    valuesPerPoint = perPoint;
+                    if (bComplex)
+                    {
+                        valuesPerPoint++;
+                    }
+                    pointCount *= valuesPerPoint;
+                    Double[] numArray = new Double[pointCount];
+                    int cnt = 0;
+                    if (0 < pointCount)
+                    {
+                        do
+                        {
+                            Double value = dataPtr[cnt];
+                            numArray[cnt] = value;
+                            cnt += 1;
+                        }
+                        while (cnt < pointCount);
+                    }
+                    return numArray;
+                }
+                return null;
+            }
+        }
+    }
+}
