@@ -78,9 +78,21 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         }
         public NumberType YNumberType {
             get { return (NumberType)m_trc->yNumberType; }
+            set {
+                if (m_trc->yNumberType != (int)value) {
+                    m_trc->yNumberType = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public NumberType XNumberType {
             get { return (NumberType)m_trc->xNumberType; }
+            set {
+                if (m_trc->xNumberType != (int)value) {
+                    m_trc->xNumberType = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         /// <summary>
         /// Builds a new managed string from the native text field on every read; repeated reads
@@ -88,9 +100,21 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         /// </summary>
         public String YTitle {
             get { return new String(TrcWrapper.bstrToString(&m_trc->szYText)); }
+            set {
+                if (YTitle != value) {
+                    TrcWrapper.stringToBstr(&m_trc->szYText, value);
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public String XTitle {
             get { return new String(TrcWrapper.bstrToString(&m_trc->szXText)); }
+            set {
+                if (XTitle != value) {
+                    TrcWrapper.stringToBstr(&m_trc->szXText, value);
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public bool YVisible {
             get { return m_trc->isYVisible != 0; }

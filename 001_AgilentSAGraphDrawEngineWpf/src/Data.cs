@@ -4,6 +4,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
     using System.Collections;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
+    using Agilent.SA.TekInstr.Wpf;
 
     public partial class Data
     {
@@ -551,6 +552,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1720);
                 return new string(*(char**) Module1.afn(rPtr));
             }
+            set
+            {
+                if (this.XUnit != value)
+                {
+                    TrcWrapper.stringToBstr(&this.m_trc[0].xUnit, value);
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
         }
 
         public unsafe string YUnit
@@ -559,6 +568,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1724);
                 return new string(*(char**) Module1.afn(rPtr));
+            }
+            set
+            {
+                if (this.YUnit != value)
+                {
+                    TrcWrapper.stringToBstr(&this.m_trc[0].yUnit, value);
+                    this.m_trcCtl.InvalidateControl();
+                }
             }
         }
 

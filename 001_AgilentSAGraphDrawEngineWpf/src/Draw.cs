@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Media;
+using Agilent.SA.TekInstr.Wpf;
 
 namespace Agilent.SA.Graph.DrawEngine.Wpf {
     /// <summary>
@@ -180,6 +181,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
                 }
                 return newColor;
             }
+            set {
+                m_trcCtl.m_drawColor = (Color[])value.Clone();
+                // The record holds up to 8 trace colours; trace i is drawn in colour i modulo
+                // their count.
+                m_trc->nDrawColors = Math.Min(value.Length, 8);
+                for (int i = 0; i < m_trc->nDrawColors; i++) {
+                    m_trc->rgbDraw[i] = (int)TraceHelper.DrawFgndColor(value[i]);
+                }
+                m_trcCtl.InvalidateControl();
+            }
         }
         public Color[] AltColor {
             get {
@@ -189,6 +200,60 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
                     newColor[i] = col[i];
                 }
                 return newColor;
+            }
+            set {
+                m_trcCtl.m_drawAltColor = (Color[])value.Clone();
+                for (int i = 0; i < Math.Min(value.Length, 8); i++) {
+                    m_trc->rgbDrawAlt[i] = (int)TraceHelper.DrawFgndColor(value[i]);
+                }
+                m_trcCtl.InvalidateControl();
+            }
+        }
+        /// <summary>
+        /// One graph type per trace; trace i takes entry i modulo their count.
+        /// </summary>
+        public GraphDrawType[] GraphType {
+            get {
+                GraphDrawType[] types = new GraphDrawType[m_trc->nGraphTypes];
+                for (int i = 0; i < types.Length; i++) {
+                    types[i] = (GraphDrawType)m_trc->graphType[i];
+                }
+                return types;
+            }
+            set {
+                m_trc->nGraphTypes = Math.Min(value.Length, 8);
+                for (int i = 0; i < m_trc->nGraphTypes; i++) {
+                    m_trc->graphType[i] = (int)value[i];
+                }
+                m_trcCtl.InvalidateControl();
+            }
+        }
+        /// <summary>
+        /// One line width per trace, stored in tenths like the other widths.
+        /// </summary>
+        public float[] LineWidth {
+            get {
+                float[] widths = new float[m_trc->nLineWidths];
+                for (int i = 0; i < widths.Length; i++) {
+                    widths[i] = (float)((double)m_trc->lineWidth[i] / 10.0);
+                }
+                return widths;
+            }
+            set {
+                m_trc->nLineWidths = Math.Min(value.Length, 8);
+                for (int i = 0; i < m_trc->nLineWidths; i++) {
+                    m_trc->lineWidth[i] = (int)(value[i] * 10.0f + 0.5f);
+                }
+                m_trcCtl.InvalidateControl();
+            }
+        }
+        public SymbolDrawType SymType {
+            get { return (SymbolDrawType)m_trc->symType; }
+            set {
+                if (m_trc->symType != (int)value) {
+                    m_trc->symType = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
             }
         }
         public Color[] MgnColor {
@@ -207,6 +272,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         /// </summary>
         public Color SymColor {
             get { return m_trcCtl.m_drawSymColors[0]; }
+            set {
+                m_trcCtl.m_drawSymColors[0] = value;
+                if (m_trc->rgbDrawSym[0] != (int)TraceHelper.DrawFgndColor(value)) {
+                    m_trc->rgbDrawSym[0] = (int)TraceHelper.DrawFgndColor(value);
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public Color[] SymColors {
             get {
@@ -258,6 +330,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         }
         public BarDrawType BarType {
             get { return (BarDrawType)m_trc->barType; }          
+            set {
+                if (m_trc->barType != (int)value) {
+                    m_trc->barType = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public PointDrawType PointType {
             get { return (PointDrawType)m_trc->pointType; }

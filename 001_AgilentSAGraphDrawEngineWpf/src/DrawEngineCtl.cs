@@ -2261,6 +2261,20 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 }
                 return null;
             }
+            // The control below learns that this one is above it, so that it draws its data here.
+            set
+            {
+                if(this.m_oTrcBelow != null)
+                {
+                    this.m_oTrcBelow.TraceAbove = null;
+                }
+                this.m_oTrcBelow = value;
+                if(value != null)
+                {
+                    ((ITraceBelow) value).TraceAbove = this;
+                }
+                this.InvalidateControl();
+            }
         }
 
         public virtual IntPtr BufferDeviceContext
@@ -2338,6 +2352,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             get
             {
                 return this.m_oMkrLink;
+            }
+            set
+            {
+                this.m_oMkrLink = value;
             }
         }
 
@@ -3607,6 +3625,17 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 unsafe
                 {
                     return new string(Module1.BstrToChars(&this.m_trc->Title));
+                }
+            }
+            set
+            {
+                unsafe
+                {
+                    if(this.Title != value)
+                    {
+                        Agilent.SA.TekInstr.Wpf.TrcWrapper.stringToBstr(&this.m_trc->Title, value);
+                        this.InvalidateControl();
+                    }
                 }
             }
         }

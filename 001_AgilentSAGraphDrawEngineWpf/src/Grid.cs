@@ -20,6 +20,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
 
         public String[] Text {
             get { return TrcWrapper.CArr2StringArr((_bstr_t*)&m_trc->g_Text); }
+            set {
+                // One text per corner; missing entries clear theirs.
+                _bstr_t* texts = (_bstr_t*)&m_trc->g_Text;
+                for (int i = 0; i < GridText.Count; i++) {
+                    TrcWrapper.stringToBstr(texts + i, (value != null && i < value.Length) ? value[i] : "");
+                }
+                m_trcCtl.InvalidateControl();
+            }
         }
 
         /// <summary>
@@ -32,8 +40,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         public Rect ClientRectangle {
             get {
                 Point pt1, pt2;
-                pt1 = new Point(m_trc->clientRect.left, m_trc->clientRect.top);
-                pt2 = new Point(m_trc->clientRect.right, m_trc->clientRect.bottom);
+                pt1 = new Point(m_trc->ClientRect.left, m_trc->ClientRect.top);
+                pt2 = new Point(m_trc->ClientRect.right, m_trc->ClientRect.bottom);
                 // Rect built from two corners normalises the order, so the result is the same
                 // whichever corner is passed first.
                 return new Rect(pt2, pt1);
@@ -89,27 +97,71 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         /// </summary>
         public float LineWidth {
             get { return (float)((double)m_trc->lineWidth_Grid / 10.0); }
+            set {
+                int tenths = (int)(value * 10.0f + 0.5f);
+                if (m_trc->lineWidth_Grid != tenths) {
+                    m_trc->lineWidth_Grid = tenths;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public float BorderLineWidth {
             get { return (float)((double)m_trc->lineWidthBox_Grid / 10.0); }
+            set {
+                int tenths = (int)(value * 10.0f + 0.5f);
+                if (m_trc->lineWidthBox_Grid != tenths) {
+                    m_trc->lineWidthBox_Grid = tenths;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public GridDrawType YLineType {
             get { return (GridDrawType)m_trc->yGridLineType; }
+            set {
+                if (m_trc->yGridLineType != (int)value) {
+                    m_trc->yGridLineType = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public GridDrawType XLineType {
             get { return (GridDrawType)m_trc->xGridLineType; }
+            set {
+                if (m_trc->xGridLineType != (int)value) {
+                    m_trc->xGridLineType = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         /// <summary>
         /// The grid line count is narrowed to short; the same holds for XTicks.
         /// </summary>
         public short YTicks {
             get { return (short)(m_trc->yGridLines); }
+            set {
+                if (m_trc->yGridLines != value) {
+                    m_trc->yGridLines = value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public short XTicks {
             get { return (short)m_trc->xGridLines; }
+            set {
+                if (m_trc->xGridLines != value) {
+                    m_trc->xGridLines = value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public double XMaxDecades {
             get { return m_trc->xGridMaxDecadesLog; }
+            set {
+                if (m_trc->xGridMaxDecadesLog != value) {
+                    m_trc->xGridMaxDecadesLog = value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public BorderType BorderStyle {
             get { return (BorderType)m_trc->boxType; }

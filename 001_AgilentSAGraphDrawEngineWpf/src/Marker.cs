@@ -204,6 +204,78 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
         }
 
+        public unsafe bool IsOnDataPoint
+        {
+            get
+            {
+                TraceStruct* trcStruct = this.m_trc;
+                int mkrIdx = this.m_inx;
+                if (mkrIdx >= trcStruct[0].nMkrCount)
+                {
+                    return true;
+                }
+                return (trcStruct[0].rMarkers[mkrIdx].isOnDataPoint != 0);
+            }
+            set
+            {
+                TraceStruct* trcStruct = this.m_trc;
+                int mkrIdx = this.m_inx;
+                if (mkrIdx < trcStruct[0].nMkrCount)
+                {
+                    trcStruct[0].rMarkers[mkrIdx].isOnDataPoint = (byte) (value ? 1 : 0);
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe MkrShapeType Shape
+        {
+            get
+            {
+                TraceStruct* trcStruct = this.m_trc;
+                int mkrIdx = this.m_inx;
+                if (mkrIdx >= trcStruct[0].nMkrCount)
+                {
+                    return MkrShapeType.Auto;
+                }
+                return (MkrShapeType) trcStruct[0].rMarkers[mkrIdx].shape;
+            }
+            set
+            {
+                TraceStruct* trcStruct = this.m_trc;
+                int mkrIdx = this.m_inx;
+                if (mkrIdx < trcStruct[0].nMkrCount)
+                {
+                    trcStruct[0].rMarkers[mkrIdx].shape = (int) value;
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
+        public unsafe bool IsVisible
+        {
+            get
+            {
+                TraceStruct* trcStruct = this.m_trc;
+                int mkrIdx = this.m_inx;
+                if (mkrIdx >= trcStruct[0].nMkrCount)
+                {
+                    return false;
+                }
+                return (trcStruct[0].rMarkers[mkrIdx].isVisible != 0);
+            }
+            set
+            {
+                TraceStruct* trcStruct = this.m_trc;
+                int mkrIdx = this.m_inx;
+                if (mkrIdx < trcStruct[0].nMkrCount)
+                {
+                    trcStruct[0].rMarkers[mkrIdx].isVisible = (byte) (value ? 1 : 0);
+                    this.m_trcCtl.InvalidateControl();
+                }
+            }
+        }
+
         public unsafe Point Location
         {
             get

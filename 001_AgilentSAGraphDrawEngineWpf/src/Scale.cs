@@ -79,21 +79,57 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         }
         public double XDataMax {
             get { return m_trc->xDataMax; }
+            set {
+                if (m_trc->xDataMax != value) {
+                    m_trc->xDataMax = value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public double XDataMin {
             get { return m_trc->xDataMin; }
+            set {
+                if (m_trc->xDataMin != value) {
+                    m_trc->xDataMin = value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public YAxisType YStyle {
             get { return (YAxisType)m_trc->yStyle; }
+            set {
+                if (m_trc->yStyle != (int)value) {
+                    m_trc->yStyle = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public double YMax {
             get { return m_trc->yMax; }
+            set {
+                if (m_trc->yMax != value) {
+                    m_trc->yMax = value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public double YMin {
             get { return m_trc->yMin; }
+            set {
+                if (m_trc->yMin != value) {
+                    m_trc->yMin = value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public XAxisType XStyle {
             get { return (XAxisType)m_trc->xStyle; }
+            set {
+                if (m_trc->xStyle != (int)value) {
+                    m_trc->xStyle = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public double XAxisMax {
             get { return m_trc->xAxisMax; }
@@ -103,9 +139,21 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         }
         public YCoordType YCoordinate {
             get { return (YCoordType)m_trc->yCoordinate; }
+            set {
+                if (m_trc->yCoordinate != (int)value) {
+                    m_trc->yCoordinate = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         public XCoordType XCoordinate {
             get { return (XCoordType)m_trc->xCoordinate; }
+            set {
+                if (m_trc->xCoordinate != (int)value) {
+                    m_trc->xCoordinate = (int)value;
+                    m_trcCtl.InvalidateControl();
+                }
+            }
         }
         /// <summary>
         /// Combines two independent native flags into one flags value. Valid and active map to

@@ -13,7 +13,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         private unsafe TraceStruct* m_trc;
         private int m_inx;
 
-        public void DataXYSet(double[][] arrX, float[][] arrYReal, float[][] arrYImag, int nCnt, int nOffset)
+        public void DataXYSet(double[] arrX, float[] arrYReal, float[] arrYImag, int nCnt, int nOffset)
         {
             // A null real Y array clears this trace before throwing, so a failed load leaves it
             // empty rather than holding stale data. The other loaders behave the same way.
@@ -27,10 +27,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             // and the code for Y is 4 for float input and 5 for double.
             short arrayElementType = 5;
             short yElementType = 4;
-            this.DataXYSet((Array[]) arrX, arrayElementType, (Array[]) arrYReal, yElementType, (Array[]) arrYImag, yElementType, nCnt, nOffset);
+            this.DataXYSet((Array) arrX, arrayElementType, (Array) arrYReal, yElementType, (Array) arrYImag, yElementType, nCnt, nOffset);
         }
 
-        public void DataXYSet(double[][] arrX, double[][] arrYReal, double[][] arrYImag, int nCnt, int nOffset)
+        public void DataXYSet(double[] arrX, double[] arrYReal, double[] arrYImag, int nCnt, int nOffset)
         {
             if (arrYReal == null)
             {
@@ -40,7 +40,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             short arrayElementType = 5;
             short yElementType = 5;
-            this.DataXYSet((Array[]) arrX, arrayElementType, (Array[]) arrYReal, yElementType, (Array[]) arrYImag, yElementType, nCnt, nOffset);
+            this.DataXYSet((Array) arrX, arrayElementType, (Array) arrYReal, yElementType, (Array) arrYImag, yElementType, nCnt, nOffset);
         }
 
         public unsafe void DataSet(IntPtr arrData, int nFloats, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
@@ -60,7 +60,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
         }
 
-        public void DataSet(float[][] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
+        public void DataSet(float[] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
         {
             if (arrData == null)
             {
@@ -70,11 +70,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             else
             {
-                this.DataSet((Array[]) arrData, (short) 4, bComplex, bX, nCnt, nOffset);
+                this.DataSet((Array) arrData, (short) 4, bComplex, bX, nCnt, nOffset);
             }
         }
 
-        public void DataSet(double[][] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
+        public void DataSet(double[] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
         {
             if (arrData == null)
             {
@@ -84,7 +84,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             else
             {
-                this.DataSet((Array[]) arrData, (short) 5, bComplex, bX, nCnt, nOffset);
+                this.DataSet((Array) arrData, (short) 5, bComplex, bX, nCnt, nOffset);
             }
         }
 
