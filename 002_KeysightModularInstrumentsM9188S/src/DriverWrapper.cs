@@ -412,7 +412,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
         /// </summary>
         /// <param name="Channel"></param>
         /// <param name="nOutputMode">V or I</param>
-        /// <param name="nOutputFunction">Sine, Square, Pulse, or Ramp</param>
+        /// <param name="nOutputFunction">DC, Sine, Square, Pulse, or Ramp</param>
         /// <param name="dAmplitude"></param>
         /// <param name="dOffSetLvl"></param>
         /// <param name="dPhaseShift"></param>
@@ -438,6 +438,9 @@ namespace Keysight.ModularInstruments.M9188.SFP
             //convert Funtion
             switch (nOutputFunction)
             {
+                case (int)Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformDC:
+                    nFunction = Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformDC;
+                    break;
                 case (int)Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformSine:
                     nFunction = Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformSine;
                     break;
@@ -503,6 +506,9 @@ namespace Keysight.ModularInstruments.M9188.SFP
             //convert Funtion
             switch (nOutputFunction)
             {
+                case (int)Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformDC:
+                    nFunction = Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformDC;
+                    break;
                 case (int)Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformSine:
                     nFunction = Keysight.KtM9188.Interop.KtM9188StdWaveformEnum.KtM9188StdWaveformSine;
                     break;
@@ -1046,7 +1052,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
             }
         }
 
-        //trigger edge get and set 0---Falling Slope, 1---Rising Slope
+        //trigger edge get and set 0---Positive (rising) Slope, 1---Negative (falling) Slope
         public int TriggerSlope
         {
             get { return (int)mDriver.Trigger.Slope; }

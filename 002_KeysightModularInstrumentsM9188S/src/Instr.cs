@@ -9,9 +9,6 @@ using System.Windows.Input;
 
 
 using Keysight.ModularInstruments.Common.Sfp;
-using Keysight.ModularInstruments.Ivi.Counters;
-using Keysight.ModularInstruments.Common.Sfp.Generic;
-using Keysight.ModularInstruments.Common.Sfp.Ccl.Common;
 using Keysight.ModularInstruments.Common.Sfp.Ivi;
 using Microsoft.Win32;
 using Keysight.ModularInstruments.Common.Sfp.Dialogs;
@@ -1590,6 +1587,13 @@ namespace Keysight.ModularInstruments.M9188.SFP
                         DoConfig(0);
                         return true;
                     case ActionItemTags.ViewData:      //"Display Data");
+                        StartDataDisplay();
+                        return true;
+                    case ActionItemTags.ButtonSingle:
+                        mMeasureControl.Measure();
+                        return true;
+                    case ActionItemTags.ButtonContinuous:
+                        ContinuousMeasure = !ContinuousMeasure;
                         return true;
                     case ActionItemTags.Reset:
                         DoReset();

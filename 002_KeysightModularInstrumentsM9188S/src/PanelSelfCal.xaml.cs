@@ -10,8 +10,8 @@ namespace Keysight.ModularInstruments.M9188.SFP
     public partial class PanelSelfCal : DockPanel
     {
         /// <summary>
-        /// Set either by the constructor or by the Instrument setter; nothing in this panel reads
-        /// it yet.
+        /// Set either by the constructor or by the Instrument setter; the calibration runs through
+        /// it.
         /// </summary>
         Instr mInstr;
         public PanelSelfCal()
@@ -51,7 +51,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
         public void SetInitialState()
         {
             textBoxResults.Text = "";
-            textBoxCalInfo.Text = "";
+            textBoxCalInfo.Text = mInstr.GetCalInfo();
         }
         private void buttonRun_Click(object sender, System.Windows.RoutedEventArgs e)
         {
@@ -81,7 +81,10 @@ namespace Keysight.ModularInstruments.M9188.SFP
             // cursor showing.
             try
             {
-                theMessage =  "Done";
+                int result = 0;
+                string message = "";
+                mInstr.SelfCal(ref result, ref message);
+                theMessage = message;
                 bgw.ReportProgress(100);
              }
             catch

@@ -42,15 +42,21 @@ namespace Keysight.ModularInstruments.M9188.SFP
         }
 
         /// <summary>
-        /// This property is write-only. The value is stored in mInstr.
+        /// This property is write-only. The value is stored in mInstr and handed to the settings
+        /// panel.
         /// </summary>
         public Instr Instr
         {
-            set { mInstr = value; }
+            set
+            {
+                mInstr = value;
+                displaySettings2.Instrument = value;
+            }
         }
 
         public void setInitialState(int index)
         {
+            tabControl1.SelectedIndex = index;
         }      
 
         #endregion

@@ -64,17 +64,25 @@ namespace Keysight.ModularInstruments.M9188.SFP
             inputDecimalRate.UnitList.Add(UnitMultiplier.UNIT_HZ);
             inputDecimalRate.DisplayUnits = UnitMultiplier.UNIT_MHZ;  
 
+            // Edits go to the instrument.
+            inputCount.EditListener += state => mInstr.SampleCount = (int)inputCount.Value;
+            inputDecimalRate.EditListener += state => mInstr.Frequency = inputDecimalRate.Value;
+            inputDelay.EditListener += state => mInstr.Delay = inputDelay.Value;
+
            
         }
 
         /// <summary>
-        /// Write-only; the stored instrument is not read anywhere in this panel.
+        /// Write-only; the entries show the instrument's settings and edit them.
         /// </summary>
         public Instr Instrument
         {
             set
             {
                 mInstr = value;
+                inputCount.Value = mInstr.SampleCount;
+                inputDecimalRate.Value = mInstr.Frequency;
+                inputDelay.Value = mInstr.Delay;
             }
         }
     }
