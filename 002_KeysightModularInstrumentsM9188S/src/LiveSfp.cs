@@ -377,9 +377,16 @@ namespace Keysight.ModularInstruments.M9188.SFP
         {
             get
             {
-                // The result is false without an App or main window. Hidden and Collapsed both
-                // count as not visible.
-                return (mApp != null) && (mApp.MainWindow != null) && (mApp.MainWindow.Visibility == Visibility.Visible);
+                // The result is false without an App or main window, and once the window closed.
+                // Hidden and Collapsed both count as not visible. The window is read on the App
+                // thread, which owns it.
+                if ((mApp != null) && !mClosed.WaitOne(0))
+                {
+                    Func<bool> task = () => { return (mApp.MainWindow != null) && (mApp.MainWindow.Visibility == Visibility.Visible); };
+                    return (bool)mApp.Dispatcher.Invoke(task);
+                }
+
+                return false;
             }
 
             set
