@@ -53,7 +53,7 @@ internal static unsafe class NativeMethods
         Limits(trc->yMin, trc->yMax, trc->displayScanMemBottomY, trc->displayScanMemTopY, out trc->yAxisMin, out trc->yAxisMax);
         trc->xIncrPerDiv = (trc->xAxisMax - trc->xAxisMin) / Math.Max(1, trc->xGridLines);
         trc->yIncrPerDiv = (trc->yAxisMax - trc->yAxisMin) / Math.Max(1, trc->yGridLines);
-        trc->barBase = (short) TraceYAxisToPix(trc, 0.0, true);
+        trc->barBase = (short) YPix(trc, 0.0, true);
     }
 
     private static void Limits(double scaleMin, double scaleMax, double dataMin, double dataMax, out double min, out double max)
@@ -122,6 +122,11 @@ internal static unsafe class NativeMethods
     public static int TraceYAxisToPix(TraceStruct* trc, double value, [MarshalAs(UnmanagedType.U1)] bool gridLimit)
     {
         Layout(trc);
+        return YPix(trc, value, gridLimit);
+    }
+
+    private static int YPix(TraceStruct* trc, double value, bool gridLimit)
+    {
         double rel = Clamp((value - trc->yAxisMin) / (trc->yAxisMax - trc->yAxisMin), gridLimit);
         return trc->graphRect.bottom - (int) Math.Round(rel * (trc->graphRect.bottom - trc->graphRect.top));
     }
