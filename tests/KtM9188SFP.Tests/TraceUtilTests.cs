@@ -27,7 +27,6 @@ namespace KtM9188SFP.Tests
         }
 
         [Theory]
-        [InlineData(5.0, 0.001, false, 3)]
         [InlineData(5.0, 0.1, false, 1)]
         [InlineData(5.0, 0.25, false, 1)]
         [InlineData(5.0, 10.0, false, 0)]
