@@ -230,31 +230,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             if (this._hwnd != IntPtr.Zero)
             {
                 this.m_scrollRepaintState = ScrollRepaintState.Locked;
-                this.ApplyScrollBar(0, this.m_isScrollX, ref this.m_isShownScrollX, this.m_scrollCountX, this.m_scrollPageX, this.m_scrollPosX);
-                this.ApplyScrollBar(1, this.m_isScrollY, ref this.m_isShownScrollY, this.m_scrollCountY, this.m_scrollPageY, this.m_scrollPosY);
+                Module1.ScrollBarSet(this._hwnd, 0, this.m_isScrollX, ref this.m_isShownScrollX, this.m_scrollCountX, this.m_scrollPageX, this.m_scrollPosX);
+                Module1.ScrollBarSet(this._hwnd, 1, this.m_isScrollY, ref this.m_isShownScrollY, this.m_scrollCountY, this.m_scrollPageY, this.m_scrollPosY);
                 this.m_scrollRepaintState = ScrollRepaintState.None;
             }
             this.m_scrollState = ScrollState.Valid;
             this.ScrollRepaint();
-        }
-
-        private void ApplyScrollBar(int nBar, bool isScroll, ref bool isShown, int count, int page, int pos)
-        {
-            if (isScroll != isShown)
-            {
-                Module1.ShowScrollBar(this._hwnd, nBar, isScroll ? 1 : 0);
-                isShown = isScroll;
-            }
-            if (isScroll)
-            {
-                Module1.SCROLLINFO info = new Module1.SCROLLINFO();
-                info.cbSize = (uint) Marshal.SizeOf(typeof(Module1.SCROLLINFO));
-                info.fMask = 0x7;
-                info.nMax = count - 1;
-                info.nPage = (uint) page;
-                info.nPos = pos;
-                Module1.SetScrollInfo(this._hwnd, nBar, ref info, 1);
-            }
         }
 
         /// <summary>
@@ -263,9 +244,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         private void NewFont()
         {
             IntPtr old = this.m_hFont;
-            FontFamily family = this._fontFamily;
-            this.m_hFont = Module1.CreateFontW(-(int) (this._fontSize * this._scaleFactor + 0.5), 0, 0, 0, this._fontWeight.ToOpenTypeWeight(),
-                this._fontStyle == FontStyles.Normal ? 0u : 1u, 0, 0, 1, 0, 0, 0, 0, family == null ? "Segoe UI" : family.Source);
+            this.m_hFont = Module1.NewGdiFont((int) (this._fontSize * this._scaleFactor + 0.5), this._fontWeight, this._fontStyle, this._fontFamily);
             if (old != IntPtr.Zero)
             {
                 unsafe

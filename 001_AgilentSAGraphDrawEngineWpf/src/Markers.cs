@@ -131,7 +131,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// <summary>
         /// The marker currently moved by keys and the mouse.
         /// </summary>
-        public int Active
+        internal int Active
         {
             get { return this.m_trc->mkrActive; }
             set { this.m_trc->mkrActive = value; }

@@ -88,6 +88,38 @@ internal static unsafe partial class Module1
         return TrcWrapper.bstrToString(bstr);
     }
 
+    /// <summary>
+    /// A GDI font of the WPF font settings, pixelHeight high.
+    /// </summary>
+    public static IntPtr NewGdiFont(int pixelHeight, FontWeight weight, FontStyle style, FontFamily family)
+    {
+        return CreateFontW(-pixelHeight, 0, 0, 0, weight.ToOpenTypeWeight(), style == FontStyles.Normal ? 0u : 1u, 0, 0, 1, 0, 0, 0, 0,
+            family == null ? "Segoe UI" : family.Source);
+    }
+
+    /// <summary>
+    /// Sets a window's scroll bar: shown when isScroll, with count positions, page size and
+    /// position; isShown follows it.
+    /// </summary>
+    public static void ScrollBarSet(IntPtr hwnd, int bar, bool isScroll, ref bool isShown, int count, int page, int pos)
+    {
+        if (isScroll != isShown)
+        {
+            ShowScrollBar(hwnd, bar, isScroll ? 1 : 0);
+            isShown = isScroll;
+        }
+        if (isScroll)
+        {
+            SCROLLINFO info = new SCROLLINFO();
+            info.cbSize = (uint) Marshal.SizeOf(typeof(SCROLLINFO));
+            info.fMask = 0x7;
+            info.nMax = count - 1;
+            info.nPage = (uint) page;
+            info.nPos = pos;
+            SetScrollInfo(hwnd, bar, ref info, 1);
+        }
+    }
+
     #endregion
 
     #region Win32

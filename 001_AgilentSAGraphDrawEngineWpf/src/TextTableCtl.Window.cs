@@ -81,8 +81,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			{
 				return null;
 			}
-			return (HFONT__*)Module1.CreateFontW(-height, 0, 0, 0, this._fontWeight.ToOpenTypeWeight(), this._fontStyle == System.Windows.FontStyles.Normal ? 0u : 1u,
-				0, 0, 1, 0, 0, 0, 0, this._fontFamily == null ? "Segoe UI" : this._fontFamily.Source).ToPointer();
+			return (HFONT__*)Module1.NewGdiFont(height, this._fontWeight, this._fontStyle, this._fontFamily).ToPointer();
 		}
 
 		/// <summary>
@@ -182,22 +181,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			this.LimitScroll(SB_VERT, ref this.m_isScrollY, ref this.m_scrollCountY, ref this.m_scrollPageY, ref this.m_scrollPosY);
 			unsafe
 			{
-				IntPtr hwnd = new IntPtr(this._hwnd);
-				if (this.m_isScrollY != this.m_isShownScrollY)
-				{
-					Module1.ShowScrollBar(hwnd, SB_VERT, this.m_isScrollY ? 1 : 0);
-					this.m_isShownScrollY = this.m_isScrollY;
-				}
-				if (this.m_isScrollY)
-				{
-					Module1.SCROLLINFO info = new Module1.SCROLLINFO();
-					info.cbSize = (uint)Marshal.SizeOf(typeof(Module1.SCROLLINFO));
-					info.fMask = 0x7;
-					info.nMax = this.m_scrollCountY - 1;
-					info.nPage = (uint)this.m_scrollPageY;
-					info.nPos = this.m_scrollPosY;
-					Module1.SetScrollInfo(hwnd, SB_VERT, ref info, TRUE);
-				}
+				Module1.ScrollBarSet(new IntPtr(this._hwnd), SB_VERT, this.m_isScrollY, ref this.m_isShownScrollY, this.m_scrollCountY, this.m_scrollPageY, this.m_scrollPosY);
 			}
 			this.m_scrollState = this.m_isScrollY ? TblScrollState.TSS_SCROLL : TblScrollState.TSS_NOSCROLL;
 		}

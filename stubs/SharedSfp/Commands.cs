@@ -4,29 +4,11 @@ using System.Windows.Input;
 
 namespace Keysight.ModularInstruments.Common.Sfp
 {
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommandEx
     {
-        private readonly Action mExecute;
-
         public RelayCommand(Action execute)
+            : base(parameter => execute())
         {
-            mExecute = execute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            mExecute();
         }
     }
 

@@ -15,11 +15,6 @@ namespace Keysight.ModularInstruments.Common.Sfp
 
         public int MaxSize { get; set; } = 100;
 
-        public IList<string> Entries
-        {
-            get { lock (mEntries) { return mEntries.ToList(); } }
-        }
-
         /// <summary>
         /// A method call, logged as Name(arg1, arg2, ...).
         /// </summary>
