@@ -60,7 +60,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             this.m_drawAltColor = new Color[] { Colors.Orange, Colors.LightBlue, Colors.Pink, Colors.LightGreen };
             this.m_drawMgnColor = new Color[] { Colors.Gray };
             this.m_drawSymColors = new Color[] { Colors.White, Colors.Yellow, Colors.Cyan, Colors.Magenta };
-            this.m_markerColors = new Color[] { Colors.Red, Colors.Lime, Colors.Cyan, Colors.Yellow, Colors.Magenta, Colors.Orange, Colors.White, Colors.Pink };
+            this.m_markerColors = new Color[] { Colors.Red, Colors.Lime, Colors.Cyan, Colors.Yellow, Colors.Magenta, Colors.Orange, Colors.White, Colors.Pink,
+                Colors.LightSkyBlue, Colors.Gold, Colors.Coral, Colors.SpringGreen, Colors.Violet, Colors.Khaki, Colors.Aquamarine, Colors.Salmon };
             this.m_markerCrossHairColors = (Color[]) this.m_markerColors.Clone();
             this.m_mapMkrColor = Colors.White;
             this.m_mapScanColor = Colors.Red;

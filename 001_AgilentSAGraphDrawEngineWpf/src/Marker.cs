@@ -179,7 +179,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             get
             {
                 // Colors come from the control's per-slot tables, bounded by the table length
-                // rather than by nMkrCount, so a live marker beyond the table reads as black.
+                // rather than by nMkrCount; they hold a colour for each of the 16 marker slots.
                 Color[] colorArray = this.m_trcCtl.m_markerColors;
                 int mkrIdx = this.m_inx;
                 if (mkrIdx < colorArray.Length)

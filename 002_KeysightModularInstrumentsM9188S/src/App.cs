@@ -48,6 +48,11 @@ namespace Keysight.ModularInstruments.M9188.SFP
             mControls = (UIElement) window.Content;
             window.Content = null;
             DockPanel root = new DockPanel();
+            Panel oldRoot = mUserButton.Parent as Panel;
+            if (oldRoot != null)
+            {
+                oldRoot.Children.Remove(mUserButton);
+            }
             DockPanel.SetDock(mUserButton, Dock.Top);
             root.Children.Add(mUserButton);
             root.Children.Add(mControls);

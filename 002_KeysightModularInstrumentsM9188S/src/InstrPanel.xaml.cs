@@ -124,7 +124,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
             panel.CBTriggerType.ItemsSource = mInstr.TriggerEventList;
             panel.CBTriggerEdge.ItemsSource = mInstr.TriggerEdgeList;
             panel.CBTriggerType.SelectionChanged += (s, e) => Selected(s, value => mInstr.TriggerEventAttr = value);
-            panel.CBTriggerEdge.SelectionChanged += (s, e) => Selected(s, value => mInstr.TriggerEdgeAttr = value);
+            panel.CBTriggerEdge.SelectionChanged += (s, e) => Selected(s, value => { mInstr.TriggerEdgeAttr = value; EnableTrigEventSetButton(true); });
             foreach (var line in RBEventPIXDestArray.Cast<System.Windows.Controls.Primitives.ToggleButton>().Concat(CheckBTriggerPXIArray))
             {
                 line.Click += (s, e) => EnableTrigEventSetButton(true);

@@ -31,7 +31,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
             AppDomainSetup appDomainSetup = new AppDomainSetup
                                             {
                                                 ApplicationBase =
-                                                    Directory.GetParent(plugInCodeBase.AbsolutePath).FullName
+                                                    Directory.GetParent(plugInCodeBase.LocalPath).FullName
                                             };
             
             PermissionSet permissions = new PermissionSet(PermissionState.Unrestricted);

@@ -230,17 +230,13 @@ internal static unsafe class NativeMethods
         return Module1.XPnt(trc, 0, iTrace);
     }
 
+    /// <summary>
+    /// The coordinate of an axis part: nothing sets one of their own for the left and right
+    /// parts, so each takes the scale's.
+    /// </summary>
     private static int CoordOf(TraceStruct* trc, AXIS_PART part)
     {
-        switch (part)
-        {
-            case AXIS_PART.PIX_LEFT:
-                return trc->yRealCoordinate;
-            case AXIS_PART.PIX_RIGHT:
-                return trc->yImagCoordinate;
-            default:
-                return trc->yCoordinate;
-        }
+        return trc->yCoordinate;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
