@@ -230,29 +230,20 @@ internal static unsafe class NativeMethods
         return Module1.XPnt(trc, 0, iTrace);
     }
 
-    /// <summary>
-    /// The coordinate of an axis part: nothing sets one of their own for the left and right
-    /// parts, so each takes the scale's.
-    /// </summary>
-    private static int CoordOf(TraceStruct* trc, AXIS_PART part)
-    {
-        return trc->yCoordinate;
-    }
-
     [return: MarshalAs(UnmanagedType.U1)]
     public static bool isCoordWatts(TraceStruct* trc, AXIS_PART part)
     {
-        return CoordOf(trc, part) == (int) YCoordType.Watts;
+        return trc->yCoordinate == (int) YCoordType.Watts;
     }
 
     /// <summary>
-    /// A data value, in dBm, in the coordinate of that axis: watts, volts across the input
-    /// impedance, or as it is for dB and linear axes.
+    /// A data value, in dBm, in the scale's coordinate, which every axis part takes: watts, volts
+    /// across the input impedance, or as it is for dB and linear axes.
     /// </summary>
     public static double coordYValAxis(TraceStruct* trc, double value, AXIS_PART part)
     {
         double watts = Math.Pow(10, (value - 30) / 10);
-        switch (CoordOf(trc, part))
+        switch (trc->yCoordinate)
         {
             case (int) YCoordType.Watts:
                 return watts;
