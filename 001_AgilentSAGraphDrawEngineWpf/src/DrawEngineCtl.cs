@@ -294,6 +294,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 DispatcherTimer timer1 = this.tmrRefresh;
                 if(timer1 != null)
                 {
+                    timer1.Stop();
                     IDisposable disposable = timer1 as IDisposable;
                     if(disposable != null)
                     {
@@ -1360,8 +1361,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         /// <summary>
         /// Maps raw window messages to handlers. A true result means the message was consumed and
-        /// WndProc returns zero without calling the base HwndHost procedure. A false result lets
-        /// the base procedure see the message too.
+        /// WndProc marks it handled and returns zero, so neither the base HwndHost procedure nor
+        /// the window's default procedure sees it. A false result lets them see the message too.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         internal bool MyWndProc(uint msg, uint wParam, int lParam)
@@ -1435,6 +1436,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 // from them.
                 if(this.MyWndProc((uint) msg, unchecked((uint) wParam.ToInt64()), unchecked((int) lParam.ToInt64())))
                 {
+                    handled = true;
                     return IntPtr.Zero;
                 }
             }
@@ -1478,9 +1480,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     }
                 }
             }
-            // The wheel event reports 0 clicks and the unscaled delta. x and y are the signed low
-            // and high words of lParam.
-            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 0, (int) ((short) (wParam >> 0x10)), (short) lParam, (short) unchecked((lParam >> 0x10)));
+            // The wheel event reports 0 clicks and the unscaled delta, and the key-state flags of
+            // the low word of wParam as the buttons. x and y are the signed low and high words of
+            // lParam.
+            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) (wParam & 0xFFFF)), 0, (int) ((short) (wParam >> 0x10)), (short) lParam, (short) unchecked((lParam >> 0x10)));
             this.OnTraceMouseWheel(e1);
         }
 

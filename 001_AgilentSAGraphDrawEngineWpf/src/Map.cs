@@ -248,9 +248,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         public unsafe short SumDataBytes
         { 
-            // Sum data is one byte per count when the short-count flag is zero, and four bytes
+            // Sum data is one byte per count when the short-count flag is set, and four bytes
             // otherwise.
-            get { return (m_trc->sumShortCountIntegers == 0) ? (short)1 : (short)4; } 
+            get { return (m_trc->sumShortCountIntegers != 0) ? (short)1 : (short)4; } 
         }
 
         /// <summary>

@@ -461,10 +461,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
 		/// <summary>
 		/// The wheel delta is the signed high word of wParam. For example, 0xFF880000 gives -120.
+		/// The low word holds the key-state flags, reported as the buttons.
 		/// </summary>
 		internal void MsgMouseWheel(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 0, unchecked((int)((short)(wParam >> 16))), (int)lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)(wParam & 65535u)), 0, unchecked((int)((short)(wParam >> 16))), (int)lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseWheel(e);
 		}
 		/// <summary>
@@ -1054,12 +1055,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 				Module1.TxtMsgCleanUp();
 			}
 		}
-		protected override void DestroyWindowCore(System.Runtime.InteropServices.HandleRef hwnd)
+		protected override unsafe void DestroyWindowCore(System.Runtime.InteropServices.HandleRef hwnd)
 		{
+			_ = Module1.DestroyWindow(hwnd.Handle);
+			this._hwnd = null;
 		}
 		/// <summary>
-		/// Only messages for this control's own window are routed to MyWndProc. Anything it does
-		/// not consume falls through to the base host.
+		/// Only messages for this control's own window are routed to MyWndProc. What it consumes is
+		/// marked handled, so the window's default procedure does not see it; anything else falls
+		/// through to the base host.
 		/// </summary>
 		protected override unsafe System.IntPtr WndProc(System.IntPtr hwnd, int msg, System.IntPtr wParam, System.IntPtr lParam, ref bool handled)
 		{
@@ -1067,6 +1071,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			{
 				if (this.MyWndProc((uint)msg, (uint)wParam.ToPointer(), (int)lParam.ToPointer()))
 				{
+					handled = true;
 					return System.IntPtr.Zero;  // handled
 				}
 			}
