@@ -45,13 +45,16 @@ namespace Keysight.ModularInstruments.M9188.SFP
             // The driver is created on a new thread so that the thread's apartment can be set to
             // MTA before it starts. The calling thread may already be an STA thread, as the UI
             // thread of a Windows Forms application is.
-            Thread t = new Thread(CreateDriver);
+            Exception error = null;
+            Thread t = new Thread(() => { try { CreateDriver(); } catch (Exception e) { error = e; } });
             t.SetApartmentState(ApartmentState.MTA); //run driver in thread MTA as IVI requires
             t.Start();
             // Join blocks the caller until the driver object exists or creation has thrown, so
-            // mDriver is set when Start returns. An exception thrown inside CreateDriver is not
-            // passed to the caller through Join.
+            // mDriver is set when Start returns. An exception thrown inside CreateDriver is kept
+            // and thrown to the caller after Join.
             t.Join();
+            if (error != null)
+                throw error;
         }
 
         private void CreateDriver()
@@ -68,8 +71,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
                 {
                     string s = "Driver initialization failed. " + e.Message;
                     ErrorReporter.ReportError(s, e);
-                    // The exception is reported, then thrown again. This throw ends the worker
-                    // thread and does not reach the code that called Start.
+                    // The exception is reported, then thrown again. Start throws it to its caller.
                     throw new Exception(s, e);
                 }
             }
@@ -232,8 +234,8 @@ namespace Keysight.ModularInstruments.M9188.SFP
         /// <param name="message"></param>
         public void SelfTest(ref int result, ref string message)
         {
-            // The outputs are cleared before the driver call, so a failed self test returns 0 and
-            // an empty message. The failure is visible only through ErrorReporter.
+            // The outputs are cleared before the driver call. A call that fails returns 1 (Fail)
+            // and is reported through ErrorReporter.
             result = 0;
             message = "";
             try
@@ -243,6 +245,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
             }
             catch (Exception e)
             {
+                result = 1;
                 ErrorReporter.ReportError("Driver selfTest failed. " + e.Message, e);
             }
         }
@@ -334,9 +337,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
                         driverSetup.Append(modelParms);
                     }
 
-                    // Reset is always passed as true, so the reset argument is ignored and every
-                    // Initialize resets the instrument.
-                    mDriver.Initialize(resourceDescriptor, id, true, driverSetup.ToString());
+                    mDriver.Initialize(resourceDescriptor, id, reset, driverSetup.ToString());
                 }
 
                 result = true;

@@ -49,6 +49,9 @@ namespace Keysight.ModularInstruments.M9188.SFP
         // auto-refresh flag
         private bool mAutoRefreshEnabled = false;
 
+        // set when the refresh thread is asked to stop, so its wake-up is not a refresh request
+        private volatile bool mStopRefresh = false;
+
         #endregion
 
 
@@ -353,7 +356,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
             {
                 mAutoRefreshEnabled = value;
                 // Setting true starts the refresh thread if none exists. Setting false wakes the
-                // thread and joins it for up to one second.
+                // thread to stop and joins it for up to one second.
                 ManageRefreshThread(value);
             }
         }
@@ -473,6 +476,8 @@ namespace Keysight.ModularInstruments.M9188.SFP
             {
                 if (startThread)
                 {
+                    mStopRefresh = false;
+
                     // only spawn a new thread is one doesn't already exist
                     if (mAutoRefreshThread == null)
                     {
@@ -488,7 +493,8 @@ namespace Keysight.ModularInstruments.M9188.SFP
                 }
                 else if (mAutoRefreshThread != null)
                 {
-                    // wake-up the existing refresh thread
+                    // wake-up the existing refresh thread and have it stop
+                    mStopRefresh = true;
                     mWakeUp.Set();
 
                     // wait for refresh thread to complete while we are not holding the synchronization lock
@@ -505,9 +511,9 @@ namespace Keysight.ModularInstruments.M9188.SFP
             {
                 WaitHandle[] waitableEvents = new WaitHandle[3] { mWakeUp, mClosed, mDone };
 
-                // The loop ends when AutoRefresh is cleared, or when the window closes or the loop
-                // exits. If auto-refresh is enabled while no window is open, the thread ends at
-                // once because mClosed is set.
+                // The loop ends when AutoRefresh is cleared or the thread is asked to stop, or when
+                // the window closes or the loop exits. If auto-refresh is enabled while no window
+                // is open, the thread ends at once because mClosed is set.
                 while (AutoRefresh == true)
                 {
                     // require minimum refresh period so SFP always behaves responsively
@@ -516,8 +522,8 @@ namespace Keysight.ModularInstruments.M9188.SFP
                     // wait for a wakeup or expiration of refresh period
                     int stat = WaitHandle.WaitAny(waitableEvents, period);
 
-                    // if signal was wakeup or timeout, refresh acquisition results
-                    if ((stat == 0) || (stat == WaitHandle.WaitTimeout))
+                    // if signal was wakeup or timeout, refresh acquisition results, unless asked to stop
+                    if (((stat == 0) || (stat == WaitHandle.WaitTimeout)) && !mStopRefresh)
                         Refresh(true);
                     else
                         break;
@@ -565,8 +571,12 @@ namespace Keysight.ModularInstruments.M9188.SFP
                 // window has been shown so reset closed event
                 mClosed.Reset();
             }
-            catch
+            catch (Exception ex)
             {
+                // cache the exception first, so that Open finds it when it sees the closed event
+                lock (mLock)
+                    mCachedException = ex;
+
                 // failed to open the application so reset closed event
                 // so that WaitForAny() function works correctly
                 mClosed.Set();

@@ -156,7 +156,7 @@ namespace KtM9188SFP.Tests
         }
 
         [Fact]
-        public void SelfTest_ReportsAPass()
+        public void SelfTest_ReportsAPassOrAFailure()
         {
             DriverWrapper driver = Open();
             int result = -1;
@@ -164,6 +164,10 @@ namespace KtM9188SFP.Tests
             driver.SelfTest(ref result, ref message);
             Assert.Equal(0, result);
             Assert.Equal("Self test passed", message);
+
+            driver.Close();
+            driver.SelfTest(ref result, ref message);
+            Assert.Equal(1, result);
         }
 
         [Fact]
@@ -194,6 +198,9 @@ namespace KtM9188SFP.Tests
             Assert.Equal("M9188A", driver.InstrumentModel);
             Assert.True(driver.SimulationMode);
             Assert.Equal(Resource, driver.ResourceDescriptor);
+            driver.OutputEnable(4, true);
+            ((IInstr) driver).Initialize(Resource, true, false, true, new[] { "M9188A" }, "");
+            Assert.True(driver.OutputEnabled(4));
 
             DriverWrapper real = new DriverWrapper(new CommandHistory());
             real.Start();
