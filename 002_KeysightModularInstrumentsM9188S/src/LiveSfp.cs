@@ -149,6 +149,9 @@ namespace Keysight.ModularInstruments.M9188.SFP
                         }
                         while ((status == DispatcherOperationStatus.Pending) ||
                             (status == DispatcherOperationStatus.Executing));
+
+                        // a window creation that failed and completed the operation left its error
+                        RethrowCachedException();
                     }
                     catch (TargetInvocationException e)
                     {
@@ -573,7 +576,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
             }
             catch (Exception ex)
             {
-                // cache the exception first, so that Open finds it when it sees the closed event
+                // cache the exception first, so that Open finds it at the closed event or the completed operation
                 lock (mLock)
                     mCachedException = ex;
 
