@@ -183,17 +183,17 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                int num = 0;
+                int count = 0;
                 int index = 0;
                 while(index < s_myTraceCtls.Count)
                 {
                     if(s_myTraceCtls[index] != null)
                     {
-                        num++;
+                        count++;
                     }
                     index++;
                 }
-                return num;
+                return count;
             }
         }
 
@@ -291,11 +291,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 // create a new font rather than use a deleted handle.
                 this.m_hFont = IntPtr.Zero;
                 this.RemoveEvents();
-                DispatcherTimer timer1 = this.tmrRefresh;
-                if(timer1 != null)
+                DispatcherTimer timer = this.tmrRefresh;
+                if(timer != null)
                 {
-                    timer1.Stop();
-                    IDisposable disposable = timer1 as IDisposable;
+                    timer.Stop();
+                    IDisposable disposable = timer as IDisposable;
                     if(disposable != null)
                     {
                         disposable.Dispose();
@@ -320,10 +320,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 s_focusTranslateCtl = null;
             }
-            List<GraphicsInfo> list1 = this._eventArgsGraphics;
-            if(list1 != null)
+            if(this._eventArgsGraphics != null)
             {
-                GraphicsInfo.Clear(list1);
+                GraphicsInfo.Clear(this._eventArgsGraphics);
             }
             this._eventArgsGraphics = null;
             this.CloseHwnd();
@@ -343,7 +342,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return ((((int) this.m_reflectToObj) & 1) != 0);
+                return ((this.m_reflectToObj & ReflectToObjectsType.Annotation) != 0);
             }
         }
 
@@ -352,7 +351,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return ((((int) this.m_reflectToObj) & 2) != 0);
+                return ((this.m_reflectToObj & ReflectToObjectsType.Data) != 0);
             }
         }
 
@@ -361,7 +360,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return ((((int) this.m_reflectToObj) & 4) != 0);
+                return ((this.m_reflectToObj & ReflectToObjectsType.Draw) != 0);
             }
         }
 
@@ -370,7 +369,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return ((((int) this.m_reflectToObj) & 8) != 0);
+                return ((this.m_reflectToObj & ReflectToObjectsType.Grid) != 0);
             }
         }
 
@@ -379,7 +378,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return ((((int) this.m_reflectToObj) & 0x10) != 0);
+                return ((this.m_reflectToObj & ReflectToObjectsType.Marker) != 0);
             }
         }
 
@@ -388,7 +387,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return ((((int) this.m_reflectToObj) & 0x20) != 0);
+                return ((this.m_reflectToObj & ReflectToObjectsType.Markers) != 0);
             }
         }
 
@@ -397,7 +396,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return ((((int) this.m_reflectToObj) & 0x40) != 0);
+                return ((this.m_reflectToObj & ReflectToObjectsType.Scale) != 0);
             }
         }
 
@@ -423,10 +422,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 this._eventArgs = e;
             }
-            DrawTraceEventArgs args1 = this._eventArgs;
-            if(args1 != null)
+            if(this._eventArgs != null)
             {
-                this._eventArgs.Set(null, this._eventArgs.Font, this._eventArgs.ScaleFont, this._eventArgs.Printing, this._eventArgs.Index, args1.Hfont);
+                this._eventArgs.Set(null, this._eventArgs.Font, this._eventArgs.ScaleFont, this._eventArgs.Printing, this._eventArgs.Index, this._eventArgs.Hfont);
             }
         }
 
@@ -446,18 +444,18 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 }
                 // Brushes are reduced to a single colour and then to a packed RGB integer for
                 // comparison with the stored values.
-                int num1 = (int) Module1.ColorToRgb(Module1.BrushToColor(this.Background));
-                bool flag1 = false;
-                if(this.m_trc->BkClr != num1)
+                int color = (int) Module1.ColorToRgb(Module1.BrushToColor(this.Background));
+                bool changed = false;
+                if(this.m_trc->BkClr != color)
                 {
-                    this.m_trc->BkClr = num1;
-                    flag1 = true;
+                    this.m_trc->BkClr = color;
+                    changed = true;
                 }
-                num1 = (int) Module1.ColorToRgb(Module1.BrushToColor(this.Foreground));
-                if(this.m_trc->FgClr != num1)
+                color = (int) Module1.ColorToRgb(Module1.BrushToColor(this.Foreground));
+                if(this.m_trc->FgClr != color)
                 {
-                    this.m_trc->FgClr = num1;
-                    flag1 = true;
+                    this.m_trc->FgClr = color;
+                    changed = true;
                 }
                 // A dirty font is rebuilt before its handle is compared. A changed font or scale
                 // therefore counts as a change here.
@@ -465,13 +463,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 {
                     this.NewFont();
                 }
-                IntPtr ptr1 = this.m_hFont;
-                if(this.m_trc->Hfont != ptr1)
+                if(this.m_trc->Hfont != this.m_hFont)
                 {
-                    this.m_trc->Hfont = ptr1;
-                    flag1 = true;
+                    this.m_trc->Hfont = this.m_hFont;
+                    changed = true;
                 }
-                return flag1;
+                return changed;
             }
         }
 
@@ -481,13 +478,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         internal IntPtr GetHwnd()
         {
-            IntPtr ptr = this._hwnd;
-            IntPtr ptr2 = ptr;
-            if(ptr == IntPtr.Zero)
+            IntPtr hwnd = this._hwnd;
+            if(hwnd == IntPtr.Zero)
             {
-                ptr2 = this._hwndHidden;
+                hwnd = this._hwndHidden;
             }
-            return ptr2;
+            return hwnd;
         }
 
         /// <summary>
@@ -703,9 +699,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
-                this.OnDrawBeforeBackground(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawBeforeBackground(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -713,9 +709,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
-                this.OnDrawAfterBackground(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawAfterBackground(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -723,9 +719,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
-                this.OnDrawBeforeData(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawBeforeData(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -733,9 +729,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
-                this.OnDrawAfterData(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawAfterData(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -749,9 +745,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if(this.IsOnDrawEnable)
                 {
-                    DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, this.m_trc->ThisTrcInx);
-                    this.OnDrawBeforeDataTrace(e1);
-                    this.FreeDrawTraceEventArgs(e1);
+                    DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc, this.m_trc->ThisTrcInx);
+                    this.OnDrawBeforeDataTrace(e);
+                    this.FreeDrawTraceEventArgs(e);
                 }
             }
         }
@@ -762,9 +758,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if(this.IsOnDrawEnable)
                 {
-                    DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, this.m_trc->ThisTrcInx);
-                    this.OnDrawAfterDataTrace(e1);
-                    this.FreeDrawTraceEventArgs(e1);
+                    DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc, this.m_trc->ThisTrcInx);
+                    this.OnDrawAfterDataTrace(e);
+                    this.FreeDrawTraceEventArgs(e);
                 }
             }
         }
@@ -773,9 +769,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
-                this.OnDrawCustomMarker(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawCustomMarker(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -783,9 +779,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
-                this.OnDrawAfterMarker(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawAfterMarker(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -793,9 +789,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc);
-                this.OnDrawBeforeMarker(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc);
+                this.OnDrawBeforeMarker(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -803,9 +799,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
-                this.OnDrawAfterMarkerInx(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
+                this.OnDrawAfterMarkerInx(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -813,9 +809,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
-                this.OnDrawBeforeMarkerInx(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
+                this.OnDrawBeforeMarkerInx(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -823,9 +819,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.IsOnDrawEnable)
             {
-                DrawTraceEventArgs e1 = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
-                this.OnDrawMoveMarkerInx(e1);
-                this.FreeDrawTraceEventArgs(e1);
+                DrawTraceEventArgs e = this.NewDrawTraceEventArgs(trc, hdc, iMkr);
+                this.OnDrawMoveMarkerInx(e);
+                this.FreeDrawTraceEventArgs(e);
             }
         }
 
@@ -838,9 +834,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             if(this.m_oTrcBelow != null)
             {
-                TraceStruct* trc1 = (TraceStruct*) trc.ToPointer();
-                Rect rect1 = Module1.RectFromTagRect(this.m_trc->ClientRect);
-                this.m_oTrcBelow.DrawData(hdc, hdcQuery, trc1->IsDataChanged, rect1, this.m_trc->Scale);
+                TraceStruct* chainTrc = (TraceStruct*) trc.ToPointer();
+                this.m_oTrcBelow.DrawData(hdc, hdcQuery, chainTrc->IsDataChanged, Module1.RectFromTagRect(this.m_trc->ClientRect), this.m_trc->Scale);
             }
         }
 
@@ -1255,11 +1250,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 Module1.debugFlag = (value & 1) != 0;
                 unsafe
                 {
-                    TraceStruct* trc1 = this.m_trc;
-                    short num1 = unchecked((short) value);
-                    if(trc1->Debug != num1)
+                    short mask = unchecked((short) value);
+                    if(this.m_trc->Debug != mask)
                     {
-                        trc1->Debug = num1;
+                        this.m_trc->Debug = mask;
                         this.InvalidateControl();
                     }
                 }
@@ -1312,19 +1306,18 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         internal void LimitScroll(int nBar, ref bool isScroll, ref int scrollCount, ref int scrollPage, ref int scrollPos)
         {
-            int num = scrollCount;
-            bool flag = num > scrollPage;
-            int max = (num - scrollPage);
+            bool needScroll = scrollCount > scrollPage;
+            int max = (scrollCount - scrollPage);
             // If the need to scroll has not changed and the bar is not scrolling, the position is
             // pinned at 0.
-            if(!isScroll && !flag)
+            if(!isScroll && !needScroll)
             {
                 scrollPos = 0;
             }
-            else if(isScroll != flag)
+            else if(isScroll != needScroll)
             {
                 scrollPos = 0;
-                isScroll = flag;
+                isScroll = needScroll;
             }
             else
             {
@@ -1343,8 +1336,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             // Client coordinates come from the low and high words of lParam, each read as signed
             // 16-bit so positions left of or above the window stay negative.
-            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 2, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
-            this.OnTraceMouseDoubleClick(e1);
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 2, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
+            this.OnTraceMouseDoubleClick(e);
         }
 
         /// <summary>
@@ -1355,8 +1348,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             this.m_bMouseDown = false;
             this.MouseCapture(false);
-            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 1, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
-            this.OnTraceMouseUp(e1);
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 1, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
+            this.OnTraceMouseUp(e);
         }
 
         /// <summary>
@@ -1456,35 +1449,35 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     // The signed delta in the high word of wParam is divided by 120, one notch.
                     // Integer division truncates toward zero, so a delta of 240 gives 2 right
                     // steps, and any partial notch under 120 moves nothing.
-                    int num = ((short) (wParam >> 0x10)) / 120;
-                    if(num > 0)
+                    int notches = ((short) (wParam >> 0x10)) / 120;
+                    if(notches > 0)
                     {
                         do
                         {
                             this.m_markers.KeyDown(Key.Right, false);
-                            num--;
+                            notches--;
                         }
-                        while(num > 0);
+                        while(notches > 0);
                     }
                     // A negative notch count moves the marker left once per notch. For example, a
                     // delta of -360 gives 3 left steps.
-                    if(num < 0)
+                    if(notches < 0)
                     {
-                        uint num3 = (uint) -num;
+                        uint steps = (uint) -notches;
                         do
                         {
                             this.m_markers.KeyDown(Key.Left, false);
-                            num3--;
+                            steps--;
                         }
-                        while(num3 > 0);
+                        while(steps > 0);
                     }
                 }
             }
             // The wheel event reports 0 clicks and the unscaled delta, and the key-state flags of
             // the low word of wParam as the buttons. x and y are the signed low and high words of
             // lParam.
-            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) (wParam & 0xFFFF)), 0, (int) ((short) (wParam >> 0x10)), (short) lParam, (short) unchecked((lParam >> 0x10)));
-            this.OnTraceMouseWheel(e1);
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) (wParam & 0xFFFF)), 0, (int) ((short) (wParam >> 0x10)), (short) lParam, (short) unchecked((lParam >> 0x10)));
+            this.OnTraceMouseWheel(e);
         }
 
         /// <summary>
@@ -1512,7 +1505,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             // Largest valid position is count minus page. With count 100 and page 20 the position
             // is kept within 0 to 80.
-            int num5 = scrollCount - scrollPage;
+            int maxPos = scrollCount - scrollPage;
             switch(nScrollCode)
             {
                 case 0:
@@ -1541,7 +1534,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     break;
 
                 case 7:
-                    scrollPos = num5;
+                    scrollPos = maxPos;
                     break;
 
                 default:
@@ -1549,9 +1542,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             // The upper clamp comes before the lower one. If page exceeds count, the maximum is
             // negative and the position ends at 0.
-            if(scrollPos > num5)
+            if(scrollPos > maxPos)
             {
-                scrollPos = num5;
+                scrollPos = maxPos;
             }
             if(scrollPos < 0)
             {
@@ -1634,16 +1627,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
-            DrawEngineCtl ctl2;
+            DrawEngineCtl translateCtl;
             if(this.m_isKeyTranslateEnable)
             {
-                ctl2 = this;
+                translateCtl = this;
             }
             else
             {
-                ctl2 = null;
+                translateCtl = null;
             }
-            s_focusTranslateCtl = ctl2;
+            s_focusTranslateCtl = translateCtl;
             s_focusCtl = this;
             base.OnGotKeyboardFocus(e);
         }
@@ -1706,156 +1699,156 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             this.raise_TraceMouseWheel(this, e);
         }
 
-        protected void raise_DrawAfterBackground(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawAfterBackground(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterBackgroundEventHandler handler1 = this.m_drawAfterBackground;
-            if(handler1 != null)
+            DrawAfterBackgroundEventHandler handler = this.m_drawAfterBackground;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawAfterData(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawAfterData(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterDataEventHandler handler1 = this.m_drawAfterData;
-            if(handler1 != null)
+            DrawAfterDataEventHandler handler = this.m_drawAfterData;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawAfterDataTrace(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawAfterDataTrace(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterDataTraceEventHandler handler1 = this.m_drawAfterDataTrace;
-            if(handler1 != null)
+            DrawAfterDataTraceEventHandler handler = this.m_drawAfterDataTrace;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawAfterMarker(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawAfterMarker(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterMarkerEventHandler handler1 = this.m_drawAfterMarker;
-            if(handler1 != null)
+            DrawAfterMarkerEventHandler handler = this.m_drawAfterMarker;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawAfterMarkerInx(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawAfterMarkerInx(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterMarkerInxEventHandler handler1 = this.m_drawAfterMarkerInx;
-            if(handler1 != null)
+            DrawAfterMarkerInxEventHandler handler = this.m_drawAfterMarkerInx;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawBeforeBackground(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawBeforeBackground(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeBackgroundEventHandler handler1 = this.m_drawBeforeBackground;
-            if(handler1 != null)
+            DrawBeforeBackgroundEventHandler handler = this.m_drawBeforeBackground;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawBeforeData(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawBeforeData(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeDataEventHandler handler1 = this.m_drawBeforeData;
-            if(handler1 != null)
+            DrawBeforeDataEventHandler handler = this.m_drawBeforeData;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawBeforeDataTrace(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawBeforeDataTrace(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeDataTraceEventHandler handler1 = this.m_drawBeforeDataTrace;
-            if(handler1 != null)
+            DrawBeforeDataTraceEventHandler handler = this.m_drawBeforeDataTrace;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawBeforeMarker(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawBeforeMarker(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeMarkerEventHandler handler1 = this.m_drawBeforeMarker;
-            if(handler1 != null)
+            DrawBeforeMarkerEventHandler handler = this.m_drawBeforeMarker;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawBeforeMarkerInx(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawBeforeMarkerInx(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeMarkerInxEventHandler handler1 = this.m_drawBeforeMarkerInx;
-            if(handler1 != null)
+            DrawBeforeMarkerInxEventHandler handler = this.m_drawBeforeMarkerInx;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawCustomMarker(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawCustomMarker(object sender, DrawTraceEventArgs e)
         {
-            DrawCustomMarkerEventHandler handler1 = this.m_drawCustomMarker;
-            if(handler1 != null)
+            DrawCustomMarkerEventHandler handler = this.m_drawCustomMarker;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_DrawMoveMarkerInx(object value0, DrawTraceEventArgs value1)
+        protected void raise_DrawMoveMarkerInx(object sender, DrawTraceEventArgs e)
         {
-            DrawMoveMarkerInxEventHandler handler1 = this.m_drawMoveMarkerInx;
-            if(handler1 != null)
+            DrawMoveMarkerInxEventHandler handler = this.m_drawMoveMarkerInx;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_TraceMouseDoubleClick(object value0, TraceMouseEventArgs value1)
+        protected void raise_TraceMouseDoubleClick(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler1 = this.m_traceMouseDoubleClick;
-            if(handler1 != null)
+            TraceMouseEventHandler handler = this.m_traceMouseDoubleClick;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_TraceMouseDown(object value0, TraceMouseEventArgs value1)
+        protected void raise_TraceMouseDown(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler1 = this.m_traceMouseDown;
-            if(handler1 != null)
+            TraceMouseEventHandler handler = this.m_traceMouseDown;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_TraceMouseMove(object value0, TraceMouseEventArgs value1)
+        protected void raise_TraceMouseMove(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler1 = this.m_traceMouseMove;
-            if(handler1 != null)
+            TraceMouseEventHandler handler = this.m_traceMouseMove;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_TraceMouseUp(object value0, TraceMouseEventArgs value1)
+        protected void raise_TraceMouseUp(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler1 = this.m_traceMouseUp;
-            if(handler1 != null)
+            TraceMouseEventHandler handler = this.m_traceMouseUp;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
-        protected void raise_TraceMouseWheel(object value0, TraceMouseEventArgs value1)
+        protected void raise_TraceMouseWheel(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler1 = this.m_traceMouseWheel;
-            if(handler1 != null)
+            TraceMouseEventHandler handler = this.m_traceMouseWheel;
+            if(handler != null)
             {
-                handler1(value0, value1);
+                handler(sender, e);
             }
         }
 
@@ -1881,7 +1874,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             unsafe
             {
-                if((this._hwnd != IntPtr.Zero) && 0 == this.m_scrollRepaintState)
+                if((this._hwnd != IntPtr.Zero) && this.m_scrollRepaintState == ScrollRepaintState.None)
                 {
                     Module1.InvalidateRect(this._hwnd, 0, 0);
                     Module1.PostMessageA(this._hwnd, 15, 0, (void*) 0);
@@ -1922,16 +1915,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         [return: MarshalAs(UnmanagedType.U1)]
         private bool IsMyWindowVisible()
         {
-            bool flag;
-            if((Module1.IsWindow(this._hwnd) != 0) && (0 != (Module1.GetWindowLongA(this._hwnd, -16) & 0x10000000)))
+            bool isVisible;
+            if((Module1.IsWindow(this._hwnd) != 0) && (0 != (Module1.GetWindowLongA(this._hwnd, -16) & WS_VISIBLE)))
             {
-                flag = true;
+                isVisible = true;
             }
             else
             {
-                flag = false;
+                isVisible = false;
             }
-            return flag;
+            return isVisible;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -2171,10 +2164,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 unsafe
                 {
-                    TraceStruct* trc1 = this.m_trc;
-                    if(trc1->BorderStyle != value)
+                    if(this.m_trc->BorderStyle != value)
                     {
-                        trc1->BorderStyle = value;
+                        this.m_trc->BorderStyle = value;
                         this.InvalidateControl();
                     }
                 }
@@ -2257,12 +2249,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                ITraceBelow ctl1 = this.m_oTrcBelow;
-                if(ctl1 != null)
-                {
-                    return (ctl1 as DrawEngineCtl);
-                }
-                return null;
+                return (this.m_oTrcBelow as DrawEngineCtl);
             }
             // The control below learns that this one is above it, so that it draws its data here.
             set
@@ -2297,10 +2284,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 unsafe
                 {
-                    Size size1 = new Size();
-                    size1.Width = this.m_trc->ClientWidth;
-                    size1.Height = this.m_trc->ClientHeight;
-                    return size1;
+                    return new Size(this.m_trc->ClientWidth, this.m_trc->ClientHeight);
                 }
             }
             // Setting a size of zero or less for both width and height takes the real client
@@ -2310,23 +2294,19 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 unsafe
                 {
-                    TraceStruct* trc1;
-                    int num1;
                     // An unchanged size does nothing, so the buffer is not resized again.
                     if(this.m_trc->ClientWidth != value.Width || this.m_trc->ClientHeight != value.Height)
                     {
                         this.m_trc->ClientWidth = (int) value.Width;
                         this.m_trc->ClientHeight = (int) value.Height;
-                        num1 = ((trc1 = this.m_trc)->ClientWidth);
-                        if(num1 <= 0 && trc1->ClientHeight <= 0)
+                        if(this.m_trc->ClientWidth <= 0 && this.m_trc->ClientHeight <= 0)
                         {
                             Module1.GetClientRect(this.GetHwnd(), &this.m_trc->ClientRect);
                         }
                         else
                         {
-                            trc1->ClientRect.right = trc1->ClientRect.left + num1;
-                            trc1 = this.m_trc;
-                            trc1->ClientRect.bottom = (trc1->ClientHeight + trc1->ClientRect.top);
+                            this.m_trc->ClientRect.right = this.m_trc->ClientRect.left + this.m_trc->ClientWidth;
+                            this.m_trc->ClientRect.bottom = (this.m_trc->ClientHeight + this.m_trc->ClientRect.top);
                         }
                         this.DoSize();
                     }
@@ -2410,15 +2390,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool flag = false;
+                bool isLocked = false;
                 uint currentThreadId = Module1.GetCurrentThreadId();
                 Monitor.Enter(this);
                 if(this.m_bMapRefreshLock.ContainsKey(currentThreadId))
                 {
-                    flag = Convert.ToBoolean(this.m_bMapRefreshLock[currentThreadId]);
+                    isLocked = Convert.ToBoolean(this.m_bMapRefreshLock[currentThreadId]);
                 }
                 Monitor.Exit(this);
-                return !flag;
+                return !isLocked;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
@@ -2462,10 +2442,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 unsafe
                 {
-                    TraceStruct* trc1 = this.m_trc;
-                    if(trc1->IsChanged != value)
+                    if(this.m_trc->IsChanged != value)
                     {
-                        trc1->IsChanged = value;
+                        this.m_trc->IsChanged = value;
                     }
                 }
             }
@@ -2482,20 +2461,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                int num;
                 if(this.m_oTrcAbove != null)
                 {
                     return this.m_oTrcAbove.IsTopWindowVisible;
                 }
-                if(this.IsVisible || this._isForceTopWindowVisible)
-                {
-                    num = 1;
-                }
-                else
-                {
-                    num = 0;
-                }
-                return (0 != ((short) (((int) ((short) num)) & 1)));
+                return this.IsVisible || this._isForceTopWindowVisible;
             }
         }
 
@@ -2571,39 +2541,35 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Trace trace1 = this.m_data[0];
-                double[] DataAsSet = trace1.DataAsSet;
+                Trace trace = this.m_data[0];
+                double[] values = trace.DataAsSet;
                 // With no data set, a single empty line is returned rather than an empty array.
-                if(DataAsSet == null)
+                if(values == null)
                 {
                     return new string[] { "" };
                 }
-                bool isComplex = trace1.IsComplex;
+                bool isComplex = trace.IsComplex;
                 // Complex data is stored interleaved, so the line count is half the array length.
                 // For example, 6 doubles become 3 lines.
-                int num2 = isComplex ? (DataAsSet.Length / 2) : DataAsSet.Length;
-                string[] textArray1 = new string[num2];
+                int lineCount = isComplex ? (values.Length / 2) : values.Length;
+                string[] lines = new string[lineCount];
                 int index = 0;
-                int num4 = 0;
-                if(0 < num2)
+                int line = 0;
+                if(0 < lineCount)
                 {
                     do
                     {
-                        string text1;
-                        double num5 = DataAsSet[index];
-                        textArray1[num4] = Module1.FormatDouble(num5);
+                        lines[line] = Module1.FormatDouble(values[index]);
                         index++;
                         if(isComplex)
                         {
-                            double num6 = DataAsSet[index];
-                            text1 = Module1.FormatDouble(num6);
-                            textArray1[num4] = string.Concat(textArray1[num4], "\t", text1);
+                            lines[line] = string.Concat(lines[line], "\t", Module1.FormatDouble(values[index]));
                             index++;
                         }
-                        num4++;
-                    } while(num4 < num2);
+                        line++;
+                    } while(line < lineCount);
                 }
-                return textArray1;
+                return lines;
             }
             // Text parsing: lines are trimmed, and blank lines are skipped without producing
             // values. The caller's array is trimmed in place.
@@ -2611,9 +2577,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if(this.DoData)
                 {
-                    Trace trace1 = this.m_data[0];
-                    bool flag1 = false;
-                    int num2 = 0;
+                    Trace trace = this.m_data[0];
+                    bool isComplex = false;
+                    int lineCount = 0;
                     if(value != null)
                     {
                         int index = 0;
@@ -2622,72 +2588,72 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                             value[index] = value[index].Trim();
                             if(value[index].Length > 0)
                             {
-                                num2++;
+                                lineCount++;
                                 // If any line holds a space or tab, the whole set is parsed as
                                 // complex pairs.
-                                flag1 |= value[index].IndexOfAny(" \t".ToCharArray()) >= 0;
+                                isComplex |= value[index].IndexOfAny(" \t".ToCharArray()) >= 0;
                             }
                             index++;
                         }
                     }
                     // With no non-blank lines, the trace is cleared instead of being given an
                     // empty set.
-                    if(num2 <= 0)
+                    if(lineCount <= 0)
                     {
-                        trace1.Clear();
+                        trace.Clear();
                         return;
                     }
                     // Complex data takes two doubles per non-blank line. For example, 4 lines
                     // become 8 values.
-                    double[] numArray1 = new double[((!flag1) ? 1 : 2) * num2];
-                    int index2 = 0;
-                    int index3 = 0;
-                    while(index3 < value.Length)
+                    double[] values = new double[((!isComplex) ? 1 : 2) * lineCount];
+                    int valueIndex = 0;
+                    int lineIndex = 0;
+                    while(lineIndex < value.Length)
                     {
-                        if(value[index3].Length > 0)
+                        if(value[lineIndex].Length > 0)
                         {
-                            int num4 = value[index3].IndexOfAny(" \t".ToCharArray());
-                            string str = value[index3];
-                            if(num4 >= 0)
+                            int separator = value[lineIndex].IndexOfAny(" \t".ToCharArray());
+                            string str = value[lineIndex];
+                            if(separator >= 0)
                             {
-                                str = str.Substring(0, num4);
+                                str = str.Substring(0, separator);
                             }
                             try
                             {
                                 // Values are parsed with the module's number format. A bad value
                                 // throws ArgumentException naming the text and its 1-based line
                                 // number.
-                                numArray1[index2] = Convert.ToDouble(str, Module1.GetNumberFormat());
-                                index2++;
+                                values[valueIndex] = Convert.ToDouble(str, Module1.GetNumberFormat());
+                                valueIndex++;
                             }
-                            catch(Exception exception1)
+                            catch(Exception ex)
                             {
-                                throw new ArgumentException(string.Format("Invalid double '{0}' on line {1}", str, (index3 + 1)), exception1);
+                                throw new ArgumentException(string.Format("Invalid double '{0}' on line {1}", str, (lineIndex + 1)), ex);
                             }
-                            if(flag1)
+                            if(isComplex)
                             {
-                                double num5 = 0;
+                                double imag = 0;
                                 // In complex mode, a line with only one value gets 0 for its
                                 // second value.
-                                if(num4 >= 0)
+                                if(separator >= 0)
                                 {
-                                    str = value[index3].Substring(num4 + 1).Trim();
+                                    str = value[lineIndex].Substring(separator + 1).Trim();
                                     try
                                     {
-                                        num5 = Convert.ToDouble(str, Module1.GetNumberFormat());
+                                        imag = Convert.ToDouble(str, Module1.GetNumberFormat());
                                     }
-                                    catch(Exception exception3)
+                                    catch(Exception ex)
                                     {
-                                        throw new ArgumentException(string.Format("Invalid double '{0}' on line {1}", str, (index3 + 1)), exception3);
+                                        throw new ArgumentException(string.Format("Invalid double '{0}' on line {1}", str, (lineIndex + 1)), ex);
                                     }
                                 }
-                                numArray1[index2] = num5;
-                                index2++;
+                                values[valueIndex] = imag;
+                                valueIndex++;
                             }
                         }
-                        index3++;
+                        lineIndex++;
                     }
-                    trace1.DataSet(numArray1, flag1, false, numArray1.Length, 0);
+                    trace.DataSet(values, isComplex, false, values.Length, 0);
                 }
             }
         }
@@ -2760,8 +2726,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if(this.DoDraw)
                 {
-                    System.Windows.Media.Color[] colorArray1 = new System.Windows.Media.Color[] { value };
-                    this.m_draw.AltColor = colorArray1;
+                    this.m_draw.AltColor = new System.Windows.Media.Color[] { value };
                 }
             }
         }
@@ -2778,8 +2743,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if(this.DoDraw)
                 {
-                    System.Windows.Media.Color[] colorArray1 = new System.Windows.Media.Color[] { value };
-                    this.m_draw.Color = colorArray1;
+                    this.m_draw.Color = new System.Windows.Media.Color[] { value };
                 }
             }
         }
@@ -2796,8 +2760,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if(this.DoDraw)
                 {
-                    GraphDrawType[] typeArray1 = new GraphDrawType[] { value };
-                    this.m_draw.GraphType = typeArray1;
+                    this.m_draw.GraphType = new GraphDrawType[] { value };
                 }
             }
         }
@@ -2831,8 +2794,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if(this.DoDraw)
                 {
-                    float[] numArray1 = new float[] { value };
-                    this.m_draw.LineWidth = numArray1;
+                    this.m_draw.LineWidth = new float[] { value };
                 }
             }
         }
