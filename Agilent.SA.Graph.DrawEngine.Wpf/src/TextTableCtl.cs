@@ -87,61 +87,38 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		public unsafe TextTableCtl()
 			: base()
 		{
-			bool flag;
-			System.Windows.Size windowSize;
-			System.Windows.Size windowSize2;
-			System.Windows.Media.Color color;
-			System.Windows.Media.Color color2;
-			System.Windows.FontStyle fontStyle;
-			System.Windows.FontWeight fontWeight;
-			System.Windows.Media.Color color3;
-			System.Windows.Media.Color color4;
-
-			flag = false;
+			bool isConstructed = false;
 			try
 			{
-				System.Windows.Media.Color colorForMousePoint;
-
-				colorForMousePoint = System.Windows.Media.Colors.DarkBlue;
-				this._background = new System.Windows.Media.SolidColorBrush(colorForMousePoint);
-				color = System.Windows.Media.Colors.White;
-				this._foreground = new System.Windows.Media.SolidColorBrush(color);
-				color2 = System.Windows.Media.Colors.DarkBlue;
-				this._borderColor = color2;
+				this._background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.DarkBlue);
+				this._foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White);
+				this._borderColor = System.Windows.Media.Colors.DarkBlue;
 				this._fontSize = 16;
-				fontWeight = System.Windows.FontWeights.Normal;
-				this._fontWeight = fontWeight;
-				fontStyle = System.Windows.FontStyles.Normal;
-				this._fontStyle = fontStyle;
+				this._fontWeight = System.Windows.FontWeights.Normal;
+				this._fontStyle = System.Windows.FontStyles.Normal;
 				this._fontFamily = new System.Windows.Media.FontFamily("Segoe UI");
-				this._scaleFactor = (double)1;
+				this._scaleFactor = 1;
 				this._tabIndex = 32767;
-				this._borderWidth = (double)2;
+				this._borderWidth = 2;
 				this._mouseEventArgs = null;
 				this.m_id = 0;
 				this.m_page = 0;
-				this.m_sclFont = (double)1;
+				this.m_sclFont = 1;
 				this.m_column = 0;
 				this.m_row = 0;
-				this.m_textRatio = (double)1;
+				this.m_textRatio = 1;
 				this.m_isInvertColors = false;
 				this.m_isTextBorder = false;
 				// Unnamed mutex owned by this control. DrawMutex exposes it and Release closes it.
 				this.m_hDrawMutex = Module1.CreateMutexA(null, 0, null);
 				// Table colours start equal to the control colours derived from the default
 				// brushes. The Background and Foreground setters later keep the two pairs in step.
-				color3 = Module1.get_colOfBrush(this.Background);
-				this.m_ctlBackColor = color3;
-				ref System.Windows.Media.Color colorAddr2 = ref this.m_tblBackColor;
-				colorAddr2 = this.m_ctlBackColor;
-				color4 = Module1.get_colOfBrush(this.Foreground);
-				this.m_ctlForeColor = color4;
-				ref System.Windows.Media.Color colorAddr4 = ref this.m_tblForeColor;
-				colorAddr4 = this.m_ctlForeColor;
-				windowSize2 = new System.Windows.Size((double)1, (double)1);
-				this.m_szChar = windowSize2;
-				windowSize = new System.Windows.Size((double)0, (double)0);
-				this.m_szDraw = windowSize;
+				this.m_ctlBackColor = Module1.get_colOfBrush(this.Background);
+				this.m_tblBackColor = this.m_ctlBackColor;
+				this.m_ctlForeColor = Module1.get_colOfBrush(this.Foreground);
+				this.m_tblForeColor = this.m_ctlForeColor;
+				this.m_szChar = new System.Windows.Size(1, 1);
+				this.m_szDraw = new System.Windows.Size(0, 0);
 				this.m_textList = new ArrayList();
 				// The first live control sets up the shared text message filter. Release undoes
 				// this when the last live control goes, so the filter exists only while CtlCount
@@ -162,11 +139,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 				this.m_scrollState = TblScrollState.TSS_NOSCROLL;
 				// Records the creating thread's id.
 				this.m_dwThreadId = Module1.GetCurrentThreadId();
-				flag = true;
+				isConstructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!isConstructed)
 					base.Dispose(true);
 			}
 		}
@@ -205,12 +182,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		private void SetTextInfo(Agilent.SA.Graph.DrawEngine.Wpf.TextItem tx)
 		{
-			var pt = new System.Windows.Point((double)this.m_column, (double)this.m_row);
-			tx.pt = pt;
+			tx.pt = new System.Windows.Point(this.m_column, this.m_row);
 			tx.isInvertColors = this.m_isInvertColors;
 			tx.isBorder = this.m_isTextBorder;
-			ref System.Windows.Media.Color colorAddr1 = ref tx.foreColor;
-			colorAddr1 = this.m_tblForeColor;
+			tx.foreColor = this.m_tblForeColor;
 			tx.textRatio = this.m_textRatio;
 		}
 		/// <summary>
@@ -287,18 +262,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			// If current back bitmap is good, return false
 			if (this.m_hdcBitmap != null && this.m_hBitmap != null)
 			{
-				int iTmpBool3;
 				// Check size change
-				if (this.m_szBitmap.Width == this.m_rcDraw.Width
-						&& this.m_szBitmap.Height == this.m_rcDraw.Height)
-				{
-					iTmpBool3 = 0;
-				}
-				else
-				{
-					iTmpBool3 = 1;
-				}
-				return iTmpBool3 != 0;
+				return !(this.m_szBitmap.Width == this.m_rcDraw.Width
+						&& this.m_szBitmap.Height == this.m_rcDraw.Height);
 			}
 			else
 			{
@@ -324,8 +290,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 				Module1.DeleteObject((void*)hBitmap);
 			}
 			this.m_hBitmap = null;
-			var windowEmptySize = System.Windows.Size.Empty;
-			this.m_szBitmap = windowEmptySize;  // Remember
+			this.m_szBitmap = System.Windows.Size.Empty;  // Remember
 
 		}
 		// Blits the rect bitmap to the screen. We don't do anything to free our 
@@ -382,44 +347,29 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			}
 			// The unsigned shift keeps y non-negative. Coordinates are read as 16-bit unsigned
 			// values.
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 1, 0, (int)lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 1, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseDown(e);
 
 		}
 		private void MsgMouseDoubleClick(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 2, 0, (int)lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 2, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseDoubleClick(e);
 		}
 		private void MsgMouseMove(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 0, 0, (int)lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 0, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseMove(e);
 		}
 		private void MsgMouseUp(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 1, 0, (int)lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 1, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseUp(e);
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		private unsafe bool IsMyWindowVisible()
 		{
-			int bisMyWindowVisible;
-
-			{
-				int iTmpBool1;
-				if (Module1.IsWindow(this._hwnd) != 0 && (Module1.GetWindowLongA(this._hwnd, GWL_STYLE) & WS_VISIBLE) != 0)
-				{
-					iTmpBool1 = 1;
-				}
-				else
-				{
-					iTmpBool1 = 0;
-				}
-				bisMyWindowVisible = iTmpBool1;
-
-				return bisMyWindowVisible != 0;
-			}
+			return Module1.IsWindow(this._hwnd) != 0 && (Module1.GetWindowLongA(this._hwnd, GWL_STYLE) & WS_VISIBLE) != 0;
 		}
 		/// <summary>
 		/// Returns true when the message was consumed here. WM_ERASEBKGND is swallowed so the
@@ -465,7 +415,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		internal void MsgMouseWheel(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)(wParam & 65535u)), 0, unchecked((int)((short)(wParam >> 16))), (int)lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)(wParam & 65535u)), 0, unchecked((int)((short)(wParam >> 16))), lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseWheel(e);
 		}
 		/// <summary>
@@ -537,28 +487,22 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		internal void LimitScroll(int nBar, ref bool isScroll, ref int scrollCount, ref int scrollPage, ref int scrollPos)
 		{
-			bool isNewScroll;
-			byte newScrollFlag;
-			int point;
-			int scrollCount2 = scrollCount;
-			point = scrollPage;
-			isNewScroll = (byte)(scrollCount2 > point ? 1 : 0) != 0;        // Is there scroll range so we may scroll?
-			point = scrollCount2 - point;                   // Max range
-			newScrollFlag = (byte)((isScroll ? (byte)1 : (byte)0));
-			if ((int)newScrollFlag == 0 && !isNewScroll)
+			bool isNewScroll = scrollCount > scrollPage;        // Is there scroll range so we may scroll?
+			int maxPos = scrollCount - scrollPage;              // Max range
+			if (!isScroll && !isNewScroll)
 			{
 				scrollPos = 0;
 			}
-			else if ((int)newScrollFlag != (isNewScroll ? (byte)1 : (byte)0))
+			else if (isScroll != isNewScroll)
 			{
 				scrollPos = 0;
 				isScroll = isNewScroll;
 			}
 			else
 			{
-				if (scrollPos > point)
+				if (scrollPos > maxPos)
 				{
-					scrollPos = point;
+					scrollPos = maxPos;
 				}
 				if (scrollPos < 0)
 				{
@@ -594,10 +538,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			{
 				{
 					this._background = value;
-					System.Windows.Media.Color tempBackColor = Module1.get_colOfBrush(value);
-					this.m_ctlBackColor = tempBackColor;
-					ref System.Windows.Media.Color tempTblBackColorAddr1 = ref this.m_tblBackColor;
-					tempTblBackColorAddr1 = this.m_ctlBackColor;  // Same as m_ctlBackColor for GDI drawing
+					this.m_ctlBackColor = Module1.get_colOfBrush(value);
+					this.m_tblBackColor = this.m_ctlBackColor;  // Same as m_ctlBackColor for GDI drawing
 				}
 			}
 		}
@@ -612,10 +554,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			{
 				{
 					this._foreground = value;
-					System.Windows.Media.Color tempForeColor = Module1.get_colOfBrush(value);
-					this.m_ctlForeColor = tempForeColor;
-					ref System.Windows.Media.Color tempTblForeColorAddr3 = ref this.m_tblForeColor;
-					tempTblForeColorAddr3 = this.m_ctlForeColor;
+					this.m_ctlForeColor = Module1.get_colOfBrush(value);
+					this.m_tblForeColor = this.m_ctlForeColor;
 				}
 			}
 		}
@@ -781,9 +721,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			set
 			{
 				{
-					if (value < (double)1)
+					if (value < 1)
 					{
-						value = (double)1;
+						value = 1;
 					}
 					this.m_textRatio = value;
 				}
@@ -1084,9 +1024,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// path.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				try
 				{
