@@ -22,20 +22,19 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         protected internal unsafe Data(DrawEngineCtl trcCtl)
         {
             this.m_trcCtl = trcCtl;
-            TraceStruct* voidOfTrc = (TraceStruct*) trcCtl.Trace.ToPointer();
-            this.m_trc = voidOfTrc;
+            this.m_trc = (TraceStruct*) trcCtl.Trace.ToPointer();
             this.m_dataTraces = new ArrayList();
             int cnt = 0;
             // Takes its size from the native count at construction. If that count is 0, the list
             // starts empty and every member that uses element 0 throws.
-            if (0 < this.m_trc[0].nNumDataTraces)
+            if (0 < this.m_trc->nNumDataTraces)
             {
                 do
                 {
                     this.m_dataTraces.Add(new Trace(trcCtl, cnt));
                     cnt++;
                 }
-                while (cnt < this.m_trc[0].nNumDataTraces);
+                while (cnt < this.m_trc->nNumDataTraces);
             }
         }
 
@@ -43,26 +42,22 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             // The single-array loaders always fill data trace 0; other traces are loaded through
             // the indexer.
-            Trace trace1 = (Trace) this.m_dataTraces[0];
-            trace1.DataSet(arrData, bComplex, bX, nCnt, nOffset);
+            this[0].DataSet(arrData, bComplex, bX, nCnt, nOffset);
         }
 
         public void DataSet(double[] arrData, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
         {
-            Trace trace1 = (Trace) this.m_dataTraces[0];
-            trace1.DataSet(arrData, bComplex, bX, nCnt, nOffset);
+            this[0].DataSet(arrData, bComplex, bX, nCnt, nOffset);
         }
 
         public void DataXYSet(double[] arrX, float[] arrYReal, float[] arrYImag, int nCnt, int nOffset)
         {
-            Trace trace1 = (Trace) this.m_dataTraces[0];
-            trace1.DataXYSet(arrX, arrYReal, arrYImag, nCnt, nOffset);
+            this[0].DataXYSet(arrX, arrYReal, arrYImag, nCnt, nOffset);
         }
 
         public void DataXYSet(double[] arrX, double[] arrYReal, double[] arrYImag, int nCnt, int nOffset)
         {
-            Trace trace1 = (Trace) this.m_dataTraces[0];
-            trace1.DataXYSet(arrX, arrYReal, arrYImag, nCnt, nOffset);
+            this[0].DataXYSet(arrX, arrYReal, arrYImag, nCnt, nOffset);
         }
 
         /// <summary>
@@ -104,9 +99,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     {
                         do
                         {
-                            if (((Trace) this.m_dataTraces[traceIdx]).Count > 0)
+                            if (this[traceIdx].Count > 0)
                             {
-                                ((Trace) this.m_dataTraces[traceIdx]).Clear();
+                                this[traceIdx].Clear();
                             }
                             traceIdx--;
                         }
@@ -118,10 +113,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 // or grown to match nNumDataTraces, not the requested value.
                 Module1.DataTraceAlloc(this.m_trc, value);
                 int addIdx;
-                if (this.m_dataTraces.Count > this.m_trc[0].nNumDataTraces)
+                if (this.m_dataTraces.Count > this.m_trc->nNumDataTraces)
                 {
                     int removeIdx = this.m_dataTraces.Count - 1;
-                    int numTraces = this.m_trc[0].nNumDataTraces;
+                    int numTraces = this.m_trc->nNumDataTraces;
                     if (removeIdx >= numTraces)
                     {
                         do
@@ -131,13 +126,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                             this.m_dataTraces.RemoveAt(removeIdx);
                             removeIdx--;
                         }
-                        while (removeIdx >= this.m_trc[0].nNumDataTraces);
+                        while (removeIdx >= this.m_trc->nNumDataTraces);
                     }
                 }
                 else
                 {
                     addIdx = this.m_dataTraces.Count;
-                    if (addIdx < this.m_trc[0].nNumDataTraces)
+                    if (addIdx < this.m_trc->nNumDataTraces)
                     {
                         do
                         {
@@ -146,7 +141,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                             this.m_dataTraces.Add(new Trace(this.m_trcCtl, addIdx));
                             addIdx++;
                         }
-                        while (addIdx < this.m_trc[0].nNumDataTraces);
+                        while (addIdx < this.m_trc->nNumDataTraces);
                     }
                 }
             }
@@ -165,13 +160,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.SegCount;
+                return this[0].SegCount;
             }
             set
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                trace1.SegCount = value;
+                this[0].SegCount = value;
             }
         }
 
@@ -179,13 +172,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.NumTimeSegs;
+                return this[0].NumTimeSegs;
             }
             set
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                trace1.NumTimeSegs = value;
+                this[0].NumTimeSegs = value;
             }
         }
 
@@ -193,13 +184,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.TimeSegXDelta;
+                return this[0].TimeSegXDelta;
             }
             set
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                trace1.TimeSegXDelta = value;
+                this[0].TimeSegXDelta = value;
             }
         }
 
@@ -207,13 +196,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.XFirst;
+                return this[0].XFirst;
             }
             set
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                trace1.XFirst = value;
+                this[0].XFirst = value;
             }
         }
 
@@ -221,13 +208,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.XDelta;
+                return this[0].XDelta;
             }
             set
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                trace1.XDelta = value;
+                this[0].XDelta = value;
             }
         }
 
@@ -236,14 +221,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.IsMinMax;
+                return this[0].IsMinMax;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                trace1.IsMinMax = value;
+                this[0].IsMinMax = value;
             }
         }
 
@@ -251,8 +234,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.Count;
+                return this[0].Count;
             }
         }
 
@@ -261,8 +243,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.IsComplex;
+                return this[0].IsComplex;
             }
         }
 
@@ -271,8 +252,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                Trace trace1 = (Trace) this.m_dataTraces[0];
-                return trace1.IsX;
+                return this[0].IsX;
             }
         }
 
@@ -285,12 +265,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (this.m_trc[0].bNewScan != 0);
+                return (this.m_trc->bNewScan != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                this.m_trc[0].bNewScan = (byte) (value ? 1 : 0);
+                this.m_trc->bNewScan = (byte) (value ? 1 : 0);
             }
         }
 
@@ -298,7 +278,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].xGapStart;
+                return this.m_trc->xGapStart;
             }
         }
 
@@ -306,7 +286,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].xGapWidth;
+                return this.m_trc->xGapWidth;
             }
         }
 
@@ -314,7 +294,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].xOffset;
+                return this.m_trc->xOffset;
             }
         }
 
@@ -322,7 +302,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].nBarCount;
+                return this.m_trc->nBarCount;
             }
         }
 
@@ -335,7 +315,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].barBase;
+                return this.m_trc->barBase;
             }
         }
 
@@ -343,16 +323,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].xPtsPerSym;
+                return this.m_trc->xPtsPerSym;
             }
             set
             {
                 // Display setters write and invalidate only when the value actually changes, so
                 // assigning the same value repeatedly causes no redraw.
-                short current = this.m_trc[0].xPtsPerSym;
+                short current = this.m_trc->xPtsPerSym;
                 if (current != value)
                 {
-                    this.m_trc[0].xPtsPerSym = value;
+                    this.m_trc->xPtsPerSym = value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -362,14 +342,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].ptsPerSym;
+                return this.m_trc->ptsPerSym;
             }
             set
             {
-                short current = this.m_trc[0].ptsPerSym;
+                short current = this.m_trc->ptsPerSym;
                 if (current != value)
                 {
-                    this.m_trc[0].ptsPerSym = value;
+                    this.m_trc->ptsPerSym = value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -379,7 +359,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return (CodeOrderType) this.m_trc[0].llOrder;
+                return (CodeOrderType) this.m_trc->llOrder;
             }
         }
 
@@ -411,14 +391,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].segFirst;
+                return this.m_trc->segFirst;
             }
             set
             {
-                double current = this.m_trc[0].segFirst;
+                double current = this.m_trc->segFirst;
                 if (current != value)
                 {
-                    this.m_trc[0].segFirst = value;
+                    this.m_trc->segFirst = value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -428,14 +408,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].segDelta;
+                return this.m_trc->segDelta;
             }
             set
             {
-                double current = this.m_trc[0].segDelta;
+                double current = this.m_trc->segDelta;
                 if (current != value)
                 {
-                    this.m_trc[0].segDelta = value;
+                    this.m_trc->segDelta = value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -445,7 +425,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].xBlankMax;
+                return this.m_trc->xBlankMax;
             }
         }
 
@@ -453,7 +433,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].xBlankMin;
+                return this.m_trc->xBlankMin;
             }
         }
 
@@ -462,7 +442,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (this.m_trc[0].bXBlank != 0);
+                return (this.m_trc->bXBlank != 0);
             }
         }
 
@@ -471,17 +451,17 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (this.m_trc[0].bPower != 0);
+                return (this.m_trc->bPower != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc[0].bPower;
+                byte current = this.m_trc->bPower;
                 // The stored byte is compared as 0 or 1, so any other nonzero value counts as a
                 // change and is rewritten as 1.
                 if (current != (value ? 1 : 0))
                 {
-                    this.m_trc[0].bPower = (byte) (value ? 1 : 0);
+                    this.m_trc->bPower = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -492,15 +472,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (this.m_trc[0].bZoom != 0);
+                return (this.m_trc->bZoom != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc[0].bZoom;
+                byte current = this.m_trc->bZoom;
                 if (current != (value ? 1 : 0))
                 {
-                    this.m_trc[0].bZoom = (byte) (value ? 1 : 0);
+                    this.m_trc->bZoom = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -511,15 +491,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (this.m_trc[0].bYUnitAutoOff != 0);
+                return (this.m_trc->bYUnitAutoOff != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc[0].bYUnitAutoOff;
+                byte current = this.m_trc->bYUnitAutoOff;
                 if (current != (value ? 1 : 0))
                 {
-                    this.m_trc[0].bYUnitAutoOff = (byte) (value ? 1 : 0);
+                    this.m_trc->bYUnitAutoOff = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -530,17 +510,17 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (this.m_trc[0].bDrawOnDataSet != 0);
+                return (this.m_trc->bDrawOnDataSet != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc[0].bDrawOnDataSet;
+                byte current = this.m_trc->bDrawOnDataSet;
                 // The drawing mode flag only changes behavior on later data sets, so it does not
                 // trigger a redraw itself.
                 if (current != (value ? 1 : 0))
                 {
-                    this.m_trc[0].bDrawOnDataSet = (byte) (value ? 1 : 0);
+                    this.m_trc->bDrawOnDataSet = (byte) (value ? 1 : 0);
                 }
             }
         }
@@ -556,7 +536,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if (this.XUnit != value)
                 {
-                    TrcWrapper.stringToBstr(&this.m_trc[0].xUnit, value);
+                    TrcWrapper.stringToBstr(&this.m_trc->xUnit, value);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -573,7 +553,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 if (this.YUnit != value)
                 {
-                    TrcWrapper.stringToBstr(&this.m_trc[0].yUnit, value);
+                    TrcWrapper.stringToBstr(&this.m_trc->yUnit, value);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -583,14 +563,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return this.m_trc[0].xScrollPoints;
+                return this.m_trc->xScrollPoints;
             }
             set
             {
-                int current = this.m_trc[0].xScrollPoints;
+                int current = this.m_trc->xScrollPoints;
                 if (current != value)
                 {
-                    this.m_trc[0].xScrollPoints = value;
+                    this.m_trc->xScrollPoints = value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -600,16 +580,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return (double) this.m_trc[0].xScrollWidth;
+                return (double) this.m_trc->xScrollWidth;
             }
             set
             {
-                float current = this.m_trc[0].xScrollWidth;
+                float current = this.m_trc->xScrollWidth;
                 // The width is stored as a float. A double that does not round-trip, such as 0.1,
                 // always compares unequal and so rewrites and redraws on every assignment.
                 if (current != value)
                 {
-                    this.m_trc[0].xScrollWidth = (float) value;
+                    this.m_trc->xScrollWidth = (float) value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -620,15 +600,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return (this.m_trc[0].bXWidth != 0);
+                return (this.m_trc->bXWidth != 0);
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc[0].bXWidth;
+                byte current = this.m_trc->bXWidth;
                 if (current != (value ? 1 : 0))
                 {
-                    this.m_trc[0].bXWidth = (byte) (value ? 1 : 0);
+                    this.m_trc->bXWidth = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }

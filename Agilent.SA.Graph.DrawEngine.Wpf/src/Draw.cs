@@ -402,8 +402,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
                 // the flag on a zero-size box causes no redraw.
                 bool wasVisible = trc->isBoxRectValid != 0 && !(trc->boxRect.left == trc->boxRect.right && trc->boxRect.top == trc->boxRect.bottom);
                 trc->isBoxRectValid = (byte)(value ? 1 : 0);
-                TraceStruct* trc2 = m_trc;
-                bool nowVisible = trc2->isBoxRectValid != 0 && !(trc2->boxRect.left == trc2->boxRect.right && trc2->boxRect.top == trc2->boxRect.bottom);
+                bool nowVisible = trc->isBoxRectValid != 0 && !(trc->boxRect.left == trc->boxRect.right && trc->boxRect.top == trc->boxRect.bottom);
                 if (wasVisible != nowVisible) {
                     m_trcCtl.InvalidateControl();
                 }

@@ -39,12 +39,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
 
         public Rect ClientRectangle {
             get {
-                Point pt1, pt2;
-                pt1 = new Point(m_trc->ClientRect.left, m_trc->ClientRect.top);
-                pt2 = new Point(m_trc->ClientRect.right, m_trc->ClientRect.bottom);
+                Point topLeft, bottomRight;
+                topLeft = new Point(m_trc->ClientRect.left, m_trc->ClientRect.top);
+                bottomRight = new Point(m_trc->ClientRect.right, m_trc->ClientRect.bottom);
                 // Rect built from two corners normalises the order, so the result is the same
                 // whichever corner is passed first.
-                return new Rect(pt2, pt1);
+                return new Rect(bottomRight, topLeft);
             }
         }
         /// <summary>
@@ -190,12 +190,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
                 double dBottom = m_trc->graphRect.bottom;
                 double dRight = m_trc->graphRect.right;
                 double dTop = m_trc->graphRect.top;
-                Point pt1, pt2;
-                pt1 = new Point(dLeft, dTop);
-                pt2 = new Point(dRight, dBottom);
+                Point topLeft, bottomRight;
+                topLeft = new Point(dLeft, dTop);
+                bottomRight = new Point(dRight, dBottom);
                 // Corners are normalised by Rect, so the width and height come out positive even
                 // though bottom and top are passed in swapped roles.
-                return new Rect(pt2, pt1);
+                return new Rect(bottomRight, topLeft);
             }
         }
         public XGridDivType XTickType {

@@ -9,15 +9,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// Element type codes of the loaders: 4 is float and 5 is double.
         /// </summary>
         private const short ElementFloat = 4;
+        private const short ElementDouble = 5;
 
         private unsafe DataTrace* Record
         {
-            get { return this.m_trc[0].rDataTrace + this.m_inx; }
+            get { return this.m_trc->rDataTrace + this.m_inx; }
         }
 
         private unsafe bool IsSlot
         {
-            get { return this.m_inx < this.m_trc[0].nNumDataTraces; }
+            get { return this.m_inx < this.m_trc->nNumDataTraces; }
         }
 
         /// <summary>
@@ -217,7 +218,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         private unsafe void DataChanged()
         {
             Module1.OnTraceDataSet(this.m_trc, this.m_inx);
-            if (this.m_trc[0].bDrawOnDataSet != 0)
+            if (this.m_trc->bDrawOnDataSet != 0)
             {
                 this.m_trcCtl.Refresh(RefreshType.Data);
             }

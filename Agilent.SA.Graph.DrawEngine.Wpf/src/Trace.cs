@@ -20,14 +20,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             if (arrYReal == null)
             {
                 this.Clear();
-                string message = "Trace::DataXYSet";
-                throw new Exception(message);
+                throw new Exception("Trace::DataXYSet");
             }
             // The shorts are element type codes passed to the native loader: X is always coded 5,
             // and the code for Y is 4 for float input and 5 for double.
-            short arrayElementType = 5;
-            short yElementType = 4;
-            this.DataXYSet((Array) arrX, arrayElementType, (Array) arrYReal, yElementType, (Array) arrYImag, yElementType, nCnt, nOffset);
+            this.DataXYSet(arrX, ElementDouble, arrYReal, ElementFloat, arrYImag, ElementFloat, nCnt, nOffset);
         }
 
         public void DataXYSet(double[] arrX, double[] arrYReal, double[] arrYImag, int nCnt, int nOffset)
@@ -35,12 +32,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             if (arrYReal == null)
             {
                 this.Clear();
-                string message = "Trace::DataXYSet";
-                throw new Exception(message);
+                throw new Exception("Trace::DataXYSet");
             }
-            short arrayElementType = 5;
-            short yElementType = 5;
-            this.DataXYSet((Array) arrX, arrayElementType, (Array) arrYReal, yElementType, (Array) arrYImag, yElementType, nCnt, nOffset);
+            this.DataXYSet(arrX, ElementDouble, arrYReal, ElementDouble, arrYImag, ElementDouble, nCnt, nOffset);
         }
 
         public unsafe void DataSet(IntPtr arrData, int nFloats, [MarshalAs(UnmanagedType.U1)] bool bComplex, [MarshalAs(UnmanagedType.U1)] bool bX, int nCnt, int nOffset)
@@ -51,12 +45,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             if (voidOfData == null)
             {
                 this.Clear();
-                string message = "TraceSetData";
-                throw new Exception(message);
+                throw new Exception("TraceSetData");
             }
             else
             {
-                this.DataSet(voidOfData, nFloats, (short) 4, bComplex, bX, nCnt, nOffset);
+                this.DataSet(voidOfData, nFloats, ElementFloat, bComplex, bX, nCnt, nOffset);
             }
         }
 
@@ -65,12 +58,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             if (arrData == null)
             {
                 this.Clear();
-                string message = "Trace::DataSet";
-                throw new Exception(message);
+                throw new Exception("Trace::DataSet");
             }
             else
             {
-                this.DataSet((Array) arrData, (short) 4, bComplex, bX, nCnt, nOffset);
+                this.DataSet(arrData, ElementFloat, bComplex, bX, nCnt, nOffset);
             }
         }
 
@@ -79,20 +71,18 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             if (arrData == null)
             {
                 this.Clear();
-                string message = "Trace::DataSet";
-                throw new Exception(message);
+                throw new Exception("Trace::DataSet");
             }
             else
             {
-                this.DataSet((Array) arrData, (short) 5, bComplex, bX, nCnt, nOffset);
+                this.DataSet(arrData, ElementDouble, bComplex, bX, nCnt, nOffset);
             }
         }
 
         protected internal unsafe Trace(DrawEngineCtl trcCtl, int inx)
         {
             this.m_trcCtl = trcCtl;
-            TraceStruct* voidOfTrc = (TraceStruct*) trcCtl.Trace.ToPointer();
-            this.m_trc = voidOfTrc;
+            this.m_trc = (TraceStruct*) trcCtl.Trace.ToPointer();
             this.m_inx = inx;
         }
 
@@ -105,11 +95,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             get
             {
                 int inx = this.m_inx;
-                if (inx >= this.m_trc[0].nNumDataTraces)
+                if (inx >= this.m_trc->nNumDataTraces)
                 {
                     return null;
                 }
-                DataTrace* dataTrace = this.m_trc[0].rDataTrace + inx;
+                DataTrace* dataTrace = this.m_trc->rDataTrace + inx;
                 // The value buffer pointer is at byte offset 52 of the native data trace record,
                 // and the per-point flag at offset 17; both are tied to that layout.
                 double* dataPtr = *(double**) (((byte*) dataTrace) + 52);
@@ -142,8 +132,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     {
                         do
                         {
-                            Double value = dataPtr[cnt];
-                            numArray[cnt] = value;
+                            numArray[cnt] = dataPtr[cnt];
                             cnt += 1;
                         }
                         while (cnt < pointCount);
