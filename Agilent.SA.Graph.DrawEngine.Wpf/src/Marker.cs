@@ -26,8 +26,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         protected internal unsafe Marker(DrawEngineCtl trcCtl, int inx)
         {
             this.m_trcCtl = trcCtl;
-            TraceStruct* voidOfTrc = (TraceStruct*) trcCtl.Trace.ToPointer();
-            this.m_trc = voidOfTrc;
+            this.m_trc = (TraceStruct*) trcCtl.Trace.ToPointer();
             this.m_inx = inx;
         }
 
@@ -36,7 +35,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             TraceStruct* trcStruct = this.m_trc;
             int mkrIdx = this.m_inx;
             // Requests for a slot at or past nMkrCount are dropped silently.
-            if (mkrIdx < trcStruct[0].nMkrCount)
+            if (mkrIdx < trcStruct->nMkrCount)
             {
                 Module1.TraceSetMkrMove(trcStruct, (MOVE_TYPE) value, mkrIdx);
             }
@@ -51,7 +50,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 int mkrIdx = this.m_inx;
                 // The short-circuit keeps the native peak-search query from running for a slot
                 // that no longer exists, so a missing marker reports false.
-                return ((mkrIdx < trcStruct[0].nMkrCount) && Module1.TraceGetMkrPeakSearch(trcStruct, mkrIdx));
+                return ((mkrIdx < trcStruct->nMkrCount) && Module1.TraceGetMkrPeakSearch(trcStruct, mkrIdx));
             }
         }
 
@@ -61,20 +60,20 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct[0].nMkrCount)
+                if (mkrIdx >= trcStruct->nMkrCount)
                 {
                     // A missing marker reads as position 0, which a caller cannot tell apart from
                     // a real position of 0.
                     return 0;
                 }
-                MarkerProp* mkrProp = trcStruct[0].rMarkers + mkrIdx;
+                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
                 return Module1.MkrPosition(trcStruct, mkrProp);
             }
             set
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
                     Module1.TraceSetMkrPosition(trcStruct, value, mkrIdx);
                 }
@@ -90,7 +89,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
                     Module1.TraceSetMkrScanTime(trcStruct, value, mkrIdx);
                 }
@@ -103,18 +102,18 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct[0].nMkrCount)
+                if (mkrIdx >= trcStruct->nMkrCount)
                 {
                     return 0.0;
                 }
-                MarkerProp* mkrProp = trcStruct[0].rMarkers + mkrIdx;
+                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
                 return Module1.MkrPositionSeg(trcStruct, mkrProp);
             }
             set
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
                     Module1.TraceSetMkrSeg(trcStruct, value, mkrIdx);
                 }
@@ -127,18 +126,18 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct[0].nMkrCount)
+                if (mkrIdx >= trcStruct->nMkrCount)
                 {
                     return 0.0;
                 }
-                MarkerProp* mkrProp = trcStruct[0].rMarkers + mkrIdx;
+                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
                 return Module1.MkrPositionZ(trcStruct, mkrProp);
             }
             set
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
                     Module1.TraceSetMkrZ(trcStruct, value, mkrIdx);
                 }
@@ -154,7 +153,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
                     Module1.TraceSetMkrY(trcStruct, value, mkrIdx);
                 }
@@ -167,7 +166,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
                     Module1.TraceSetMkrX(trcStruct, value, mkrIdx);
                 }
@@ -210,19 +209,19 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct[0].nMkrCount)
+                if (mkrIdx >= trcStruct->nMkrCount)
                 {
                     return true;
                 }
-                return (trcStruct[0].rMarkers[mkrIdx].isOnDataPoint != 0);
+                return (trcStruct->rMarkers[mkrIdx].isOnDataPoint != 0);
             }
             set
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
-                    trcStruct[0].rMarkers[mkrIdx].isOnDataPoint = (byte) (value ? 1 : 0);
+                    trcStruct->rMarkers[mkrIdx].isOnDataPoint = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -234,19 +233,19 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct[0].nMkrCount)
+                if (mkrIdx >= trcStruct->nMkrCount)
                 {
                     return MkrShapeType.Auto;
                 }
-                return (MkrShapeType) trcStruct[0].rMarkers[mkrIdx].shape;
+                return (MkrShapeType) trcStruct->rMarkers[mkrIdx].shape;
             }
             set
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
-                    trcStruct[0].rMarkers[mkrIdx].shape = (int) value;
+                    trcStruct->rMarkers[mkrIdx].shape = (int) value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -258,19 +257,19 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct[0].nMkrCount)
+                if (mkrIdx >= trcStruct->nMkrCount)
                 {
                     return false;
                 }
-                return (trcStruct[0].rMarkers[mkrIdx].isVisible != 0);
+                return (trcStruct->rMarkers[mkrIdx].isVisible != 0);
             }
             set
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct[0].nMkrCount)
+                if (mkrIdx < trcStruct->nMkrCount)
                 {
-                    trcStruct[0].rMarkers[mkrIdx].isVisible = (byte) (value ? 1 : 0);
+                    trcStruct->rMarkers[mkrIdx].isVisible = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -282,16 +281,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 TraceStruct* trcStruct = this.m_trc;
                 int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct[0].nMkrCount)
+                if (mkrIdx >= trcStruct->nMkrCount)
                 {
                     Point point = new Point(0.0, 0.0);
                     return point;
                 }
-                MarkerProp* mkrProp = trcStruct[0].rMarkers + mkrIdx;
+                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
                 // The screen point is two shorts, x then y, stored at byte offset 142 of the
                 // native marker record. This offset is tied to that record's native layout.
                 short* mkrPoint = (short*) (((byte*) mkrProp) + 142);
-                Point newPoint = new Point((double) mkrPoint[0], (double) mkrPoint[1]);
+                Point newPoint = new Point(mkrPoint[0], mkrPoint[1]);
                 return newPoint;
             }
         }        
