@@ -55,11 +55,6 @@ internal static unsafe partial class Module1
         return Colors.Black;
     }
 
-    public static Color get_colOfBrush(Brush brush)
-    {
-        return BrushToColor(brush);
-    }
-
     /// <summary>
     /// A GDI COLORREF: red in the low byte, then green, then blue.
     /// </summary>

@@ -113,9 +113,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 				this.m_hDrawMutex = Module1.CreateMutexA(null, 0, null);
 				// Table colours start equal to the control colours derived from the default
 				// brushes. The Background and Foreground setters later keep the two pairs in step.
-				this.m_ctlBackColor = Module1.get_colOfBrush(this.Background);
+				this.m_ctlBackColor = Module1.BrushToColor(this.Background);
 				this.m_tblBackColor = this.m_ctlBackColor;
-				this.m_ctlForeColor = Module1.get_colOfBrush(this.Foreground);
+				this.m_ctlForeColor = Module1.BrushToColor(this.Foreground);
 				this.m_tblForeColor = this.m_ctlForeColor;
 				this.m_szChar = new System.Windows.Size(1, 1);
 				this.m_szDraw = new System.Windows.Size(0, 0);
@@ -538,7 +538,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			{
 				{
 					this._background = value;
-					this.m_ctlBackColor = Module1.get_colOfBrush(value);
+					this.m_ctlBackColor = Module1.BrushToColor(value);
 					this.m_tblBackColor = this.m_ctlBackColor;  // Same as m_ctlBackColor for GDI drawing
 				}
 			}
@@ -554,7 +554,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			{
 				{
 					this._foreground = value;
-					this.m_ctlForeColor = Module1.get_colOfBrush(value);
+					this.m_ctlForeColor = Module1.BrushToColor(value);
 					this.m_tblForeColor = this.m_ctlForeColor;
 				}
 			}
