@@ -962,11 +962,11 @@ namespace Keysight.ModularInstruments.M9188.SFP
                     // channels 9 to 12 may change while 13 to 16 do not.
                     case 2:     // ChannelGroup9to16 in this one function but channels needs to be input to driver as 2 groups of 4
                         mCommandLog.AddComCall("Outputs.GroupEnable", "KtM9188ChannelGroup9to12", bEnabled);
-                        var enabledChannels910 = enableList;
-                        mDriver.Outputs.GroupEnable(Keysight.KtM9188.Interop.KtM9188ChannelGroupEnum.KtM9188ChannelGroup9to12, ref enabledChannels910);
+                        var enabledChannels9to12 = enableList;
+                        mDriver.Outputs.GroupEnable(Keysight.KtM9188.Interop.KtM9188ChannelGroupEnum.KtM9188ChannelGroup9to12, ref enabledChannels9to12);
                         mCommandLog.AddComCall("Outputs.GroupEnable", "KtM9188ChannelGroup13to16", bEnabled);
-                        var enabledChannels1116 = enableList;
-                        mDriver.Outputs.GroupEnable(Keysight.KtM9188.Interop.KtM9188ChannelGroupEnum.KtM9188ChannelGroup13to16, ref enabledChannels1116);
+                        var enabledChannels13to16 = enableList;
+                        mDriver.Outputs.GroupEnable(Keysight.KtM9188.Interop.KtM9188ChannelGroupEnum.KtM9188ChannelGroup13to16, ref enabledChannels13to16);
 
                         break;
                     case 3:     //All

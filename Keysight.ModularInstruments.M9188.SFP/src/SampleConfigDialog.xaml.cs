@@ -50,7 +50,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
             set
             {
                 mInstr = value;
-                displaySettings2.Instrument = value;
+                displaySettings.Instrument = value;
             }
         }
 
