@@ -22,8 +22,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 this.Clear();
                 throw new Exception("Trace::DataXYSet");
             }
-            // The shorts are element type codes passed to the native loader: X is always coded 5,
-            // and the code for Y is 4 for float input and 5 for double.
+            // The element type codes passed to the native loader: X is always coded as double, and
+            // Y as float here and as double in the overload below.
             this.DataXYSet(arrX, ElementDouble, arrYReal, ElementFloat, arrYImag, ElementFloat, nCnt, nOffset);
         }
 
@@ -41,15 +41,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             // Raw memory is always loaded as element type 4 (float); nFloats gives its length to
             // the native side.
-            void* voidOfData = arrData.ToPointer();
-            if (voidOfData == null)
+            void* data = arrData.ToPointer();
+            if (data == null)
             {
                 this.Clear();
                 throw new Exception("TraceSetData");
             }
             else
             {
-                this.DataSet(voidOfData, nFloats, ElementFloat, bComplex, bX, nCnt, nOffset);
+                this.DataSet(data, nFloats, ElementFloat, bComplex, bX, nCnt, nOffset);
             }
         }
 
