@@ -1915,16 +1915,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         [return: MarshalAs(UnmanagedType.U1)]
         private bool IsMyWindowVisible()
         {
-            bool isVisible;
-            if((Module1.IsWindow(this._hwnd) != 0) && (0 != (Module1.GetWindowLongA(this._hwnd, -16) & WS_VISIBLE)))
-            {
-                isVisible = true;
-            }
-            else
-            {
-                isVisible = false;
-            }
-            return isVisible;
+            return (Module1.IsWindow(this._hwnd) != 0) && (0 != (Module1.GetWindowLongA(this._hwnd, -16) & WS_VISIBLE));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
