@@ -309,8 +309,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 this.MouseMoveMarker(x, y);
             }
-            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 0, 0, x, y);
-            this.OnTraceMouseMove(e1);
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 0, 0, x, y);
+            this.OnTraceMouseMove(e);
         }
 
         /// <summary>
@@ -329,8 +329,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 this.MouseMoveMarker(x, y);
             }
-            TraceMouseEventArgs e1 = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 1, 0, x, y);
-            this.OnTraceMouseDown(e1);
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 1, 0, x, y);
+            this.OnTraceMouseDown(e);
         }
 
         private void MouseMoveMarker(int x, int y)

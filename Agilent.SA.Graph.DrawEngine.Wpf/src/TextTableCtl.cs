@@ -665,18 +665,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		{
 			get
 			{
-				nint get_BufferDeviceContextRet = default;
-				get_BufferDeviceContextRet = new IntPtr(this.m_hdcBitmap);
-				return get_BufferDeviceContextRet;
+				return new IntPtr(this.m_hdcBitmap);
 			}
 		}
 		public virtual System.Windows.Size BufferDeviceContextSize
 		{
 			get
 			{
-				System.Windows.Size get_BufferDeviceContextSizeRet = default;
-				get_BufferDeviceContextSizeRet = this.m_szDraw;
-				return get_BufferDeviceContextSizeRet;
+				return this.m_szDraw;
 			}
 		}
 		[Category("Text")]
@@ -752,17 +748,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			}
 			set
 			{
+				if (value < 0)
 				{
-					if (value >= 0)
-					{
-						value = value;
-					}
-					else
-					{
-						value = 0;
-					}
-					this.m_row = value;
+					value = 0;
 				}
+				this.m_row = value;
 			}
 		}
 		[Category("Text")]
@@ -775,30 +765,24 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			}
 			set
 			{
+				if (value < 0)
 				{
-					if (value >= 0)
-					{
-						value = value;
-					}
-					else
-					{
-						value = 0;
-					}
-					this.m_column = value;
+					value = 0;
 				}
+				this.m_column = value;
 			}
 		}
 		[Category("Appearance")]
 		[Description("")]
 		public event TraceMouseEventHandler TraceMouseDown;
 
-		protected void raise_TraceMouseDown(object value0, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs value1)
+		protected void raise_TraceMouseDown(object sender, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs e)
 		{
 			Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventHandler raise = TraceMouseDown;
 
 			if (raise is not null)
 			{
-				raise(value0, value1);
+				raise(sender, e);
 			}
 		}
 
@@ -806,13 +790,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		[Description("")]
 		public event TraceMouseEventHandler TraceMouseUp;
 
-		protected void raise_TraceMouseUp(object value0, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs value1)
+		protected void raise_TraceMouseUp(object sender, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs e)
 		{
 			Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventHandler raise = TraceMouseUp;
 
 			if (raise is not null)
 			{
-				raise(value0, value1);
+				raise(sender, e);
 			}
 		}
 
@@ -820,13 +804,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		[Description("")]
 		public event TraceMouseEventHandler TraceMouseDoubleClick;
 
-		protected void raise_TraceMouseDoubleClick(object value0, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs value1)
+		protected void raise_TraceMouseDoubleClick(object sender, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs e)
 		{
 			Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventHandler raise = TraceMouseDoubleClick;
 
 			if (raise is not null)
 			{
-				raise(value0, value1);
+				raise(sender, e);
 			}
 		}
 
@@ -834,13 +818,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		[Description("")]
 		public event TraceMouseEventHandler TraceMouseMove;
 
-		protected void raise_TraceMouseMove(object value0, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs value1)
+		protected void raise_TraceMouseMove(object sender, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs e)
 		{
 			Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventHandler raise = TraceMouseMove;
 
 			if (raise is not null)
 			{
-				raise(value0, value1);
+				raise(sender, e);
 			}
 		}
 
@@ -848,13 +832,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		[Description("")]
 		public event TraceMouseEventHandler TraceMouseWheel;
 
-		protected void raise_TraceMouseWheel(object value0, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs value1)
+		protected void raise_TraceMouseWheel(object sender, Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventArgs e)
 		{
 			Agilent.SA.Graph.DrawEngine.Wpf.TraceMouseEventHandler raise = TraceMouseWheel;
 
 			if (raise is not null)
 			{
-				raise(value0, value1);
+				raise(sender, e);
 			}
 		}
 
@@ -869,20 +853,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			// Negative values become 0. Setting an equal value does not dirty the scroll state.
 			set
 			{
+				if (value < 0)
 				{
-					if (value >= 0)
-					{
-						value = value;
-					}
-					else
-					{
-						value = 0;
-					}
-					if (this.m_scrollCountY != value)
-					{
-						this.m_scrollCountY = value;
-						this.SetScrollDirty();
-					}
+					value = 0;
+				}
+				if (this.m_scrollCountY != value)
+				{
+					this.m_scrollCountY = value;
+					this.SetScrollDirty();
 				}
 			}
 		}
@@ -896,20 +874,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			}
 			set
 			{
+				if (value < 0)
 				{
-					if (value >= 0)
-					{
-						value = value;
-					}
-					else
-					{
-						value = 0;
-					}
-					if (this.m_scrollPageY != value)
-					{
-						this.m_scrollPageY = value;
-						this.SetScrollDirty();
-					}
+					value = 0;
+				}
+				if (this.m_scrollPageY != value)
+				{
+					this.m_scrollPageY = value;
+					this.SetScrollDirty();
 				}
 			}
 		}
@@ -923,20 +895,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			}
 			set
 			{
+				if (value < 0)
 				{
-					if (value >= 0)
-					{
-						value = value;
-					}
-					else
-					{
-						value = 0;
-					}
-					if (this.m_scrollPosY != value)
-					{
-						this.m_scrollPosY = value;
-						this.SetScrollDirty();
-					}
+					value = 0;
+				}
+				if (this.m_scrollPosY != value)
+				{
+					this.m_scrollPosY = value;
+					this.SetScrollDirty();
 				}
 			}
 		}
