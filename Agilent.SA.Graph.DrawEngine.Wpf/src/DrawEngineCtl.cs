@@ -5,7 +5,6 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Diagnostics;
-    using System.Runtime.CompilerServices;
     using System.Runtime.ExceptionServices;
     using System.Runtime.InteropServices;
     using System.Threading;
@@ -99,23 +98,6 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         internal bool m_isShownScrollY;
         private IMarkerLink m_oMkrLink;
         private ReflectToObjectsType m_reflectToObj;
-        private DrawBeforeBackgroundEventHandler m_drawBeforeBackground;
-        private DrawAfterBackgroundEventHandler m_drawAfterBackground;
-        private DrawBeforeDataEventHandler m_drawBeforeData;
-        private DrawAfterDataEventHandler m_drawAfterData;
-        private DrawBeforeDataTraceEventHandler m_drawBeforeDataTrace;
-        private DrawAfterDataTraceEventHandler m_drawAfterDataTrace;
-        private DrawMoveMarkerInxEventHandler m_drawMoveMarkerInx;
-        private DrawBeforeMarkerInxEventHandler m_drawBeforeMarkerInx;
-        private DrawBeforeMarkerEventHandler m_drawBeforeMarker;
-        private DrawAfterMarkerInxEventHandler m_drawAfterMarkerInx;
-        private DrawAfterMarkerEventHandler m_drawAfterMarker;
-        private DrawCustomMarkerEventHandler m_drawCustomMarker;
-        private TraceMouseEventHandler m_traceMouseDown;
-        private TraceMouseEventHandler m_traceMouseUp;
-        private TraceMouseEventHandler m_traceMouseDoubleClick;
-        private TraceMouseEventHandler m_traceMouseMove;
-        private TraceMouseEventHandler m_traceMouseWheel;
 
         /// <summary>
         /// Font and background changes on the control are routed to the module handlers. Each must
@@ -841,275 +823,71 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawAfterBackgroundEventHandler DrawAfterBackground
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawAfterBackground = (DrawAfterBackgroundEventHandler) Delegate.Combine(this.m_drawAfterBackground, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawAfterBackground = (DrawAfterBackgroundEventHandler) Delegate.Remove(this.m_drawAfterBackground, value);
-            }
-        }
+        public event DrawAfterBackgroundEventHandler DrawAfterBackground;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawAfterDataEventHandler DrawAfterData
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawAfterData = (DrawAfterDataEventHandler) Delegate.Combine(this.m_drawAfterData, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawAfterData = (DrawAfterDataEventHandler) Delegate.Remove(this.m_drawAfterData, value);
-            }
-        }
+        public event DrawAfterDataEventHandler DrawAfterData;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawAfterDataTraceEventHandler DrawAfterDataTrace
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawAfterDataTrace = (DrawAfterDataTraceEventHandler) Delegate.Combine(this.m_drawAfterDataTrace, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawAfterDataTrace = (DrawAfterDataTraceEventHandler) Delegate.Remove(this.m_drawAfterDataTrace, value);
-            }
-        }
+        public event DrawAfterDataTraceEventHandler DrawAfterDataTrace;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawAfterMarkerEventHandler DrawAfterMarker
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawAfterMarker = (DrawAfterMarkerEventHandler) Delegate.Combine(this.m_drawAfterMarker, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawAfterMarker = (DrawAfterMarkerEventHandler) Delegate.Remove(this.m_drawAfterMarker, value);
-            }
-        }
+        public event DrawAfterMarkerEventHandler DrawAfterMarker;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawAfterMarkerInxEventHandler DrawAfterMarkerInx
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawAfterMarkerInx = (DrawAfterMarkerInxEventHandler) Delegate.Combine(this.m_drawAfterMarkerInx, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawAfterMarkerInx = (DrawAfterMarkerInxEventHandler) Delegate.Remove(this.m_drawAfterMarkerInx, value);
-            }
-        }
+        public event DrawAfterMarkerInxEventHandler DrawAfterMarkerInx;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawBeforeBackgroundEventHandler DrawBeforeBackground
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawBeforeBackground = (DrawBeforeBackgroundEventHandler) Delegate.Combine(this.m_drawBeforeBackground, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawBeforeBackground = (DrawBeforeBackgroundEventHandler) Delegate.Remove(this.m_drawBeforeBackground, value);
-            }
-        }
+        public event DrawBeforeBackgroundEventHandler DrawBeforeBackground;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawBeforeDataEventHandler DrawBeforeData
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawBeforeData = (DrawBeforeDataEventHandler) Delegate.Combine(this.m_drawBeforeData, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawBeforeData = (DrawBeforeDataEventHandler) Delegate.Remove(this.m_drawBeforeData, value);
-            }
-        }
+        public event DrawBeforeDataEventHandler DrawBeforeData;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawBeforeDataTraceEventHandler DrawBeforeDataTrace
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawBeforeDataTrace = (DrawBeforeDataTraceEventHandler) Delegate.Combine(this.m_drawBeforeDataTrace, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawBeforeDataTrace = (DrawBeforeDataTraceEventHandler) Delegate.Remove(this.m_drawBeforeDataTrace, value);
-            }
-        }
+        public event DrawBeforeDataTraceEventHandler DrawBeforeDataTrace;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawBeforeMarkerEventHandler DrawBeforeMarker
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawBeforeMarker = (DrawBeforeMarkerEventHandler) Delegate.Combine(this.m_drawBeforeMarker, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawBeforeMarker = (DrawBeforeMarkerEventHandler) Delegate.Remove(this.m_drawBeforeMarker, value);
-            }
-        }
+        public event DrawBeforeMarkerEventHandler DrawBeforeMarker;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawBeforeMarkerInxEventHandler DrawBeforeMarkerInx
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawBeforeMarkerInx = (DrawBeforeMarkerInxEventHandler) Delegate.Combine(this.m_drawBeforeMarkerInx, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawBeforeMarkerInx = (DrawBeforeMarkerInxEventHandler) Delegate.Remove(this.m_drawBeforeMarkerInx, value);
-            }
-        }
+        public event DrawBeforeMarkerInxEventHandler DrawBeforeMarkerInx;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawCustomMarkerEventHandler DrawCustomMarker
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawCustomMarker = (DrawCustomMarkerEventHandler) Delegate.Combine(this.m_drawCustomMarker, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawCustomMarker = (DrawCustomMarkerEventHandler) Delegate.Remove(this.m_drawCustomMarker, value);
-            }
-        }
+        public event DrawCustomMarkerEventHandler DrawCustomMarker;
 
         [Category("Appearance")]
         [Description("")]
-        public event DrawMoveMarkerInxEventHandler DrawMoveMarkerInx
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_drawMoveMarkerInx = (DrawMoveMarkerInxEventHandler) Delegate.Combine(this.m_drawMoveMarkerInx, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_drawMoveMarkerInx = (DrawMoveMarkerInxEventHandler) Delegate.Remove(this.m_drawMoveMarkerInx, value);
-            }
-        }
+        public event DrawMoveMarkerInxEventHandler DrawMoveMarkerInx;
 
         [Category("Appearance")]
         [Description("")]
-        public event TraceMouseEventHandler TraceMouseDown
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_traceMouseDown = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseDown, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_traceMouseDown = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseDown, value);
-            }
-        }
+        public event TraceMouseEventHandler TraceMouseDown;
 
         [Category("Appearance")]
         [Description("")]
-        public event TraceMouseEventHandler TraceMouseUp
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_traceMouseUp = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseUp, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_traceMouseUp = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseUp, value);
-            }
-        }
+        public event TraceMouseEventHandler TraceMouseUp;
 
         [Category("Appearance")]
         [Description("")]
-        public event TraceMouseEventHandler TraceMouseDoubleClick
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_traceMouseDoubleClick = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseDoubleClick, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_traceMouseDoubleClick = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseDoubleClick, value);
-            }
-        }
+        public event TraceMouseEventHandler TraceMouseDoubleClick;
 
         [Category("Appearance")]
         [Description("")]
-        public event TraceMouseEventHandler TraceMouseMove
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_traceMouseMove = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseMove, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_traceMouseMove = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseMove, value);
-            }
-        }
+        public event TraceMouseEventHandler TraceMouseMove;
 
         [Category("Appearance")]
         [Description("")]
-        public event TraceMouseEventHandler TraceMouseWheel
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add
-            {
-                this.m_traceMouseWheel = (TraceMouseEventHandler) Delegate.Combine(this.m_traceMouseWheel, value);
-            }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove
-            {
-                this.m_traceMouseWheel = (TraceMouseEventHandler) Delegate.Remove(this.m_traceMouseWheel, value);
-            }
-        }
+        public event TraceMouseEventHandler TraceMouseWheel;
 
         public Brush Background
         {
@@ -1701,7 +1479,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawAfterBackground(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterBackgroundEventHandler handler = this.m_drawAfterBackground;
+            DrawAfterBackgroundEventHandler handler = this.DrawAfterBackground;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1710,7 +1488,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawAfterData(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterDataEventHandler handler = this.m_drawAfterData;
+            DrawAfterDataEventHandler handler = this.DrawAfterData;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1719,7 +1497,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawAfterDataTrace(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterDataTraceEventHandler handler = this.m_drawAfterDataTrace;
+            DrawAfterDataTraceEventHandler handler = this.DrawAfterDataTrace;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1728,7 +1506,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawAfterMarker(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterMarkerEventHandler handler = this.m_drawAfterMarker;
+            DrawAfterMarkerEventHandler handler = this.DrawAfterMarker;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1737,7 +1515,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawAfterMarkerInx(object sender, DrawTraceEventArgs e)
         {
-            DrawAfterMarkerInxEventHandler handler = this.m_drawAfterMarkerInx;
+            DrawAfterMarkerInxEventHandler handler = this.DrawAfterMarkerInx;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1746,7 +1524,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawBeforeBackground(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeBackgroundEventHandler handler = this.m_drawBeforeBackground;
+            DrawBeforeBackgroundEventHandler handler = this.DrawBeforeBackground;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1755,7 +1533,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawBeforeData(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeDataEventHandler handler = this.m_drawBeforeData;
+            DrawBeforeDataEventHandler handler = this.DrawBeforeData;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1764,7 +1542,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawBeforeDataTrace(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeDataTraceEventHandler handler = this.m_drawBeforeDataTrace;
+            DrawBeforeDataTraceEventHandler handler = this.DrawBeforeDataTrace;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1773,7 +1551,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawBeforeMarker(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeMarkerEventHandler handler = this.m_drawBeforeMarker;
+            DrawBeforeMarkerEventHandler handler = this.DrawBeforeMarker;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1782,7 +1560,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawBeforeMarkerInx(object sender, DrawTraceEventArgs e)
         {
-            DrawBeforeMarkerInxEventHandler handler = this.m_drawBeforeMarkerInx;
+            DrawBeforeMarkerInxEventHandler handler = this.DrawBeforeMarkerInx;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1791,7 +1569,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawCustomMarker(object sender, DrawTraceEventArgs e)
         {
-            DrawCustomMarkerEventHandler handler = this.m_drawCustomMarker;
+            DrawCustomMarkerEventHandler handler = this.DrawCustomMarker;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1800,7 +1578,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_DrawMoveMarkerInx(object sender, DrawTraceEventArgs e)
         {
-            DrawMoveMarkerInxEventHandler handler = this.m_drawMoveMarkerInx;
+            DrawMoveMarkerInxEventHandler handler = this.DrawMoveMarkerInx;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1809,7 +1587,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_TraceMouseDoubleClick(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler = this.m_traceMouseDoubleClick;
+            TraceMouseEventHandler handler = this.TraceMouseDoubleClick;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1818,7 +1596,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_TraceMouseDown(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler = this.m_traceMouseDown;
+            TraceMouseEventHandler handler = this.TraceMouseDown;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1827,7 +1605,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_TraceMouseMove(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler = this.m_traceMouseMove;
+            TraceMouseEventHandler handler = this.TraceMouseMove;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1836,7 +1614,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_TraceMouseUp(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler = this.m_traceMouseUp;
+            TraceMouseEventHandler handler = this.TraceMouseUp;
             if(handler != null)
             {
                 handler(sender, e);
@@ -1845,7 +1623,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         protected void raise_TraceMouseWheel(object sender, TraceMouseEventArgs e)
         {
-            TraceMouseEventHandler handler = this.m_traceMouseWheel;
+            TraceMouseEventHandler handler = this.TraceMouseWheel;
             if(handler != null)
             {
                 handler(sender, e);
