@@ -304,12 +304,12 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         private void MsgMouseMove(uint wParam, int lParam)
         {
-            int x = (short) lParam, y = (short) unchecked(lParam >> 0x10);
+            int x = (short) lParam, y = (short) (lParam >> 16);
             if (this.m_bMouseDown)
             {
                 this.MouseMoveMarker(x, y);
             }
-            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 0, 0, x, y);
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) wParam, 0, 0, x, y);
             this.OnTraceMouseMove(e);
         }
 
@@ -318,7 +318,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         private void MsgMouseDown(uint wParam, int lParam)
         {
-            int x = (short) lParam, y = (short) unchecked(lParam >> 0x10);
+            int x = (short) lParam, y = (short) (lParam >> 16);
             this.m_bMouseDown = true;
             this.MouseCapture(true);
             if (!this.IsKeyboardFocused)
@@ -329,7 +329,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 this.MouseMoveMarker(x, y);
             }
-            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 1, 0, x, y);
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) wParam, 1, 0, x, y);
             this.OnTraceMouseDown(e);
         }
 

@@ -1028,7 +1028,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 Module1.debugFlag = (value & 1) != 0;
                 unsafe
                 {
-                    short mask = unchecked((short) value);
+                    short mask = (short) value;
                     if(this.m_trc->Debug != mask)
                     {
                         this.m_trc->Debug = mask;
@@ -1114,7 +1114,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             // Client coordinates come from the low and high words of lParam, each read as signed
             // 16-bit so positions left of or above the window stay negative.
-            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 2, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) wParam, 2, 0, (short) lParam, (short) (lParam >> 16));
             this.OnTraceMouseDoubleClick(e);
         }
 
@@ -1126,7 +1126,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             this.m_bMouseDown = false;
             this.MouseCapture(false);
-            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) wParam), 1, 0, (short) lParam, (short) unchecked((lParam >> 0x10)));
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) wParam, 1, 0, (short) lParam, (short) (lParam >> 16));
             this.OnTraceMouseUp(e);
         }
 
@@ -1161,11 +1161,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 // the high word holds the thumb position. The position is signed 16-bit, so a
                 // wParam of 0x00640004 gives code 4 and position 100.
                 case 0x0114:
-                    this.OnHScroll((ushort) wParam, (short) (wParam >> 0x10));
+                    this.OnHScroll((ushort) wParam, (short) (wParam >> 16));
                     return true;
 
                 case 0x0115:
-                    this.OnVScroll((ushort) wParam, (short) (wParam >> 0x10));
+                    this.OnVScroll((ushort) wParam, (short) (wParam >> 16));
                     return true;
 
                 case 0x0200:
@@ -1227,7 +1227,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     // The signed delta in the high word of wParam is divided by 120, one notch.
                     // Integer division truncates toward zero, so a delta of 240 gives 2 right
                     // steps, and any partial notch under 120 moves nothing.
-                    int notches = ((short) (wParam >> 0x10)) / 120;
+                    int notches = (short) (wParam >> 16) / 120;
                     if(notches > 0)
                     {
                         do
@@ -1254,7 +1254,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             // The wheel event reports 0 clicks and the unscaled delta, and the key-state flags of
             // the low word of wParam as the buttons. x and y are the signed low and high words of
             // lParam.
-            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) ((int) (wParam & 0xFFFF)), 0, (int) ((short) (wParam >> 0x10)), (short) lParam, (short) unchecked((lParam >> 0x10)));
+            TraceMouseEventArgs e = this.NewTraceMouseEventArgs((TraceMouseButtons) (wParam & 0xFFFF), 0, (short) (wParam >> 16), (short) lParam, (short) (lParam >> 16));
             this.OnTraceMouseWheel(e);
         }
 

@@ -347,23 +347,23 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			}
 			// The unsigned shift keeps y non-negative. Coordinates are read as 16-bit unsigned
 			// values.
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 1, 0, lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)wParam, 1, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseDown(e);
 
 		}
 		private void MsgMouseDoubleClick(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 2, 0, lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)wParam, 2, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseDoubleClick(e);
 		}
 		private void MsgMouseMove(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 0, 0, lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)wParam, 0, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseMove(e);
 		}
 		private void MsgMouseUp(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)wParam), 1, 0, lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)wParam, 1, 0, lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseUp(e);
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -415,7 +415,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		internal void MsgMouseWheel(uint wParam, int lParam)
 		{
-			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)unchecked((int)(wParam & 65535u)), 0, unchecked((int)((short)(wParam >> 16))), lParam & 65535, (int)((uint)lParam >> 16));
+			var e = this.NewTraceMouseEventArgs((TraceMouseButtons)(wParam & 65535u), 0, (short)(wParam >> 16), lParam & 65535, (int)((uint)lParam >> 16));
 			this.OnTraceMouseWheel(e);
 		}
 		/// <summary>
