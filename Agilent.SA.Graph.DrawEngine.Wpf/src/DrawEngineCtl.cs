@@ -1018,7 +1018,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 unsafe
                 {
-                    return (int) this.m_trc->Debug;
+                    return this.m_trc->Debug;
                 }
             }
             // Bit 0 of the mask also switches the module-wide debug flag. The stored mask keeps
@@ -1053,7 +1053,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         internal static DrawEngineCtl CtlFromThis(IntPtr pThis)
         {
             int index = pThis.ToInt32();
-            return (s_myTraceCtls[index] as DrawEngineCtl);
+            return s_myTraceCtls[index] as DrawEngineCtl;
         }
 
         /// <summary>
@@ -1287,7 +1287,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             switch(nScrollCode)
             {
                 case 0:
-                    scrollPos += -1;
+                    scrollPos--;
                     break;
 
                 case 1:
@@ -1405,16 +1405,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
-            DrawEngineCtl translateCtl;
-            if(this.m_isKeyTranslateEnable)
-            {
-                translateCtl = this;
-            }
-            else
-            {
-                translateCtl = null;
-            }
-            s_focusTranslateCtl = translateCtl;
+            s_focusTranslateCtl = this.m_isKeyTranslateEnable ? this : null;
             s_focusCtl = this;
             base.OnGotKeyboardFocus(e);
         }
@@ -2332,7 +2323,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                         index++;
                         if(isComplex)
                         {
-                            lines[line] = string.Concat(lines[line], "\t", Module1.FormatDouble(values[index]));
+                            lines[line] += "\t" + Module1.FormatDouble(values[index]);
                             index++;
                         }
                         line++;
@@ -2374,7 +2365,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     }
                     // Complex data takes two doubles per non-blank line. For example, 4 lines
                     // become 8 values.
-                    double[] values = new double[((!isComplex) ? 1 : 2) * lineCount];
+                    double[] values = new double[(isComplex ? 2 : 1) * lineCount];
                     int valueIndex = 0;
                     int lineIndex = 0;
                     while(lineIndex < value.Length)
