@@ -40,9 +40,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         public StateDrawType SymStateExtent {
             get { return (StateDrawType)m_trc->symStateExtent; }
             set {
-                // Both sides are cast to int so the comparison works on the raw stored value, even
-                // for an enum value the record holds but the enum does not name.
-                if ((int)value != (int)m_trc->symStateExtent) {
+                // The comparison works on the raw stored int, even for an enum value the record
+                // holds but the enum does not name.
+                if ((int)value != m_trc->symStateExtent) {
                     m_trc->symStateExtent = (int)value;
                     m_trcCtl.InvalidateControl();
                 }
@@ -146,7 +146,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         /// The record stores width in tenths of a unit, so a stored 15 reads as 1.5.
         /// </summary>
         public float AvgLineWidth {
-            get { return (float)((double)m_trc->lineWidth_EtchAvgLine / 10.0); }
+            get { return (float)(m_trc->lineWidth_EtchAvgLine / 10.0); }
         }
         /// <summary>
         /// The getter returns the managed colour cached on the control, not a value decoded from
@@ -235,7 +235,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
             get {
                 float[] widths = new float[m_trc->nLineWidths];
                 for (int i = 0; i < widths.Length; i++) {
-                    widths[i] = (float)((double)m_trc->lineWidth[i] / 10.0);
+                    widths[i] = (float)(m_trc->lineWidth[i] / 10.0);
                 }
                 return widths;
             }

@@ -96,7 +96,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         /// Stored in tenths, so a stored 5 reads as 0.5. The same scale applies to BorderLineWidth.
         /// </summary>
         public float LineWidth {
-            get { return (float)((double)m_trc->lineWidth_Grid / 10.0); }
+            get { return (float)(m_trc->lineWidth_Grid / 10.0); }
             set {
                 int tenths = (int)(value * 10.0f + 0.5f);
                 if (m_trc->lineWidth_Grid != tenths) {
@@ -106,7 +106,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
             }
         }
         public float BorderLineWidth {
-            get { return (float)((double)m_trc->lineWidthBox_Grid / 10.0); }
+            get { return (float)(m_trc->lineWidthBox_Grid / 10.0); }
             set {
                 int tenths = (int)(value * 10.0f + 0.5f);
                 if (m_trc->lineWidthBox_Grid != tenths) {

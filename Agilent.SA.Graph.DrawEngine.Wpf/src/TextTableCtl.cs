@@ -391,7 +391,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 				case WM_ERASEBKGND:
 					return true;
 				case WM_VSCROLL:
-					this.OnVScroll((int)((wParam & 65535u)), (short)((wParam >> 16)));
+					this.OnVScroll((int)(wParam & 65535u), (short)(wParam >> 16));
 					return true;
 				case WM_LBUTTONDOWN:
 				case WM_RBUTTONDOWN:
@@ -444,7 +444,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 				switch (nScrollCode)
 				{
 					case SB_LINEUP:                  // Scroll up one line
-						scrollPos += -1;
+						scrollPos -= 1;
 						break;
 					case SB_LINEDOWN:                // Scroll down one line
 						scrollPos += 1;
