@@ -79,16 +79,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 // The count is raised to at least 1, so there is always a trace 0 for the
                 // forwarding members. For example, setting 0 or -3 keeps one trace.
-                int clamped;
-                if (value >= 1)
+                if (value < 1)
                 {
-                    clamped = value;
+                    value = 1;
                 }
-                else
-                {
-                    clamped = 1;
-                }
-                value = clamped;
                 int traceIdx;
                 if (this.m_dataTraces.Count > value)
                 {
@@ -329,8 +323,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 // Display setters write and invalidate only when the value actually changes, so
                 // assigning the same value repeatedly causes no redraw.
-                short current = this.m_trc->xPtsPerSym;
-                if (current != value)
+                if (this.m_trc->xPtsPerSym != value)
                 {
                     this.m_trc->xPtsPerSym = value;
                     this.m_trcCtl.InvalidateControl();
@@ -346,8 +339,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             set
             {
-                short current = this.m_trc->ptsPerSym;
-                if (current != value)
+                if (this.m_trc->ptsPerSym != value)
                 {
                     this.m_trc->ptsPerSym = value;
                     this.m_trcCtl.InvalidateControl();
@@ -395,8 +387,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             set
             {
-                double current = this.m_trc->segFirst;
-                if (current != value)
+                if (this.m_trc->segFirst != value)
                 {
                     this.m_trc->segFirst = value;
                     this.m_trcCtl.InvalidateControl();
@@ -412,8 +403,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             set
             {
-                double current = this.m_trc->segDelta;
-                if (current != value)
+                if (this.m_trc->segDelta != value)
                 {
                     this.m_trc->segDelta = value;
                     this.m_trcCtl.InvalidateControl();
@@ -456,10 +446,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc->bPower;
                 // The stored byte is compared as 0 or 1, so any other nonzero value counts as a
                 // change and is rewritten as 1.
-                if (current != (value ? 1 : 0))
+                if (this.m_trc->bPower != (value ? 1 : 0))
                 {
                     this.m_trc->bPower = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
@@ -477,8 +466,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc->bZoom;
-                if (current != (value ? 1 : 0))
+                if (this.m_trc->bZoom != (value ? 1 : 0))
                 {
                     this.m_trc->bZoom = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
@@ -496,8 +484,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc->bYUnitAutoOff;
-                if (current != (value ? 1 : 0))
+                if (this.m_trc->bYUnitAutoOff != (value ? 1 : 0))
                 {
                     this.m_trc->bYUnitAutoOff = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
@@ -515,10 +502,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc->bDrawOnDataSet;
                 // The drawing mode flag only changes behavior on later data sets, so it does not
                 // trigger a redraw itself.
-                if (current != (value ? 1 : 0))
+                if (this.m_trc->bDrawOnDataSet != (value ? 1 : 0))
                 {
                     this.m_trc->bDrawOnDataSet = (byte) (value ? 1 : 0);
                 }
@@ -567,8 +553,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             set
             {
-                int current = this.m_trc->xScrollPoints;
-                if (current != value)
+                if (this.m_trc->xScrollPoints != value)
                 {
                     this.m_trc->xScrollPoints = value;
                     this.m_trcCtl.InvalidateControl();
@@ -580,14 +565,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                return (double) this.m_trc->xScrollWidth;
+                return this.m_trc->xScrollWidth;
             }
             set
             {
-                float current = this.m_trc->xScrollWidth;
                 // The width is stored as a float. A double that does not round-trip, such as 0.1,
                 // always compares unequal and so rewrites and redraws on every assignment.
-                if (current != value)
+                if (this.m_trc->xScrollWidth != value)
                 {
                     this.m_trc->xScrollWidth = (float) value;
                     this.m_trcCtl.InvalidateControl();
@@ -605,8 +589,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                byte current = this.m_trc->bXWidth;
-                if (current != (value ? 1 : 0))
+                if (this.m_trc->bXWidth != (value ? 1 : 0))
                 {
                     this.m_trc->bXWidth = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
