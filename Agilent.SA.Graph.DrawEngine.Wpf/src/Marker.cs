@@ -32,12 +32,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         public unsafe void MoveTo(MkrMoveType value)
         {
-            TraceStruct* trcStruct = this.m_trc;
-            int mkrIdx = this.m_inx;
             // Requests for a slot at or past nMkrCount are dropped silently.
-            if (mkrIdx < trcStruct->nMkrCount)
+            if (this.m_inx < this.m_trc->nMkrCount)
             {
-                Module1.TraceSetMkrMove(trcStruct, (MOVE_TYPE) value, mkrIdx);
+                Module1.TraceSetMkrMove(this.m_trc, (MOVE_TYPE) value, this.m_inx);
             }
         }
 
@@ -46,11 +44,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
                 // The short-circuit keeps the native peak-search query from running for a slot
                 // that no longer exists, so a missing marker reports false.
-                return ((mkrIdx < trcStruct->nMkrCount) && Module1.TraceGetMkrPeakSearch(trcStruct, mkrIdx));
+                return ((this.m_inx < this.m_trc->nMkrCount) && Module1.TraceGetMkrPeakSearch(this.m_trc, this.m_inx));
             }
         }
 
@@ -58,24 +54,20 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct->nMkrCount)
+                if (this.m_inx >= this.m_trc->nMkrCount)
                 {
                     // A missing marker reads as position 0, which a caller cannot tell apart from
                     // a real position of 0.
                     return 0;
                 }
-                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
-                return Module1.MkrPosition(trcStruct, mkrProp);
+                MarkerProp* mkrProp = this.m_trc->rMarkers + this.m_inx;
+                return Module1.MkrPosition(this.m_trc, mkrProp);
             }
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    Module1.TraceSetMkrPosition(trcStruct, value, mkrIdx);
+                    Module1.TraceSetMkrPosition(this.m_trc, value, this.m_inx);
                 }
             }
         }
@@ -87,11 +79,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    Module1.TraceSetMkrScanTime(trcStruct, value, mkrIdx);
+                    Module1.TraceSetMkrScanTime(this.m_trc, value, this.m_inx);
                 }
             }
         }
@@ -100,22 +90,18 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct->nMkrCount)
+                if (this.m_inx >= this.m_trc->nMkrCount)
                 {
                     return 0.0;
                 }
-                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
-                return Module1.MkrPositionSeg(trcStruct, mkrProp);
+                MarkerProp* mkrProp = this.m_trc->rMarkers + this.m_inx;
+                return Module1.MkrPositionSeg(this.m_trc, mkrProp);
             }
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    Module1.TraceSetMkrSeg(trcStruct, value, mkrIdx);
+                    Module1.TraceSetMkrSeg(this.m_trc, value, this.m_inx);
                 }
             }
         }
@@ -124,22 +110,18 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct->nMkrCount)
+                if (this.m_inx >= this.m_trc->nMkrCount)
                 {
                     return 0.0;
                 }
-                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
-                return Module1.MkrPositionZ(trcStruct, mkrProp);
+                MarkerProp* mkrProp = this.m_trc->rMarkers + this.m_inx;
+                return Module1.MkrPositionZ(this.m_trc, mkrProp);
             }
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    Module1.TraceSetMkrZ(trcStruct, value, mkrIdx);
+                    Module1.TraceSetMkrZ(this.m_trc, value, this.m_inx);
                 }
             }
         }
@@ -151,11 +133,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    Module1.TraceSetMkrY(trcStruct, value, mkrIdx);
+                    Module1.TraceSetMkrY(this.m_trc, value, this.m_inx);
                 }
             }
         }
@@ -164,11 +144,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    Module1.TraceSetMkrX(trcStruct, value, mkrIdx);
+                    Module1.TraceSetMkrX(this.m_trc, value, this.m_inx);
                 }
             }
         }
@@ -179,11 +157,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 // Colors come from the control's per-slot tables, bounded by the table length
                 // rather than by nMkrCount; they hold a colour for each of the 16 marker slots.
-                Color[] colorArray = this.m_trcCtl.m_markerColors;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < colorArray.Length)
+                if (this.m_inx < this.m_trcCtl.m_markerColors.Length)
                 {
-                    return this.m_trcCtl.m_markerColors[mkrIdx];
+                    return this.m_trcCtl.m_markerColors[this.m_inx];
                 }
                 return Colors.Black;
             }
@@ -193,11 +169,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                Color[] colorArray = this.m_trcCtl.m_markerCrossHairColors;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < colorArray.Length)
+                if (this.m_inx < this.m_trcCtl.m_markerCrossHairColors.Length)
                 {
-                    return this.m_trcCtl.m_markerCrossHairColors[mkrIdx];
+                    return this.m_trcCtl.m_markerCrossHairColors[this.m_inx];
                 }
                 return Colors.Black;
             }
@@ -207,21 +181,17 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct->nMkrCount)
+                if (this.m_inx >= this.m_trc->nMkrCount)
                 {
                     return true;
                 }
-                return (trcStruct->rMarkers[mkrIdx].isOnDataPoint != 0);
+                return (this.m_trc->rMarkers[this.m_inx].isOnDataPoint != 0);
             }
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    trcStruct->rMarkers[mkrIdx].isOnDataPoint = (byte) (value ? 1 : 0);
+                    this.m_trc->rMarkers[this.m_inx].isOnDataPoint = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -231,21 +201,17 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct->nMkrCount)
+                if (this.m_inx >= this.m_trc->nMkrCount)
                 {
                     return MkrShapeType.Auto;
                 }
-                return (MkrShapeType) trcStruct->rMarkers[mkrIdx].shape;
+                return (MkrShapeType) this.m_trc->rMarkers[this.m_inx].shape;
             }
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    trcStruct->rMarkers[mkrIdx].shape = (int) value;
+                    this.m_trc->rMarkers[this.m_inx].shape = (int) value;
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -255,21 +221,17 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct->nMkrCount)
+                if (this.m_inx >= this.m_trc->nMkrCount)
                 {
                     return false;
                 }
-                return (trcStruct->rMarkers[mkrIdx].isVisible != 0);
+                return (this.m_trc->rMarkers[this.m_inx].isVisible != 0);
             }
             set
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx < trcStruct->nMkrCount)
+                if (this.m_inx < this.m_trc->nMkrCount)
                 {
-                    trcStruct->rMarkers[mkrIdx].isVisible = (byte) (value ? 1 : 0);
+                    this.m_trc->rMarkers[this.m_inx].isVisible = (byte) (value ? 1 : 0);
                     this.m_trcCtl.InvalidateControl();
                 }
             }
@@ -279,19 +241,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                TraceStruct* trcStruct = this.m_trc;
-                int mkrIdx = this.m_inx;
-                if (mkrIdx >= trcStruct->nMkrCount)
+                if (this.m_inx >= this.m_trc->nMkrCount)
                 {
-                    Point point = new Point(0.0, 0.0);
-                    return point;
+                    return new Point(0.0, 0.0);
                 }
-                MarkerProp* mkrProp = trcStruct->rMarkers + mkrIdx;
+                MarkerProp* mkrProp = this.m_trc->rMarkers + this.m_inx;
                 // The screen point is two shorts, x then y, stored at byte offset 142 of the
                 // native marker record. This offset is tied to that record's native layout.
                 short* mkrPoint = (short*) (((byte*) mkrProp) + 142);
-                Point newPoint = new Point(mkrPoint[0], mkrPoint[1]);
-                return newPoint;
+                return new Point(mkrPoint[0], mkrPoint[1]);
             }
         }        
     }
