@@ -94,50 +94,43 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                int inx = this.m_inx;
-                if (inx >= this.m_trc->nNumDataTraces)
+                if (this.m_inx >= this.m_trc->nNumDataTraces)
                 {
                     return null;
                 }
-                DataTrace* dataTrace = this.m_trc->rDataTrace + inx;
+                DataTrace* dataTrace = this.m_trc->rDataTrace + this.m_inx;
                 // The value buffer pointer is at byte offset 52 of the native data trace record,
                 // and the per-point flag at offset 17; both are tied to that layout.
                 double* dataPtr = *(double**) (((byte*) dataTrace) + 52);
-                int pointCount = Module1.tracePoints(this.m_trc, inx);
+                int pointCount = Module1.tracePoints(this.m_trc, this.m_inx);
                 int valuesPerPoint = 1;
                 bool bComplex = Module1.isComplexData(this.m_trc, this.m_inx);
                 if ((dataPtr != null) && (pointCount > 0))
                 {
-                    int perPoint;
-                    if (*(((byte*) dataTrace) + 17) == 0)
-                    {
-                        perPoint = valuesPerPoint;
-                    }
-                    else
+                    if (*(((byte*) dataTrace) + 17) != 0)
                     {
                         // A nonzero flag at offset 17 means two values per point; complex data
                         // adds one more. For example, 100 points with the flag set and complex
                         // data give 300 doubles.
-                        perPoint = 2;
+                        valuesPerPoint = 2;
                     }
-                    valuesPerPoint = perPoint;
                     if (bComplex)
                     {
                         valuesPerPoint++;
                     }
                     pointCount *= valuesPerPoint;
-                    Double[] numArray = new Double[pointCount];
+                    double[] values = new double[pointCount];
                     int cnt = 0;
                     if (0 < pointCount)
                     {
                         do
                         {
-                            numArray[cnt] = dataPtr[cnt];
-                            cnt += 1;
+                            values[cnt] = dataPtr[cnt];
+                            cnt++;
                         }
                         while (cnt < pointCount);
                     }
-                    return numArray;
+                    return values;
                 }
                 return null;
             }
