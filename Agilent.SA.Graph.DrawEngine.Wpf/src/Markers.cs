@@ -116,7 +116,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         public float LineWidth
         {
-            get { return (float)(this.m_trc->mkrLineWidth / 10.0); }
+            get { return (float) (this.m_trc->mkrLineWidth / 10.0); }
             set
             {
                 int tenths = (int) (value * 10.0f + 0.5f);
