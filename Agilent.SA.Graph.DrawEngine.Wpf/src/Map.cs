@@ -26,11 +26,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         protected internal unsafe Map(DrawEngineCtl trcCtl)
         {
             m_trcCtl = trcCtl;
-            IntPtr i = trcCtl.Trace;
             // The pointer is taken once here, so every member of this wrapper reads and writes the
             // native trace memory directly; the wrapper must not outlive the trace that
             // DrawEngineCtl.Trace points at.
-            m_trc = (TraceStruct*)i.ToPointer();
+            m_trc = (TraceStruct*)trcCtl.Trace.ToPointer();
         }
 
         #region interfaces that restart the mapping process

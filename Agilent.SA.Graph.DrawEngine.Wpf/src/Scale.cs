@@ -161,14 +161,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         /// </summary>
         public ScaleLimitType LimitData {
             get {
-                ScaleLimitType limit = (m_trc->limitValid != 0
-                                             ? (m_trc->limitsActive == 0
-                                                   ? ScaleLimitType.LimitsValid
-                                                   : (ScaleLimitType.LimitsValid | ScaleLimitType.LimitsActive))
-                                                   : (m_trc->limitsActive == 0
-                                                    ? ScaleLimitType.None
-                                                    : ScaleLimitType.LimitsActive));
-                return limit;
+                return (m_trc->limitValid != 0
+                            ? (m_trc->limitsActive == 0
+                                  ? ScaleLimitType.LimitsValid
+                                  : (ScaleLimitType.LimitsValid | ScaleLimitType.LimitsActive))
+                            : (m_trc->limitsActive == 0
+                                  ? ScaleLimitType.None
+                                  : ScaleLimitType.LimitsActive));
             }
         }
         public AxisCoordType YRealCoordinate {

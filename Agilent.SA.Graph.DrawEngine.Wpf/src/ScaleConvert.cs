@@ -19,10 +19,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         protected internal unsafe ScaleConvert( DrawEngineCtl trcCtl)
         {
             m_trcCtl = trcCtl;
-            IntPtr i = trcCtl.Trace;
             // Same rule as the other wrappers: the native trace pointer is captured once at
             // construction.
-            m_trc = (TraceStruct*)i.ToPointer();
+            m_trc = (TraceStruct*)trcCtl.Trace.ToPointer();
         }
 
         #region core scale convert

@@ -18,10 +18,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         protected internal unsafe ScaleInfo(DrawEngineCtl trcCtl)
         {
             m_trcCtl = trcCtl;
-            IntPtr i = trcCtl.Trace;
             // Same rule as Map and ScaleConvert: this reads directly from the native trace memory
             // captured here.
-            m_trc = (TraceStruct*)i.ToPointer();
+            m_trc = (TraceStruct*)trcCtl.Trace.ToPointer();
         }
 
         /// <summary>
