@@ -277,17 +277,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		private unsafe void BitmapFree()
 		{
-			HBITMAP__* hBitmap;
-			HDC__* hdcBitmap = this.m_hdcBitmap;
-			if (hdcBitmap != null)
+			if (this.m_hdcBitmap != null)
 			{
-				Module1.DeleteDC(hdcBitmap);
+				Module1.DeleteDC(this.m_hdcBitmap);
 			}
 			this.m_hdcBitmap = null;
-			hBitmap = this.m_hBitmap;
-			if (hBitmap != null)
+			if (this.m_hBitmap != null)
 			{
-				Module1.DeleteObject((void*)hBitmap);
+				Module1.DeleteObject(this.m_hBitmap);
 			}
 			this.m_hBitmap = null;
 			this.m_szBitmap = System.Windows.Size.Empty;  // Remember
@@ -945,10 +942,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		private unsafe void Release()
 		{
-			void* hDrawMutex = this.m_hDrawMutex;
-			if (hDrawMutex != null)
+			if (this.m_hDrawMutex != null)
 			{
-				_ = Module1.CloseHandle(hDrawMutex);
+				_ = Module1.CloseHandle(this.m_hDrawMutex);
 			}
 			if (s_focusTextCtl == this)
 			{
