@@ -155,26 +155,21 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		{
 			get
 			{
-				int i;
-				int count;
+				int count = 0;
+				int i = 0;
+				if (0 < s_myTextCtls.Count)
 				{
-					count = 0;
-					i = 0;
-					if (0 < s_myTextCtls.Count)
+					do
 					{
-						do
+						if (s_myTextCtls[i] != null)
 						{
-							if (s_myTextCtls[i] != null)
-							{
-								count = count + 1;
-							}
-							i = i + 1;
-						} while (i < s_myTextCtls.Count);
-					}
-					return count;
+							count++;
+						}
+						i++;
+					} while (i < s_myTextCtls.Count);
 				}
+				return count;
 			}
-
 		}
 		/// <summary>
 		/// Stamps a text item with the current cursor (column as x, row as y), invert and border
@@ -230,9 +225,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		{
 			if (nTextRatio != this.m_nSelTextRatio)
 			{
-				HFONT__* hfont;
 				// New font
-				hfont = this.NewFont(hdc, nTextRatio);
+				HFONT__* hfont = this.NewFont(hdc, nTextRatio);
 				if (hfont != null)
 				{
 					this.m_nSelTextRatio = (short)nTextRatio;
@@ -296,14 +290,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		// When hdc = background bitmap, we do nothing and just return.
 		private unsafe void BitmapRelease(HDC__* hdc)
 		{
-			HDC__* hdcBitmap;
 			var windowSize = this.m_rcDraw.Size;
 			// width and height (we always start at 0,0)
 			// Blit memory DC to hdc
-			hdcBitmap = this.m_hdcBitmap;
+			HDC__* hdcBitmap = this.m_hdcBitmap;
 			// Copying the buffer onto itself is skipped, and nothing happens when no buffer
 			// exists.
-			if (hdcBitmap != null && (nint)hdc != (nint)hdcBitmap)
+			if (hdcBitmap != null && hdc != hdcBitmap)
 			{
 				Module1.BitBlt(hdc, 0, 0, (int)windowSize.Width, (int)windowSize.Height, hdcBitmap, 0, 0, SRCCOPY);
 			}
@@ -314,22 +307,15 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		private TraceMouseEventArgs NewTraceMouseEventArgs(TraceMouseButtons button, int clicks, int delta, int x, int y)
 		{
-			TraceMouseEventArgs mouseEventArgs;
-
+			if (this._mouseEventArgs is null)
 			{
-				mouseEventArgs = this._mouseEventArgs;
-
-				if (mouseEventArgs is null)
-				{
-					this._mouseEventArgs = new TraceMouseEventArgs(button, clicks, delta, x, y);
-				}
-				else
-				{
-					this._mouseEventArgs.Set(button, clicks, delta, x, y);
-				}
-
-				return this._mouseEventArgs;
+				this._mouseEventArgs = new TraceMouseEventArgs(button, clicks, delta, x, y);
 			}
+			else
+			{
+				this._mouseEventArgs.Set(button, clicks, delta, x, y);
+			}
+			return this._mouseEventArgs;
 		}
 		/// <summary>
 		/// Takes keyboard focus first, so s_focusTextCtl points at this control before handlers
@@ -533,11 +519,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			// as well, which replaces any earlier table colour.
 			set
 			{
-				{
-					this._background = value;
-					this.m_ctlBackColor = Module1.BrushToColor(value);
-					this.m_tblBackColor = this.m_ctlBackColor;  // Same as m_ctlBackColor for GDI drawing
-				}
+				this._background = value;
+				this.m_ctlBackColor = Module1.BrushToColor(value);
+				this.m_tblBackColor = this.m_ctlBackColor;  // Same as m_ctlBackColor for GDI drawing
 			}
 		}
 		public System.Windows.Media.Brush Foreground
@@ -549,11 +533,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			// This also resets TextColor to the new foreground colour.
 			set
 			{
-				{
-					this._foreground = value;
-					this.m_ctlForeColor = Module1.BrushToColor(value);
-					this.m_tblForeColor = this.m_ctlForeColor;
-				}
+				this._foreground = value;
+				this.m_ctlForeColor = Module1.BrushToColor(value);
+				this.m_tblForeColor = this.m_ctlForeColor;
 			}
 		}
 		public double FontSize
@@ -713,13 +695,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 			// Clamped to at least 1, so text is never drawn smaller than the base size.
 			set
 			{
+				if (value < 1)
 				{
-					if (value < 1)
-					{
-						value = 1;
-					}
-					this.m_textRatio = value;
+					value = 1;
 				}
+				this.m_textRatio = value;
 			}
 		}
 		[Category("Text")]
@@ -969,7 +949,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 		/// </summary>
 		protected override unsafe System.IntPtr WndProc(System.IntPtr hwnd, int msg, System.IntPtr wParam, System.IntPtr lParam, ref bool handled)
 		{
-			if ((nint)hwnd.ToPointer() == (nint)this._hwnd)
+			if (hwnd.ToPointer() == this._hwnd)
 			{
 				if (this.MyWndProc((uint)msg, (uint)wParam.ToPointer(), (int)lParam.ToPointer()))
 				{
