@@ -105,7 +105,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 // length is passed so it cannot write past the end.
                 fixed (int* pI = iArr)
                 {
-                    NativeMethods.TraceGetMapUserColorArr(m_trc, pI, iLen, (short)3);
+                    NativeMethods.TraceGetMapUserColorArr(m_trc, pI, iLen, 3);
                     for (int iX = 0; iX < iLen; iX++)
                     {
                         // Each native entry is an integer color value that HexColor turns into a
@@ -134,7 +134,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                 int[] iArr = new int[iLen];
                 fixed (int* pI = iArr)
                 {
-                    NativeMethods.TraceGetMapColorArr(m_trc, pI, iLen, (short)3);
+                    NativeMethods.TraceGetMapColorArr(m_trc, pI, iLen, 3);
                     for (int iX = 0; iX < iLen; iX++)
                     {
                         rc[iX] = NativeMethods.HexColor((uint)iArr[iX]);

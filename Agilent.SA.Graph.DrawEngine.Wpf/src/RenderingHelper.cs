@@ -23,7 +23,7 @@ class RenderingHelper : DependencyObject
         "ForceRerender",
         typeof(int),
         typeof(RenderingHelper),
-        new FrameworkPropertyMetadata((int)0, FrameworkPropertyMetadataOptions.AffectsRender));
+        new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender));
 
     /// <summary>
     /// public interface to attached property
