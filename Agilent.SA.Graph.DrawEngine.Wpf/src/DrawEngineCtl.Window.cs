@@ -16,6 +16,30 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         private const int WS_DISABLED = 0x08000000;
         private const int WS_CLIPSIBLINGS = 0x04000000;
         private const int SS_NOTIFY = 0x0100;
+        private const uint WM_SIZE = 0x0005;
+        private const uint WM_PAINT = 0x000F;
+        private const uint WM_ERASEBKGND = 0x0014;
+        private const uint WM_HSCROLL = 0x0114;
+        private const uint WM_VSCROLL = 0x0115;
+        private const uint WM_MOUSEMOVE = 0x0200;
+        private const uint WM_LBUTTONDOWN = 0x0201;
+        private const uint WM_LBUTTONUP = 0x0202;
+        private const uint WM_LBUTTONDBLCLK = 0x0203;
+        private const uint WM_RBUTTONDOWN = 0x0204;
+        private const uint WM_RBUTTONUP = 0x0205;
+        private const uint WM_SIZING = 0x0214;
+        private const int GWL_STYLE = -16;
+        private const int SB_HORZ = 0;
+        private const int SB_VERT = 1;
+        private const int SB_LINEUP = 0;
+        private const int SB_LINEDOWN = 1;
+        private const int SB_PAGEUP = 2;
+        private const int SB_PAGEDOWN = 3;
+        private const int SB_THUMBPOSITION = 4;
+        private const int SB_THUMBTRACK = 5;
+        private const int SB_TOP = 6;
+        private const int SB_BOTTOM = 7;
+        private const int TRUE = 1;
 
         static DrawEngineCtl()
         {
@@ -231,8 +255,8 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             if (this._hwnd != IntPtr.Zero)
             {
                 this.m_scrollRepaintState = ScrollRepaintState.Locked;
-                Module1.ScrollBarSet(this._hwnd, 0, this.m_isScrollX, ref this.m_isShownScrollX, this.m_scrollCountX, this.m_scrollPageX, this.m_scrollPosX);
-                Module1.ScrollBarSet(this._hwnd, 1, this.m_isScrollY, ref this.m_isShownScrollY, this.m_scrollCountY, this.m_scrollPageY, this.m_scrollPosY);
+                Module1.ScrollBarSet(this._hwnd, SB_HORZ, this.m_isScrollX, ref this.m_isShownScrollX, this.m_scrollCountX, this.m_scrollPageX, this.m_scrollPosX);
+                Module1.ScrollBarSet(this._hwnd, SB_VERT, this.m_isScrollY, ref this.m_isShownScrollY, this.m_scrollCountY, this.m_scrollPageY, this.m_scrollPosY);
                 this.m_scrollRepaintState = ScrollRepaintState.None;
             }
             this.m_scrollState = ScrollState.Valid;

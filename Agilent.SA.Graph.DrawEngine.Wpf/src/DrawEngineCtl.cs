@@ -1075,7 +1075,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
 
         internal void OnHScroll(int nScrollCode, short nPos)
         {
-            this.OnScroll(0, nScrollCode, nPos, this.m_isScrollX, this.m_scrollCountX, this.m_scrollPageX, ref this.m_scrollPosX);
+            this.OnScroll(SB_HORZ, nScrollCode, nPos, this.m_isScrollX, this.m_scrollCountX, this.m_scrollPageX, ref this.m_scrollPosX);
         }
 
         /// <summary>
@@ -1142,52 +1142,52 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             {
                 // WM_SIZE and WM_SIZING only mark the buffer for resizing, and then return false
                 // so the default sizing behaviour still runs.
-                case 0x0005:
-                case 0x0214:
+                case WM_SIZE:
+                case WM_SIZING:
                     this.DoSize();
                     return false;
 
-                case 0x000F:
+                case WM_PAINT:
                     this.DoPaint();
                     return true;
 
                 // WM_ERASEBKGND is reported as handled so the system never erases the background.
                 // The paint handler draws the whole client area, and erasing first would cause
                 // flicker.
-                case 0x0014:
+                case WM_ERASEBKGND:
                     return true;
 
                 // For WM_HSCROLL and WM_VSCROLL the low word of wParam holds the scroll code and
                 // the high word holds the thumb position. The position is signed 16-bit, so a
                 // wParam of 0x00640004 gives code 4 and position 100.
-                case 0x0114:
+                case WM_HSCROLL:
                     this.OnHScroll((ushort) wParam, (short) (wParam >> 16));
                     return true;
 
-                case 0x0115:
+                case WM_VSCROLL:
                     this.OnVScroll((ushort) wParam, (short) (wParam >> 16));
                     return true;
 
-                case 0x0200:
+                case WM_MOUSEMOVE:
                     this.MsgMouseMove(wParam, lParam);
                     return true;
 
                 // The left and right button-down messages share one handler, and so do the
                 // matching button-up messages below. The wParam key-state flags are passed on
                 // unchanged as the button value.
-                case 0x0201:
-                case 0x0204:
+                case WM_LBUTTONDOWN:
+                case WM_RBUTTONDOWN:
                     this.MsgMouseDown(wParam, lParam);
                     return true;
 
-                case 0x0202:
-                case 0x0205:
+                case WM_LBUTTONUP:
+                case WM_RBUTTONUP:
                     this.MsgMouseUp(wParam, lParam);
                     return true;
 
                 // Only the left-button double-click message is routed here. A right-button
                 // double-click falls through to the default case.
-                case 0x0203:
+                case WM_LBUTTONDBLCLK:
                     this.MsgMouseDoubleClick(wParam, lParam);
                     return true;
 
@@ -1286,32 +1286,32 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             int maxPos = scrollCount - scrollPage;
             switch(nScrollCode)
             {
-                case 0:
+                case SB_LINEUP:
                     scrollPos--;
                     break;
 
-                case 1:
+                case SB_LINEDOWN:
                     scrollPos++;
                     break;
 
-                case 2:
+                case SB_PAGEUP:
                     scrollPos -= scrollPage;
                     break;
 
-                case 3:
+                case SB_PAGEDOWN:
                     scrollPos += scrollPage;
                     break;
 
-                case 4:
-                case 5:
+                case SB_THUMBPOSITION:
+                case SB_THUMBTRACK:
                     scrollPos = nPos;
                     break;
 
-                case 6:
+                case SB_TOP:
                     scrollPos = 0;
                     break;
 
-                case 7:
+                case SB_BOTTOM:
                     scrollPos = maxPos;
                     break;
 
@@ -1330,13 +1330,13 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             }
             // The clamped position is pushed back to the native scrollbar with redraw enabled. The
             // plot is then repainted for the new offset.
-            Module1.SetScrollPos(this._hwnd, nBar, scrollPos, 1);
+            Module1.SetScrollPos(this._hwnd, nBar, scrollPos, TRUE);
             this.ScrollRepaint();
         }
 
         internal void OnVScroll(int nScrollCode, short nPos)
         {
-            this.OnScroll(1, nScrollCode, nPos, this.m_isScrollY, this.m_scrollCountY, this.m_scrollPageY, ref this.m_scrollPosY);
+            this.OnScroll(SB_VERT, nScrollCode, nPos, this.m_isScrollY, this.m_scrollCountY, this.m_scrollPageY, ref this.m_scrollPosY);
         }
 
         protected virtual void OnDrawAfterBackground(DrawTraceEventArgs e)
@@ -1684,7 +1684,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         [return: MarshalAs(UnmanagedType.U1)]
         private bool IsMyWindowVisible()
         {
-            return (Module1.IsWindow(this._hwnd) != 0) && (0 != (Module1.GetWindowLongA(this._hwnd, -16) & WS_VISIBLE));
+            return (Module1.IsWindow(this._hwnd) != 0) && (0 != (Module1.GetWindowLongA(this._hwnd, GWL_STYLE) & WS_VISIBLE));
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
