@@ -381,11 +381,10 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         /// flag was set and the rectangle had nonzero extent.
         /// </summary>
         public void BoxClear() {
-            TraceStruct* trc = m_trc;
             // A rectangle whose left equals right and top equals bottom is treated as no box, even
             // while flagged valid.
-            bool changed = trc->isBoxRectValid != 0 && !(trc->boxRect.left == trc->boxRect.right && trc->boxRect.top == trc->boxRect.bottom);
-            trc->isBoxRectValid = 0;
+            bool changed = m_trc->isBoxRectValid != 0 && !(m_trc->boxRect.left == m_trc->boxRect.right && m_trc->boxRect.top == m_trc->boxRect.bottom);
+            m_trc->isBoxRectValid = 0;
             m_trc->boxRect.right = 0;
             m_trc->boxRect.top = 0;
             m_trc->boxRect.left = 0;
@@ -397,12 +396,11 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
         public bool BoxVisible {
             get { return m_trc->isBoxRectValid != 0; }
             set {
-                TraceStruct* trc = m_trc;
                 // Visibility depends on both the flag and a non-degenerate rectangle, so toggling
                 // the flag on a zero-size box causes no redraw.
-                bool wasVisible = trc->isBoxRectValid != 0 && !(trc->boxRect.left == trc->boxRect.right && trc->boxRect.top == trc->boxRect.bottom);
-                trc->isBoxRectValid = (byte)(value ? 1 : 0);
-                bool nowVisible = trc->isBoxRectValid != 0 && !(trc->boxRect.left == trc->boxRect.right && trc->boxRect.top == trc->boxRect.bottom);
+                bool wasVisible = m_trc->isBoxRectValid != 0 && !(m_trc->boxRect.left == m_trc->boxRect.right && m_trc->boxRect.top == m_trc->boxRect.bottom);
+                m_trc->isBoxRectValid = (byte)(value ? 1 : 0);
+                bool nowVisible = m_trc->isBoxRectValid != 0 && !(m_trc->boxRect.left == m_trc->boxRect.right && m_trc->boxRect.top == m_trc->boxRect.bottom);
                 if (wasVisible != nowVisible) {
                     m_trcCtl.InvalidateControl();
                 }

@@ -252,32 +252,29 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         private unsafe void ReleaseTrace()
         {
-            TraceStruct* trc = this.m_trc;
-            if(trc != null)
+            if(this.m_trc != null)
             {
                 // The slot index is read before the trace memory is freed, because it lives inside
                 // that memory.
-                int index = trc->TrcCtlWndFirstCtlInx;
+                int index = this.m_trc->TrcCtlWndFirstCtlInx;
                 // Trace data is released and the destruct notification is sent before the struct
                 // itself is freed.
-                Module1.DataTraceAlloc(trc, 0);
+                Module1.DataTraceAlloc(this.m_trc, 0);
                 Module1.OnTraceDestruct(this.m_trc);
                 Module1.memfree((void*) this.m_trc);
                 this.m_trc = null;
-                IntPtr hFont = this.m_hFont;
-                if(hFont != IntPtr.Zero)
+                if(this.m_hFont != IntPtr.Zero)
                 {
-                    Module1.DeleteObject(hFont.ToPointer());
+                    Module1.DeleteObject(this.m_hFont.ToPointer());
                 }
                 // The font handle is always cleared, so GetStockProp or IsOnDrawEnable would
                 // create a new font rather than use a deleted handle.
                 this.m_hFont = IntPtr.Zero;
                 this.RemoveEvents();
-                DispatcherTimer timer = this.tmrRefresh;
-                if(timer != null)
+                if(this.tmrRefresh != null)
                 {
-                    timer.Stop();
-                    IDisposable disposable = timer as IDisposable;
+                    this.tmrRefresh.Stop();
+                    IDisposable disposable = this.tmrRefresh as IDisposable;
                     if(disposable != null)
                     {
                         disposable.Dispose();
@@ -474,16 +471,14 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         /// </summary>
         internal void CloseHwnd()
         {
-            IntPtr hwndHidden = this._hwndHidden;
-            if(hwndHidden != IntPtr.Zero)
+            if(this._hwndHidden != IntPtr.Zero)
             {
-                Module1.DestroyWindow(hwndHidden);
+                Module1.DestroyWindow(this._hwndHidden);
                 this._hwndHidden = IntPtr.Zero;
             }
-            IntPtr hwnd = this._hwnd;
-            if(hwnd != IntPtr.Zero)
+            if(this._hwnd != IntPtr.Zero)
             {
-                Module1.DestroyWindow(hwnd);
+                Module1.DestroyWindow(this._hwnd);
                 this._hwnd = IntPtr.Zero;
             }
         }
@@ -559,10 +554,9 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             unsafe
             {
-                TraceStruct* trc = this.m_trc;
-                if(trc->IsChanged)
+                if(this.m_trc->IsChanged)
                 {
-                    if(trc->LayoutDirty)
+                    if(this.m_trc->LayoutDirty)
                     {
                         this.Refresh(RefreshType.Map);
                     }
