@@ -371,11 +371,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                // Unit strings are _bstr_t fields at fixed byte offsets in the native structure:
-                // 1720 is X, 1724 is Y (also the real Y), 1728 is imaginary Y and 1748 is the
-                // segment unit. These offsets are tied to that layout.
-                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1748);
-                return new string(*(char**) Module1.afn(rPtr));
+                return new string(*(char**) Module1.afn(&this.m_trc->segUnit));
             }
         }
 
@@ -515,8 +511,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1720);
-                return new string(*(char**) Module1.afn(rPtr));
+                return new string(*(char**) Module1.afn(&this.m_trc->xUnit));
             }
             set
             {
@@ -532,8 +527,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1724);
-                return new string(*(char**) Module1.afn(rPtr));
+                return new string(*(char**) Module1.afn(&this.m_trc->yUnit));
             }
             set
             {
@@ -602,8 +596,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
             get
             {
                 // Reads the same field as YUnit.
-                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1724);
-                return new string(*(char**) Module1.afn(rPtr));
+                return new string(*(char**) Module1.afn(&this.m_trc->yUnit));
             }
         }
 
@@ -611,8 +604,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
         {
             get
             {
-                _bstr_t* rPtr = (_bstr_t*) (((byte*) this.m_trc) + 1728);
-                return new string(*(char**) Module1.afn(rPtr));
+                return new string(*(char**) Module1.afn(&this.m_trc->yImagUnit));
             }
         }        
     }

@@ -246,10 +246,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     return new Point(0.0, 0.0);
                 }
                 MarkerProp* mkrProp = this.m_trc->rMarkers + this.m_inx;
-                // The screen point is two shorts, x then y, stored at byte offset 142 of the
-                // native marker record. This offset is tied to that record's native layout.
-                short* mkrPoint = (short*) (((byte*) mkrProp) + 142);
-                return new Point(mkrPoint[0], mkrPoint[1]);
+                return new Point(mkrProp->ptX, mkrProp->ptY);
             }
         }        
     }

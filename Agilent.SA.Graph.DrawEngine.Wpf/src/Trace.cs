@@ -99,19 +99,16 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf
                     return null;
                 }
                 DataTrace* dataTrace = this.m_trc->rDataTrace + this.m_inx;
-                // The value buffer pointer is at byte offset 52 of the native data trace record,
-                // and the per-point flag at offset 17; both are tied to that layout.
-                double* dataPtr = *(double**) (((byte*) dataTrace) + 52);
+                double* dataPtr = dataTrace->rValues;
                 int pointCount = Module1.tracePoints(this.m_trc, this.m_inx);
                 int valuesPerPoint = 1;
                 bool bComplex = Module1.isComplexData(this.m_trc, this.m_inx);
                 if ((dataPtr != null) && (pointCount > 0))
                 {
-                    if (*(((byte*) dataTrace) + 17) != 0)
+                    if (dataTrace->bX != 0)
                     {
-                        // A nonzero flag at offset 17 means two values per point; complex data
-                        // adds one more. For example, 100 points with the flag set and complex
-                        // data give 300 doubles.
+                        // X values mean two values per point; complex data adds one more. For
+                        // example, 100 points with X values and complex data give 300 doubles.
                         valuesPerPoint = 2;
                     }
                     if (bComplex)
