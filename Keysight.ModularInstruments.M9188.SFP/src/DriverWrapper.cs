@@ -33,7 +33,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
         /// This is an upper limit on ErrorQuery calls in GetErrors. The arrays the caller passes in
         /// must hold at least this many entries.
         /// </summary>
-        private static int MAX_ERRORS = 20;
+        internal static int MAX_ERRORS = 20;
 
         public DriverWrapper(CommandHistory theCommandLog)
         {   // inetialize the CommandHistory

@@ -17,7 +17,6 @@ namespace Keysight.ModularInstruments.M9188.SFP
 
         private const int OutputCount = 16;
         private const int PeriodMilliseconds = 1000;
-        private static int MAX_ERRORS = 20;
 
         private readonly DriverWrapper mDriver;
         private readonly IStatus mStatus;
@@ -57,8 +56,8 @@ namespace Keysight.ModularInstruments.M9188.SFP
         {
             double[] levels = new double[OutputCount];
             int count = 0;
-            int[] codes = new int[MAX_ERRORS];
-            string[] messages = new string[MAX_ERRORS];
+            int[] codes = new int[DriverWrapper.MAX_ERRORS];
+            string[] messages = new string[DriverWrapper.MAX_ERRORS];
             lock (mLock)
             {
                 for (int channel = 1; channel <= OutputCount; channel++)

@@ -81,7 +81,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
         }
 
         /// <summary>
-        /// An output whose file was an arbitrary waveform gets its samples again from its ARB file.
+        /// An output whose function was an arbitrary waveform gets its samples again from its ARB file.
         /// </summary>
         public void DeSerialize_InputFiles(string path)
         {
