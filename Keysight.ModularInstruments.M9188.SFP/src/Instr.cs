@@ -1391,7 +1391,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
                         // The duty cycle is a percentage of the period spent high. For example,
                         // 1500 points at 50% gives 750 high points and 750 low points. The decimal
                         // multiply truncates toward zero.
-                        int upperPoints = (int)((decimal)numberOfPoints * mDutyCycle /100);
+                        int upperPoints = (int)(numberOfPoints * mDutyCycle / 100);
 
                         float amplitude = (float)mAmplitude[CurrentSelectedChannelOutputMode] / 2.0f;
                         float offset = (float)mOffSetLvL[CurrentSelectedChannelOutputMode];
@@ -1447,7 +1447,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
                         // Two points are reserved for the single peak sample and the single trough
                         // sample. The rest are split between the rising and falling ramps. With
                         // N=1500, that is 749 up, 1 peak, 749 down and 1 trough.
-                        int upperPoints = (int)((numberOfPoints - 2) / 2);
+                        int upperPoints = (numberOfPoints - 2) / 2;
                         int lowerPoints = (numberOfPoints - 2) - upperPoints;
 
                         float amplitude = (float)mAmplitude[CurrentSelectedChannelOutputMode] / 2.0f;
