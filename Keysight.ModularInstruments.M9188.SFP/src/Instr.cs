@@ -1190,8 +1190,7 @@ namespace Keysight.ModularInstruments.M9188.SFP
 
         public bool OutputEnabled(int Channel)
         {
-            bool valueReturnStatus = mDriver.OutputEnabled(Channel);
-            return valueReturnStatus;
+            return mDriver.OutputEnabled(Channel);
         }
 
         private ICommand _OnOffSwitch_OnClick;
