@@ -90,8 +90,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
                 TrcWrapper.TraceGetBarColorArr(m_trc, pArray, length);
                 Color[] colArray = new Color[length];
                 for (i = 0; i < length; i++) {
-                    Color c = TraceHelper.DrawRgb(pArray[i]);
-                    colArray[i] = c;
+                    colArray[i] = TraceHelper.DrawRgb(pArray[i]);
                 }
                 // Freed after the copy loop; if the native call or the colour conversion threw,
                 // this buffer would not be released.
@@ -114,8 +113,7 @@ namespace Agilent.SA.Graph.DrawEngine.Wpf {
                 TrcWrapper.TraceGetSegColorArr(m_trc, pArray, length);
                 Color[] colArray = new Color[length];
                 for (i = 0; i < length; i++) {
-                    Color c = TraceHelper.DrawRgb(pArray[i]);
-                    colArray[i] = c;
+                    colArray[i] = TraceHelper.DrawRgb(pArray[i]);
                 }
                 Marshal.FreeHGlobal((IntPtr)pArray);
                 return colArray;
